@@ -1,0 +1,12 @@
+namespace FormsPublisher
+{
+    public interface IProceeder
+    {
+        void DoAction();
+
+        string Name
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FormsPublisher
+{
+    //SetTextCallback 委托
+    delegate void SetTextCallback(string text);
+    //VoidCallback 委托
+    delegate void VoidCallback();
+}
