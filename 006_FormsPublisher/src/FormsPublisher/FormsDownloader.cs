@@ -129,7 +129,8 @@ namespace FormsPublisher
                 if (credCache != null)
                 {
                     if (credCache.GetCredential(new Uri(url_cache), "NTLM") == null)
-                        credCache.Add(new Uri(url_cache), "NTLM", CredentialCache.DefaultCredentials as NetworkCredential);
+                        try { credCache.Add(new Uri(url_cache), "NTLM", CredentialCache.DefaultCredentials as NetworkCredential); }
+                        catch (ArgumentException) { } // Mono refuses default credentials for NTLM: the request then goes without credentials
                 }
                 else
                 {

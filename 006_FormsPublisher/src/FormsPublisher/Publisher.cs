@@ -96,11 +96,11 @@ namespace FormsPublisher
                 desc.DisplayName = Path.GetFileName(path);
                 desc.PublishForm(Microsoft.Office.Interop.Outlook.OlFormRegistry.olPersonalRegistry, Type.Missing);
                 item.Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
-                if (item != null)
+                if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item); item = null;
                 }
-                if (desc != null)
+                if (desc != null && System.Runtime.InteropServices.Marshal.IsComObject(desc))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
@@ -127,11 +127,11 @@ namespace FormsPublisher
                 desc.DisplayName = Path.GetFileName(path);
                 desc.PublishForm(Microsoft.Office.Interop.Outlook.OlFormRegistry.olPersonalRegistry, Type.Missing);
                 item.Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
-                if (item != null)
+                if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item); item = null;
                 }
-                if (desc != null)
+                if (desc != null && System.Runtime.InteropServices.Marshal.IsComObject(desc))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
@@ -156,11 +156,11 @@ namespace FormsPublisher
                 desc.DisplayName = Path.GetFileName(path);
                 desc.PublishForm(Microsoft.Office.Interop.Outlook.OlFormRegistry.olPersonalRegistry, Type.Missing);
                 item.Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
-                if (item != null)
+                if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item); item = null;
                 }
-                if (desc != null)
+                if (desc != null && System.Runtime.InteropServices.Marshal.IsComObject(desc))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
@@ -185,11 +185,11 @@ namespace FormsPublisher
                 desc.DisplayName = Path.GetFileName(path);
                 desc.PublishForm(Microsoft.Office.Interop.Outlook.OlFormRegistry.olPersonalRegistry, Type.Missing);
                 item.Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
-                if (item != null)
+                if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item); item = null;
                 }
-                if (desc != null)
+                if (desc != null && System.Runtime.InteropServices.Marshal.IsComObject(desc))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
