@@ -135,7 +135,7 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
-                this.OnEvent(Path.GetFileName(path));
+                this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
             }
@@ -164,7 +164,7 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
-                this.OnEvent(Path.GetFileName(path));
+                this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
             }
@@ -193,7 +193,7 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
-                this.OnEvent(Path.GetFileName(path));
+                this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
             }

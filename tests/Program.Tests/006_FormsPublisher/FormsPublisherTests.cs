@@ -109,7 +109,7 @@ namespace Program.Tests.FormsPublisher
             Assert.Equal(new[] { "IPM.Appointment.oft" }, Files(library));
             Assert.Contains("PamMessage.oft publishing failed\n", lines);
             Assert.Contains("PamMessage.Post.oft publishing failed\n", lines);
-            Assert.Contains("IPM.Appointment.oft", lines);
+            Assert.Contains("IPM.Appointment.oft published succesfully\n", lines);
         }
 
         [Fact]
@@ -162,8 +162,10 @@ namespace Program.Tests.FormsPublisher
             Assert.Equal("Close", cancelText);
             Assert.EndsWith("All forms done", log);
             foreach (string form in FormServer.Forms)
+            {
                 Assert.Contains(form + ".oft downloaded successfully\n", log);
-            Assert.Contains("PamMessage.Post.oft published succesfully\n", log);
+                Assert.Contains(form + ".oft published succesfully\n", log);
+            }
             Assert.Equal(FormFiles, Files(folder));
             Assert.Equal(FormFiles, Files(library));
         }
