@@ -7,14 +7,9 @@ using System.Drawing.Text;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using InstallationPackage.Common.Database;
-using InstallationPackage.Common.Prerequisites;
 using InstallationPackage.Common.Wizard;
 using SYBEMEX.Installer;
-using SYBEMEX.Installer.Prerequisites;
 using Microsoft.Win32;
-using ArchiveManagerSetup.XForm_elements.NewValidationControls;
-using InstallationPackage.Database;
 using System.Linq;
 using Cryptography;
 
@@ -341,7 +336,7 @@ namespace InstallationPackage
                 return;
             }
 
-            var requestedPage = tabControlBase.TabPages[ProductTabControlCollection[ProductTabControlCollection.Keys.ElementAt(index)]];
+            var requestedPage = (WizardTabPage)tabControlBase.TabPages[ProductTabControlCollection[ProductTabControlCollection.Keys.ElementAt(index)]];
 
             // Express and advanced modes share the same controls. This block repositions them and
             // shows or hides parts on every navigation, so a mode change made on the installation

@@ -6,7 +6,8 @@ namespace SetupPrerequisites
     {
         Success,
         Failed,
-        Warning
+        Warning,
+        NotStarted
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using SYBEMEX.EnterpriseDatabase;
 using SYBEMEX.Installer;
 using SetupPrerequisites.ArchiveManagerPrerequisites;
 using System;

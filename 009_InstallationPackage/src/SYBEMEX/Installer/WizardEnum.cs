@@ -18,7 +18,9 @@ namespace SYBEMEX.Installer
         Auditing,
         Users,
         ExchangeExtensionEdition,
-        SMTP
+        SMTP,
+        DataBase,
+        FullEdition
 
     }
 

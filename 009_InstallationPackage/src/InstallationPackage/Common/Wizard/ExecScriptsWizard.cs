@@ -16,19 +16,12 @@ using System.Globalization;
 using System.Threading;
 using System.Security.Permissions;
 using System.Security.Principal;
-using InstallationPackage.Common.Forms;
-using InstallationPackage.Common.Model;
-using InstallationPackage.Exhange_2007;
-using E2kfdacl;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.ServiceProcess;
-using InstallationPackage.Resource;
-using Interop.PAMServUtilLib;
 using Microsoft.Deployment.WindowsInstaller;
 
-using InstallationPackage.Tools.DBInstall.Scripts;
 
 using Pam.Data;
 
