@@ -1,0 +1,100 @@
+// Stand-in for ActiveDs (the Active Directory Service Interfaces type library, activeds.tlb): the
+// security descriptor, ACL and ACE interfaces of a directory object's nTSecurityDescriptor, the
+// AccessControlEntry coclass and the ADS_* constants the installer uses. The classes keep their
+// values in memory, as the ADSI objects do until the directory entry is committed.
+namespace ActiveDs
+{
+    using System.Collections;
+    using System.Collections.Generic;
+
+    public enum ADS_ACETYPE_ENUM
+    {
+        ADS_ACETYPE_ACCESS_ALLOWED = 0,
+        ADS_ACETYPE_ACCESS_DENIED = 1,
+        ADS_ACETYPE_SYSTEM_AUDIT = 2,
+        ADS_ACETYPE_ACCESS_ALLOWED_OBJECT = 5,
+        ADS_ACETYPE_ACCESS_DENIED_OBJECT = 6,
+        ADS_ACETYPE_SYSTEM_AUDIT_OBJECT = 7
+    }
+
+    public enum ADS_ACEFLAG_ENUM
+    {
+        ADS_ACEFLAG_INHERIT_ACE = 2,
+        ADS_ACEFLAG_NO_PROPAGATE_INHERIT_ACE = 4,
+        ADS_ACEFLAG_INHERIT_ONLY_ACE = 8,
+        ADS_ACEFLAG_INHERITED_ACE = 16,
+        ADS_ACEFLAG_VALID_INHERIT_FLAGS = 31
+    }
+
+    public enum ADS_FLAGTYPE_ENUM
+    {
+        ADS_FLAG_OBJECT_TYPE_PRESENT = 1,
+        ADS_FLAGTYPE_INHERITED_OBJECT_TYPE_PRESENT = 2
+    }
+
+    public interface IADsAccessControlEntry
+    {
+        int AccessMask { get; set; }
+        int AceType { get; set; }
+        int AceFlags { get; set; }
+        int Flags { get; set; }
+        string ObjectType { get; set; }
+        string Trustee { get; set; }
+    }
+
+    public interface AccessControlEntry : IADsAccessControlEntry
+    {
+    }
+
+    public class AccessControlEntryClass : AccessControlEntry
+    {
+        public int AccessMask { get; set; }
+        public int AceType { get; set; }
+        public int AceFlags { get; set; }
+        public int Flags { get; set; }
+        public string ObjectType { get; set; }
+        public string Trustee { get; set; }
+    }
+
+    public interface IADsAccessControlList : IEnumerable
+    {
+        int AceCount { get; }
+        void AddAce(object AccessControlEntry);
+    }
+
+    public class AccessControlListClass : IADsAccessControlList
+    {
+        private readonly List<IADsAccessControlEntry> _aces = new List<IADsAccessControlEntry>();
+
+        public int AceCount
+        {
+            get { return _aces.Count; }
+        }
+
+        public void AddAce(object AccessControlEntry)
+        {
+            _aces.Add((IADsAccessControlEntry)AccessControlEntry);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _aces.ToArray().GetEnumerator();
+        }
+    }
+
+    public interface IADsSecurityDescriptor
+    {
+        object DiscretionaryAcl { get; set; }
+    }
+
+    public class SecurityDescriptorClass : IADsSecurityDescriptor
+    {
+        private object _dacl = new AccessControlListClass();
+
+        public object DiscretionaryAcl
+        {
+            get { return _dacl; }
+            set { _dacl = value; }
+        }
+    }
+}
