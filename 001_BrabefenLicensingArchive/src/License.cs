@@ -17,7 +17,9 @@ namespace Brabefen.Licensing.Archive
 		Valid = 0,	//valid license (not expired)
 		Invalid = 1,	//Invalid license
 		Expired = 2,	//expired license
-		Disabled = 3	//disabled license
+		Disabled = 3,	//disabled license
+		Registered = 4,	//registered at the license service
+		Unregistered = 5	//not registered
 	}
 	
 	/// <summary>

@@ -18,7 +18,12 @@ namespace Brabefen.Licensing.Archive.GUI
 		/// <summary>
 		/// exchange style
 		/// </summary>
-		Exchange
+		Exchange,
+
+		/// <summary>
+		/// offers offline activation in the license wizard
+		/// </summary>
+		OfflineActivation
 	}
 
 	/// <summary>
