@@ -5,7 +5,7 @@ namespace InstallationPackage
     using System;
 
     /// <summary>Conversions class.</summary>
-    public class Conversions
+    public static class Conversions
     {
         #region <       Methods       >
 
@@ -24,7 +24,7 @@ namespace InstallationPackage
         /// <summary>To the field type.</summary>
         /// 
         /// <param name="parameterType">Type of the parameter.</param>
-        public static FieldType ToFieldType(ParameterType parameterType)
+        public static FieldType ToFieldType(this ParameterType parameterType)
         {
             // This is a numeric cast, so it relies on ParameterType and FieldType having matching
             // values.

@@ -377,16 +377,16 @@ namespace InstallationPackage
 		{
 			ShellSerializer shellSerialize = new ShellSerializer();
 			EMSCommand _command = new EMSCommand();
-			// Version 5 selects the 2007 command type and passes the server name as an extra
+			// Version 5 selects the 2013 command type and passes the server name as an extra
 			// parameter. All other versions pass only the name. The same split is used by the
 			// other EMS wrappers here.
 			if(CurrentServer.Version == 5)
 			{
-				_command.CommandType = EMSCommandType.CreateFormsLibraryOrg2007;
+				_command.CommandType = EMSCommandType.CreateOFL2013;
 			}
 			else
 			{
-				_command.CommandType = EMSCommandType.CreateFormsLibraryOrg;
+				_command.CommandType = EMSCommandType.CreateOFL;
 			}
 			shellSerialize.Command = _command;
 			if(CurrentServer.Version == 5)
@@ -524,11 +524,11 @@ namespace InstallationPackage
 			EMSCommand _command = new EMSCommand();
 			if(CurrentServer.Version == 5)
 			{
-				_command.CommandType = EMSCommandType.GrantFormsLibraryOrg2007;								
+				_command.CommandType = EMSCommandType.GrantOFL2013;								
 			}
 			else
 			{
-				_command.CommandType = EMSCommandType.GrantFormsLibraryOrg;
+				_command.CommandType = EMSCommandType.GrantOFL;
 			}
 			shellSerialize.Command = _command;
 			if(CurrentServer.Version == 5)
@@ -676,10 +676,10 @@ namespace InstallationPackage
 				EMSCommand _command = new EMSCommand();
 				if(CurrentServer.Version == 5)
 				{
-					_command.CommandType = EMSCommandType.GetFormsLibsOrg2007;
+					_command.CommandType = EMSCommandType.GetOFL2013;
 				}
 				else
-					_command.CommandType = EMSCommandType.GetFormsLibsOrg;
+					_command.CommandType = EMSCommandType.GetOFL;
 				shellSerialize.Command = _command;
 				if(CurrentServer.Version == 5)
 				{
@@ -772,11 +772,11 @@ namespace InstallationPackage
 			EMSCommand _command = new EMSCommand();
 			if(CurrentServer.Version == 5)
 			{
-				_command.CommandType = EMSCommandType.InstallMailbox2007;
+				_command.CommandType = EMSCommandType.CreateMailbox2013;
 			}
 			else
 			{
-				_command.CommandType = EMSCommandType.InstallMailbox;
+				_command.CommandType = EMSCommandType.CreateMailbox;
 			}
 			shellSerialize.Command = _command;
 			if(CurrentServer.Version == 5)
@@ -811,15 +811,15 @@ namespace InstallationPackage
 			// Versions other than 3, 4 and 5 leave the command type at its default value.
 			if(CurrentServer.Version == 3)
 			{
-				_command.CommandType = EMSCommandType.SetSuperUserRights;
+				_command.CommandType = EMSCommandType.SetSuperUserRights2007;
 			}
 			else if(CurrentServer.Version == 4)
 			{
-				_command.CommandType = EMSCommandType.SetSuperUserRightsDomain;
+				_command.CommandType = EMSCommandType.SetSuperUserRights2010;
 			}
 			else if(CurrentServer.Version == 5)
 			{
-				_command.CommandType = EMSCommandType.SetSuperUserRights2007; 
+				_command.CommandType = EMSCommandType.SetSuperUserRights2013; 
 			}
 			shellSerialize.Command = _command;
 			if(CurrentServer.Version == 5)

@@ -263,7 +263,7 @@ namespace InstallationPackage
                 }
                 component.DatabaseSchema = configuration.TableOwner;
                 // Any server type other than MSSQL is treated as Oracle.
-                component.DatabaseProvider = this.GetProviderByDatabaseType((configuration.DbServer == DatabaseServerType.MSSQL) ? "MSSQL" : "ORACLE");
+                component.DatabaseProvider = this.GetProviderByDatabaseType((configuration.DbServer == DbServer.Mssql) ? "MSSQL" : "ORACLE");
             }
             catch (Exception exception)
             {

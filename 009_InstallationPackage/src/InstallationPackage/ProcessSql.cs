@@ -4,6 +4,8 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Collections;
 using System.Windows.Forms;
+using SmoServer = Microsoft.SqlServer.Management.Smo.Server;
+using SmoUser = Microsoft.SqlServer.Management.Smo.User;
 
 namespace InstallationPackage
 {
@@ -24,7 +26,7 @@ namespace InstallationPackage
         private string _loginPass = string.Empty;
         private string _lastError = string.Empty;
 
-        private Server _srv = null;
+        private SmoServer _srv = null;
         /// <summary>   Gets or sets the database schema pair. </summary>
         ///
         /// <value> The database schema pair. </value>
@@ -134,7 +136,7 @@ namespace InstallationPackage
                     connection.Login = _loginName;
                     connection.Password = _loginPass;
                 }
-                _srv = new Server(connection);
+                _srv = new SmoServer(connection);
                 System.Diagnostics.Trace.WriteLine(string.Format("ProcessSql >> Connected to server '{0}'; Version: {1}", server, _srv.Information.Version));
                 return true;
             }
@@ -203,7 +205,7 @@ namespace InstallationPackage
                     //------------- create schema
                     Schema schem = null;
                     string schemaName = null;
-                    User user = null;
+                    SmoUser user = null;
                     // Any domain prefix is dropped, so "DOMAIN\\svc" becomes schema "svc".
                     schemaName = CorrectSchema(_schema);
                     Logger.WriteLine("EnsureDatabase >> SchemaName: " + schemaName);
@@ -258,7 +260,7 @@ namespace InstallationPackage
                     {
                         Logger.WriteLine(string.Format("EnsureDatabase >> Creating new user '{0}' for database '{1}'", _userName, dbName));
 
-                        user = new User();
+                        user = new SmoUser();
                         user.Name = CorrectSchema(_userName);
 
                         user.Parent = db;

@@ -47,7 +47,7 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
             try
             {
                 exchangePAMInstall2k7.ShellSerializer results = new exchangePAMInstall2k7.ShellSerializer();
-                results.Command = new exchangePAMInstall2k7.EMSCommand() { CommandType = exchangePAMInstall2k7.EMSCommandType.IsInternetESEPresent };
+                results.Command = new exchangePAMInstall2k7.EMSCommand() { CommandType = exchangePAMInstall2k7.EMSCommandType.CheckEMS };
                 results.Command.Parameters = new object[] { };
                 exchangePAMInstall2k7.ShellSerializer.WriteParameters(results);
                 // A negative return means the shell wrapper did not start, which counts as no

@@ -577,6 +577,35 @@ namespace InstallationPackage.Common.Wizard
             return overallResult;
         }
 
+        /// <summary>
+        /// Connection string of the component's server with its credentials and no catalog, for
+        /// looking up the databases on the server. False when the server or account is missing.
+        /// </summary>
+        private bool CreateBasicConnectionString(ComponentInformation component, ref string connectionString)
+        {
+            if (string.IsNullOrEmpty(component.DatabaseServer))
+            {
+                return false;
+            }
+            ConnectionString basic = new ConnectionString();
+            basic["Data Source"] = component.DatabaseServer;
+            if (component.IsIntegratedWindowsAuthentication())
+            {
+                basic["Integrated Security"] = "SSPI";
+            }
+            else
+            {
+                if (string.IsNullOrEmpty(component.DatabaseAccount))
+                {
+                    return false;
+                }
+                basic["User Id"] = component.DatabaseAccount;
+                basic["Password"] = component.DatabasePassword;
+            }
+            connectionString = basic.ToString(OptionalConnectionStringFields.UserId | OptionalConnectionStringFields.Password);
+            return true;
+        }
+
         private bool CheckDatabaseExists(wizardProducts product, DataGridViewRow row, ComponentInformation component, ref string ErrorMessage)
         {
             // This flag is cleared on every call. It is set again only when the connection string

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Linq;
-using Nornenia.Data;
+using Pam.Data;
 using Microsoft.Win32;
 using SYBEMEX.Installer;
 using System.Text;
@@ -33,7 +33,7 @@ namespace InstallationPackage.Common.Wizard
         public InstallPage(WizardTabPage ParentControlContainer)
             : base(ParentControlContainer)
         {
-            Trace.WriteLine(string.Format("TabPage was initialized {0}", ParentControlContainer.NorneniaInstallationPage));
+            Trace.WriteLine(string.Format("TabPage was initialized {0}", ParentControlContainer.PamInstallationPage));
         }
 
         #endregion
@@ -411,7 +411,7 @@ namespace InstallationPackage.Common.Wizard
             string ScriptPath = Convert.ToString(parameters[1]);
             string InstallPath = Convert.ToString(parameters[3]);
             bool result = true;
-            NorneniaDBConnection NorneniaData = null;
+            PamDBConnection NorneniaData = null;
 
             try
             {
@@ -458,7 +458,7 @@ namespace InstallationPackage.Common.Wizard
                 #endregion
 
                 //create connection
-                NorneniaData = new NorneniaDBConnection(SpecialTools.GetDatabaseType(component.DatabaseProvider) == "MSSQL" ? DatabaseType.MsSql : DatabaseType.Oracle);
+                NorneniaData = new PamDBConnection(SpecialTools.GetDatabaseType(component.DatabaseProvider) == "MSSQL" ? DatabaseType.MsSql : DatabaseType.Oracle);
                 NorneniaData.ConnectionString = component.DatabaseConnectionStringWithoutProvider;
                 ExecScriptsWizard exec = new ExecScriptsWizard(NorneniaData, component, scriptArray, true);
                 // This is a modal dialog, and it runs all of the script sections. Its
@@ -1766,11 +1766,11 @@ namespace InstallationPackage.Common.Wizard
         {
             try
             {
-                using (NorneniaDBConnection NorneniaData = new NorneniaDBConnection(SpecialTools.GetDatabaseType(component.DatabaseProvider) == "MSSQL" ? DatabaseType.MsSql : DatabaseType.Oracle))
+                using (PamDBConnection NorneniaData = new PamDBConnection(SpecialTools.GetDatabaseType(component.DatabaseProvider) == "MSSQL" ? DatabaseType.MsSql : DatabaseType.Oracle))
                 {
                     try
                     {
-                        using (NorneniaDBCommand scriptCommand = new NorneniaDBCommand())
+                        using (PamDBCommand scriptCommand = new PamDBCommand())
                         {
                             scriptCommand.Connection = NorneniaData;
                             scriptCommand.CommandType = System.Data.CommandType.StoredProcedure;
@@ -2058,14 +2058,14 @@ namespace InstallationPackage.Common.Wizard
                 RegistryKey regkey = RegistryReflection.ReadRegistryKeyValue(RegistryHive.LocalMachine, RegistryReflection.BrabefenExchangeRegistryDatabase);
                 if (regkey == null)
                 {
-                    regkey = RegistryReflection.ReadRegistryKeyValue(RegistryHive.LocalMachine, RegistryReflection.NORNENIA4exchangeRegistryDatabase);
+                    regkey = RegistryReflection.ReadRegistryKeyValue(RegistryHive.LocalMachine, RegistryReflection.PAM4exchangeRegistryDatabase);
                     if (regkey == null)
                     {
                         return;
                     }
                 }
 
-                regkey.SetValue("NorneniaDBConnectionString", component.DatabaseConnectionStringSimple);
+                regkey.SetValue("PamDBConnectionString", component.DatabaseConnectionStringSimple);
                 regkey.SetValue("NorneniaDBSchema", component.DatabaseSchema);
                 regkey.SetValue("NorneniaDBPassword", password);
                 regkey.SetValue("NorneniaDBVersion", component.DatabaseVersion);
@@ -2311,8 +2311,8 @@ namespace InstallationPackage.Common.Wizard
                                           ? null
                                           : password;
                 scope.Product = (component.wizardProduct == wizardProducts.ExchangeEdition)
-                                         ? ProductType.Nornenia4Exchange
-                                         : ProductType.Nornenia4Files;
+                                         ? ProductType.Pam4Exchange
+                                         : ProductType.Pam4Files;
                 scope.Server = Environment.MachineName;
                 scope.Timeout = 60;
                 Tools.TraceOutput("AddScopeForProductIntoTheSearch", scope.Server, component.wizardProduct);
@@ -2338,7 +2338,7 @@ namespace InstallationPackage.Common.Wizard
                     // A scope already counts as present when its server matches the database
                     // server or is "localhost". The match ignores case, and it does so for each
                     // product.
-                    Scope scope = scopes.Where(p => (p.Server.ToLower() == componentExchangeEdition.DatabaseServer.ToLower() || p.Server.ToLower() == "localhost") && p.Product == ProductType.Nornenia4Exchange).FirstOrDefault();
+                    Scope scope = scopes.Where(p => (p.Server.ToLower() == componentExchangeEdition.DatabaseServer.ToLower() || p.Server.ToLower() == "localhost") && p.Product == ProductType.Pam4Exchange).FirstOrDefault();
                     if (scope == null)
                     {
                         AddScopeForProductIntoTheSearch(componentExchangeEdition);
@@ -2355,7 +2355,7 @@ namespace InstallationPackage.Common.Wizard
                 // If ReadScopes threw above, scopes is still null and nothing is added.
                 if (componentFilesEdition != null && scopes != null)
                 {
-                    Scope scope = scopes.Where(p => (p.Server.ToLower() == componentFilesEdition.DatabaseServer.ToLower() || p.Server.ToLower() == "localhost") && p.Product == ProductType.Nornenia4Files).FirstOrDefault();
+                    Scope scope = scopes.Where(p => (p.Server.ToLower() == componentFilesEdition.DatabaseServer.ToLower() || p.Server.ToLower() == "localhost") && p.Product == ProductType.Pam4Files).FirstOrDefault();
                     if (scope == null)
                     {
                         AddScopeForProductIntoTheSearch(componentFilesEdition);

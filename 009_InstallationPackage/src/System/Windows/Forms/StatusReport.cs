@@ -100,7 +100,7 @@ namespace System.Windows.Forms
 		private void InitializeComponent() 
 		{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ComponentResourceManager resources = new System.Resources.ComponentResourceManager(typeof(StatusReport));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(StatusReport));
             this.SuspendLayout();
             // 
             // StatusReport
