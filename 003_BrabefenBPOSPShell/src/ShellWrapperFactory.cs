@@ -168,7 +168,7 @@ namespace Brabefen.BPOS.PShell
         }
 
         //This returns an instance of the shell wrapper object.
-        public ShellWrapper GetShellWrapper(PSSnapInTypes[] snapIns)
+        public ShellWrapper GetShellWrapper(params PSSnapInTypes[] snapIns)
         {
             return new ShellWrapper(snapIns);
         }
@@ -181,13 +181,12 @@ namespace Brabefen.BPOS.PShell
         #endregion
 
         /// <summary>
-        /// Any type that has been looked up has a key, so this returns true even when the stored
-        /// path is null. The constructor looks up every type, so in practice every enum value
-        /// counts.
+        /// True when the type was looked up and found installed; the cache stores null for a
+        /// snap-in that is not.
         /// </summary>
         public bool IsRegistered(PSSnapInTypes snapIn)
         {
-            return _snapInPath.ContainsKey(snapIn);
+            return _snapInPath.ContainsKey(snapIn) && _snapInPath[snapIn] != null;
         }
     }
 }

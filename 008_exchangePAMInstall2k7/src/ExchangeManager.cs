@@ -29,7 +29,7 @@ namespace exchangePAMInstall2k7
 		{
             IList<object> errors = null;
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 Trace.WriteLine(String.Format("GetFormsLibRights2007 >> Started >> User: {0}\\{1}", domainName, userName));
 
@@ -40,7 +40,7 @@ namespace exchangePAMInstall2k7
 
                 cmds.Add(getPublicFolderClientPermission);
 
-                ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 Collection<string> formRights = new Collection<string>();
 
@@ -104,7 +104,7 @@ namespace exchangePAMInstall2k7
 				commands.Add(getPublicFolderClientPermission);
 
 				IList<object> errors = null;
-				ICollection<PSObject> objects = wrapper.PipelineInvoke(commands, ref errors);
+				ICollection<PSObject> objects = wrapper.PipelineInvoke(commands, out errors);
 
 				Collection<string> formRights = new Collection<string>();
 
@@ -153,7 +153,7 @@ namespace exchangePAMInstall2k7
 		{
             IList<object> errors = null;
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 Trace.WriteLine("CreateFormsLib2007 >> Started");
 
@@ -165,7 +165,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(newFormsLib);
 
                 Trace.WriteLine("CreateFormsLib2007 >> Running cmdlet New-PublicFolder -Path 'NON_IPM_SUBTREE\\EFORMS REGISTRY' -Name " + name);
-                wrapper.PipelineInvoke(cmds, ref errors, null);
+                wrapper.PipelineInvoke(cmds, out errors, null);
 
                 // Any error entry, including a library that already exists, makes this return
                 // false.
@@ -203,7 +203,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(newFormsLib);
 
 				Trace.WriteLine("CreateFormsLib2013 >> Running cmdlet New-PublicFolder -Path 'NON_IPM_SUBTREE\\EFORMS REGISTRY' -Name " + name);
-				wrapper.PipelineInvoke(cmds, ref errors);
+				wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -224,7 +224,7 @@ namespace exchangePAMInstall2k7
 			Trace.WriteLine("GrantFormsLib2007 >> Started");
 			
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 Collection<Command> cmds = new Collection<Command>();
                 IList<object> errors = null;
@@ -245,7 +245,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(removePublicFolderClientPermission);
 
                     Trace.WriteLine("GrantFormsLib2007 >> Running cmdlet Remove-PublicFolderClientPermission -Identity 'NON_IPM_SUBTREE\\EFORMS REGISTRY'" + libName + " -User " + domainName + "\\" + userName + " -AccessRights " + userRights + " -Confirm");
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
                     cmds.Clear();
                 }
 
@@ -267,7 +267,7 @@ namespace exchangePAMInstall2k7
 
                 // Runs whatever is left in cmds, which is the Add command on the normal path;
                 // errors here decide the return value.
-                wrapper.PipelineInvoke(cmds, ref errors, null);
+                wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -312,7 +312,7 @@ namespace exchangePAMInstall2k7
 
 					Trace.WriteLine("GrantFormsLib2013 >> Running cmdlet Remove-PublicFolderClientPermission -Identity 'NON_IPM_SUBTREE\\EFORMS REGISTRY'" + libName 
 						+ " -User " + domainName + "\\" + userName + " -AccessRights " + userRights + " -Confirm");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 					cmds.Clear();
 				}
 
@@ -329,7 +329,7 @@ namespace exchangePAMInstall2k7
 						+ " -User " + domainName + "\\" + userName + " -AccessRights 'Owner'");
 				}
 
-				wrapper.PipelineInvoke(cmds, ref errors);
+				wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -350,7 +350,7 @@ namespace exchangePAMInstall2k7
 			try
 			{
                 ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-                using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+                using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
                 {
                     IList<object> errors = null;
 
@@ -366,7 +366,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(getPublicFolder);
 
                     Trace.WriteLine("GetFormsLib2007 >> Running cmdlet Get-PublicFolder -Identity 'NON_IPM_SUBTREE\\EFORMS REGISTRY' -GetChildren");
-                    ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, ref errors, null);
+                    ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, out errors, null);
 
                     ArrayList resultList = new ArrayList();
 
@@ -428,7 +428,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(getPublicFolder);
 
 					Trace.WriteLine("GetFormsLib2013 >> Running cmdlet Get-PublicFolder -Identity 'NON_IPM_SUBTREE\\EFORMS REGISTRY' -GetChildren");
-					ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, ref errors);
+					ICollection<PSObject> objects = wrapper.PipelineInvoke(cmds, out errors);
 
 					ArrayList resultList = new ArrayList();
 
@@ -468,7 +468,7 @@ namespace exchangePAMInstall2k7
 		{
             IList<object> errors = null;
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 Collection<Command> cmds = new Collection<Command>();
                 Command enableMailbox = new Command("Enable-Mailbox");
@@ -480,7 +480,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(enableMailbox);
 
                 Trace.WriteLine("CreateMailbox2007 >> Running cmdlet Enable-Mailbox -Identity " + userGuid + " -Database " + storeDN);
-                wrapper.PipelineInvoke(cmds, ref errors, null);
+                wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -514,7 +514,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(enableMailbox);
 
 				Trace.WriteLine("CreateMailbox2013 >> Running cmdlet Enable-Mailbox -Identity " + userGuid + " -Database " + storeDN);
-				wrapper.PipelineInvoke(cmds, ref errors);
+				wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -536,7 +536,7 @@ namespace exchangePAMInstall2k7
 		{
             IList<object> errors = null;
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 Collection<Command> cmds = new Collection<Command>();
                 Command getMailbox = new Command("Get-Mailbox");
@@ -547,7 +547,7 @@ namespace exchangePAMInstall2k7
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-Mailbox -Identity " + userName);
                 PSObject su = null;
 
-                ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, out errors, null);
                 IList il = rets as IList;
                 if (il != null)
                 {
@@ -588,7 +588,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(command2);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -User " + userGuid + " -ExtendedRights 'Receive-As', 'ms-Exch-Store-Admin', 'ms-Exch-EPI-May-Impersonate' -InheritanceType 'All'");
-                wrapper.PipelineInvoke(cmds, ref errors, null);
+                wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -607,7 +607,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(cmd);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeServer");
-                ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 ArrayList clientAccessServers = new ArrayList();
 
@@ -629,7 +629,7 @@ namespace exchangePAMInstall2k7
 
                         // The Get-ADPermission result is not used; its errors are only logged and
                         // do not stop the grant that follows.
-                        wrapper.PipelineInvoke(cmds, ref errors, null);
+                        wrapper.PipelineInvoke(cmds, out errors, null);
 
                         Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ADPermission -Identity " + ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value.ToString() +
                                 " -User " + userGuid);
@@ -655,7 +655,7 @@ namespace exchangePAMInstall2k7
                         Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -Identity " + ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value.ToString() +
                                 " -User " + userGuid + " -ExtendedRights ms-Exch-EPI-Impersonation");
 
-                        wrapper.PipelineInvoke(cmds, ref errors, null);
+                        wrapper.PipelineInvoke(cmds, out errors, null);
 
                         // Failures here are only traced; a failed impersonation grant on one
                         // server does not make the method return false.
@@ -682,7 +682,7 @@ namespace exchangePAMInstall2k7
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'ViewOnlyAdmin' }");
 
-                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 // If the role lookup fails, roleIsNotAdded stays true and the role is added
                 // anyway; an add failure then returns false and skips the PublicFolderAdmin step.
@@ -722,7 +722,7 @@ namespace exchangePAMInstall2k7
 
                     Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ExchangeAdministrator -Identity " + suName + " -Role 'ViewOnlyAdmin'");
 
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -740,7 +740,7 @@ namespace exchangePAMInstall2k7
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'PublicFolderAdmin' }");
 
-                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -776,7 +776,7 @@ namespace exchangePAMInstall2k7
 
                     Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ExchangeAdministrator -Identity " + suName + " -Role 'PublicFolderAdmin'");
 
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -792,7 +792,7 @@ namespace exchangePAMInstall2k7
 		public bool SetSuperUserRights2010( string userName, string userGuid)
 		{
             ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+            using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
             {
                 // errors is reused by every step; each PipelineInvoke replaces it, so each check
                 // only sees the errors of the call just before it.
@@ -811,7 +811,7 @@ namespace exchangePAMInstall2k7
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-Mailbox -Identity " + userName);
                 PSObject su = null;
 
-                ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, out errors, null);
                 IList il = rets as IList;
 
                 if (il != null)
@@ -859,7 +859,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(command2);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Add-ADPermission -User " + su.ToString() + " -AccessRights 'ExtendedRight' -ExtendedRights 'Receive-As'," + "'ms-Exch-Store-Admin' -InheritanceType 'All'");
-                wrapper.PipelineInvoke(cmds, ref errors, null);
+                wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -883,7 +883,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(cmd);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-ManagementRoleAssignment -Role 'ApplicationImpersonation' | where { $_.Name -eq 'Impersonation-SYBEMEX4Exchange' }");
-                ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -925,7 +925,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(command);
 
                     Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet New-ManagementRoleAssignment -Name 'Impersonation-SYBEMEX4Exchange' -Role 'ApplicationImpersonation' -User " + su.ToString());
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -948,7 +948,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(getMember);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-RoleGroupMember -Identity 'View-Only Organization Management' | where { $_.Name -eq $su }");
-                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -990,7 +990,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(command);
 
                     Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Add-RoleGroupMember -Member " + su.ToString() + " -Identity 'View-Only Organization Management'");
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -1013,7 +1013,7 @@ namespace exchangePAMInstall2k7
                 cmds.Add(getMember2);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-RoleGroupMember -Identity 'Public Folder Management' | where { $_.Name -eq $su }");
-                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -1050,7 +1050,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(command);
 
                     Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Add-RoleGroupMember -Member " + su.ToString() + " -Identity 'Public Folder Management'");
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -1074,7 +1074,7 @@ namespace exchangePAMInstall2k7
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-ThrottlingPolicy | where { $_.Name -eq 'SYBEMEX4Exchange' }");
                 // All throttling policies are listed and filtered here by name, because no
                 // identity is passed to Get-ThrottlingPolicy.
-                ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, ref errors, null);
+                ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -1112,7 +1112,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(command);
 
                     Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet New-ThrottlingPolicy -Name 'SYBEMEX4Exchange' -RCAPercentTimeInCAS $null -RCAPercentTimeInMailboxRPC $null -RCAMaxConcurrency $null -RCAPercentTimeInAD $null");
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -1133,7 +1133,7 @@ namespace exchangePAMInstall2k7
                     cmds.Add(setMailbox);
 
                     Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Set-Mailbox -Identity $su -ThrottlingPolicy 'SYBEMEX4Exchange'");
-                    wrapper.PipelineInvoke(cmds, ref errors, null);
+                    wrapper.PipelineInvoke(cmds, out errors, null);
 
                     if (errors.Count > 0)
                     {
@@ -1169,8 +1169,8 @@ namespace exchangePAMInstall2k7
 
 				// True when either the 2007 or the 2010 management snap-in is registered; any
 				// exception while checking counts as not installed.
-				return factory.IsRegistered(PSSnapInTypes.Exchange2007SnapIn)
-					|| factory.IsRegistered(PSSnapInTypes.Exchange2010SnapIn);
+				return factory.IsRegistered(PSSnapInTypes.Exchange2007)
+					|| factory.IsRegistered(PSSnapInTypes.Exchange2010);
 			}
 			catch
 			{
@@ -1185,7 +1185,7 @@ namespace exchangePAMInstall2k7
 				Trace.WriteLine("GetUser2007 >> Started");
 
                 ShellWrapperFactory factory = ShellWrapperFactory.Instance;
-                using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007SnapIn, PSSnapInTypes.Exchange2010SnapIn))
+                using (ShellWrapper wrapper = factory.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
                 {
                     // The listing goes through the separate ExchangeManagementShellWrapper
                     // instance; the wrapper opened above is not used for the query.
@@ -1245,7 +1245,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(getMailbox);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-Mailbox -Identity " + userName);
-				Collection<PSObject> rets = wrapper.PipelineInvoke(cmds, ref errors);
+				Collection<PSObject> rets = wrapper.PipelineInvoke(cmds, out errors);
 
 				// Only a failed Get-Mailbox aborts early; later failures are counted and the
 				// remaining steps still run.
@@ -1288,7 +1288,7 @@ namespace exchangePAMInstall2k7
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Add-ADPermission -User " + userIdentity 
 						+ " -AccessRights 'ExtendedRight' -ExtendedRights 'Receive-As'," + "'ms-Exch-Store-Admin'" + 
                         " -InheritanceType 'All'");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
@@ -1320,7 +1320,7 @@ namespace exchangePAMInstall2k7
 
 						Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Add-MailboxPermission -User " + userIdentity 
 							+ " -AccessRights 'FullAccess' -InheritanceType 'All'");
-                        wrapper.PipelineInvoke(cmds, ref errors);
+                        wrapper.PipelineInvoke(cmds, out errors);
 
 						if (errors.Count > 0)
 						{
@@ -1343,7 +1343,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(cmd);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-ManagementRoleAssignment -Role 'ApplicationImpersonation' | where { $_.Name -eq 'Impersonation-SYBEMEX4Exchange' }");
-				ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, ref errors);
+				ICollection<PSObject> results = wrapper.PipelineInvoke(cmds, out errors);
 
 				// A failed lookup leaves roleIsNotAdded true, so the assignment is still created
 				// and a name clash then shows up as a counted error.
@@ -1382,7 +1382,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(command);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet New-ManagementRoleAssignment -Name 'Impersonation-SYBEMEX4Exchange' -Role 'ApplicationImpersonation' -User " + userIdentity);
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
@@ -1405,7 +1405,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(getMember);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-RoleGroupMember -Identity 'View-Only Organization Management' | where { $_.Name -eq $su }");
-				ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, ref errors);
+				ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1446,7 +1446,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(command);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Add-RoleGroupMember -Member " + userIdentity + " -Identity 'View-Only Organization Management'");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
@@ -1469,7 +1469,7 @@ namespace exchangePAMInstall2k7
 				cmds.Add(getMember2);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-RoleGroupMember -Identity 'Public Folder Management' | where { $_.Name -eq $su }");
-				ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, ref errors);
+				ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1506,7 +1506,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(command);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Add-RoleGroupMember -Member " + userIdentity + " -Identity 'Public Folder Management'");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
@@ -1530,7 +1530,7 @@ namespace exchangePAMInstall2k7
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-ThrottlingPolicy | where { $_.Name -eq 'SYBEMEX4Exchange' }");
 				// Lists every policy and searches for the name here, since no filter is sent with
 				// the command.
-				ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, ref errors);
+				ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1569,7 +1569,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(command);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet New-ThrottlingPolicy -Name 'SYBEMEX4Exchange' -RCAPercentTimeInCAS $null -RCAPercentTimeInMailboxRPC $null -RCAMaxConcurrency $null -RCAPercentTimeInAD $null");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
@@ -1590,7 +1590,7 @@ namespace exchangePAMInstall2k7
 					cmds.Add(setMailbox);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Set-Mailbox -Identity $su -ThrottlingPolicy 'SYBEMEX4Exchange'");
-					wrapper.PipelineInvoke(cmds, ref errors);
+					wrapper.PipelineInvoke(cmds, out errors);
 
 					if (errors.Count > 0)
 					{
