@@ -85,6 +85,13 @@ namespace SqlServer
             if (w != null) w.EnvChange(1, database, old);
         }
 
+        /// <summary>A pooled connection taken again: the login's database and default options.</summary>
+        public void Reset(string database)
+        {
+            _noCount = false;
+            Use(database, null);
+        }
+
         /// <summary>A SQL batch, or the statement of sp_executesql with its parameters (output ones are set back).</summary>
         public void Execute(string sql, List<Param> args, TdsWriter w, bool inProc)
         {

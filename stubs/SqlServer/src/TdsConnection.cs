@@ -49,7 +49,7 @@ namespace SqlServer
                     {
                         if (type == Login7) { Login(msg, w); Send(w.ToArray()); continue; }
                         if (_session == null) return;
-                        if ((status & 0x08) != 0) _session.Use(_loginDatabase, null);
+                        if ((status & 0x08) != 0) _session.Reset(_loginDatabase);
                         if (type == Batch) RunBatch(msg, w);
                         else if (type == Rpc) RunRpc(msg, w);
                         else throw new SqlError(50000, "TDS request type " + type + " is not supported by the SQL Server stand-in.");
