@@ -133,8 +133,10 @@ namespace Brabefen.Licensing.Storage
 
         private RegistryKey OpenKey(bool writable)
         {
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(_hive, _ReflectionDisabled ? RegistryView.Registry64 : RegistryView.Default);
-            return writable ? baseKey.CreateSubKey(_subKey) : baseKey.OpenSubKey(_subKey, false);
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(_hive, _ReflectionDisabled ? RegistryView.Registry64 : RegistryView.Default))
+            {
+                return writable ? baseKey.CreateSubKey(_subKey) : baseKey.OpenSubKey(_subKey, false);
+            }
         }
 
         private SymmetricAlgorithm CreateCipher()
