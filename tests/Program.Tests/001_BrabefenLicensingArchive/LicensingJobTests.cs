@@ -50,6 +50,13 @@ namespace Program.Tests.Part001
         static void Cleanup()
         {
             Registry.LocalMachine.DeleteSubKeyTree(LicenseKeyPath, false);
+            // the parents too, when nothing else is left in them
+            foreach (string parent in new[] { @"SOFTWARE\Brabefen\fsaPAM", @"SOFTWARE\Brabefen" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(parent))
+                    if (key == null || key.SubKeyCount > 0 || key.ValueCount > 0) return;
+                Registry.LocalMachine.DeleteSubKey(parent, false);
+            }
         }
 
         static SetupLicenseManager NewManager()

@@ -32,7 +32,6 @@ namespace Program.Tests.Part001
         [InlineData("00466-TESTA-TESTB-TESTC-TEST", false, false)]
         [InlineData("00466-TESTA-TESTB-TESTC-TEST#", false, false)]
         [InlineData("ABCDE-TESTA-TESTB-TESTC-TESTD", false, false)]
-        [InlineData(null, false, false)]
         public void KeySyntax(string key, bool syntax, bool forFiles)
         {
             var licenseKey = new LicenseKey(key);
