@@ -68,7 +68,8 @@ namespace exchangePAMInstall2k7
             Process process = Process.Start(wrapperPath);
             process.WaitForExit();
 
-            return process.ExitCode;
+            // A Unix exit status is one byte, so Main's -2 comes back as 254.
+            return process.ExitCode > 127 && process.ExitCode < 256 ? process.ExitCode - 256 : process.ExitCode;
         }
 
         public void InvokeMethod()
