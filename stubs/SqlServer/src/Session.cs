@@ -207,6 +207,14 @@ namespace SqlServer
                 PredicateSetStatement p = (PredicateSetStatement)s;
                 if ((p.Options & SetOptions.NoCount) != 0) _noCount = p.IsOn;
             }
+            else if (s is SetIdentityInsertStatement)
+            {
+                // SQLite takes explicit values for an identity column at any time.
+            }
+            else if (s is PrintStatement)
+            {
+                w.Error(0, 0, Text(Eval(((PrintStatement)s).Expression, vars)), null, 0xAB);
+            }
             else if (s is DeclareVariableStatement)
             {
                 foreach (DeclareVariableElement e in ((DeclareVariableStatement)s).Declarations)

@@ -70,9 +70,10 @@ namespace SqlServer
             Byte(0);
         }
 
-        public void Error(int number, byte severity, string message, string proc)
+        /// <summary>An ERROR token, or with token 0xAB an INFO message.</summary>
+        public void Error(int number, byte severity, string message, string proc, byte token = 0xAA)
         {
-            Byte(0xAA);
+            Byte(token);
             UShort(4 + 1 + 1 + 2 + 2 * message.Length + 1 + 2 * "SqlServer".Length + 1 + 2 * (proc ?? "").Length + 4);
             Int(number);
             Byte(1);
