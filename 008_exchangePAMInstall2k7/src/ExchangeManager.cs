@@ -74,8 +74,7 @@ namespace exchangePAMInstall2k7
                     formRights.Add(aRight.ToString());
                 }
 
-                // errors is only non-null if PipelineInvoke filled it through the ref parameter;
-                // this check assumes it always does.
+                // errors is set by PipelineInvoke through the out parameter.
                 if (errors.Count > 0)
                 {
                     foreach (Object error in errors)

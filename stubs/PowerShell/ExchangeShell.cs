@@ -315,12 +315,14 @@ namespace System.Management.Automation
             return new PSObject(text, props);
         }
 
-        /// <summary>An organisation object: its attributes as properties, with Identity = Name when absent.</summary>
+        /// <summary>An organisation object: its attributes as properties (extra ones replace them), with Identity = Name when absent.</summary>
         private static PSObject Obj(XElement e, params object[] extra)
         {
             List<object> nameValues = new List<object>();
             foreach (XAttribute a in e.Attributes())
             {
+                if (Enumerable.Range(0, extra.Length / 2).Any(i => ExchangeOrganisation.Same((string)extra[2 * i], a.Name.LocalName)))
+                    continue;
                 object value = a.Value;
                 if (a.Name.LocalName == "AccessRights" || a.Name.LocalName == "ExtendedRights")
                     value = Rights(a.Value);
