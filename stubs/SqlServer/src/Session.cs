@@ -382,7 +382,7 @@ namespace SqlServer
                     SqlType? t = MapType(declared[i]);
                     object first = rows.Select(row => row[i]).FirstOrDefault(v => v != null);
                     columns[i].Type = t ?? (first is string ? SqlType.NVarChar : first is double ? SqlType.Float : first is byte[] ? SqlType.VarBinary
-                        : rows.All(row => row[i] == null || ((long)row[i] >= int.MinValue && (long)row[i] <= int.MaxValue)) ? SqlType.Int : SqlType.BigInt);
+                        : rows.All(row => !(row[i] is long) || ((long)row[i] >= int.MinValue && (long)row[i] <= int.MaxValue)) ? SqlType.Int : SqlType.BigInt);
                 }
                 w.ColMetadata(columns);
                 foreach (object[] row in rows) w.Row(columns, row);

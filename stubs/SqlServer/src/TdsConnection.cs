@@ -54,9 +54,10 @@ namespace SqlServer
                         else if (type == Rpc) RunRpc(msg, w);
                         else throw new SqlError(50000, "TDS request type " + type + " is not supported by the SQL Server stand-in.");
                     }
-                    catch (SqlError e)
+                    catch (Exception e)
                     {
-                        w.Error(e.Number, e.Severity, e.Message, null);
+                        SqlError se = e as SqlError ?? new SqlError(50000, e.Message);
+                        w.Error(se.Number, se.Severity, se.Message, null);
                         w.Done(type == Rpc ? (byte)0xFE : (byte)0xFD, TdsWriter.DoneError, 0, 0);
                     }
                     Send(w.ToArray());
