@@ -1,11 +1,10 @@
 // Stand-in for ActiveDs (the Active Directory Service Interfaces type library, activeds.tlb): the
 // security descriptor, ACL and ACE interfaces of a directory object's nTSecurityDescriptor, the
-// AccessControlEntry coclass and the ADS_* constants the installer uses. The classes keep their
-// values in memory, as the ADSI objects do until the directory entry is committed.
+// AccessControlEntry coclass (its values kept in memory until the ACE is added to an ACL) and the
+// ADS_* constants the installer uses.
 namespace ActiveDs
 {
     using System.Collections;
-    using System.Collections.Generic;
 
     public enum ADS_ACETYPE_ENUM
     {
@@ -58,43 +57,11 @@ namespace ActiveDs
 
     public interface IADsAccessControlList : IEnumerable
     {
-        int AceCount { get; }
         void AddAce(object AccessControlEntry);
-    }
-
-    public class AccessControlListClass : IADsAccessControlList
-    {
-        private readonly List<IADsAccessControlEntry> _aces = new List<IADsAccessControlEntry>();
-
-        public int AceCount
-        {
-            get { return _aces.Count; }
-        }
-
-        public void AddAce(object AccessControlEntry)
-        {
-            _aces.Add((IADsAccessControlEntry)AccessControlEntry);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _aces.ToArray().GetEnumerator();
-        }
     }
 
     public interface IADsSecurityDescriptor
     {
         object DiscretionaryAcl { get; set; }
-    }
-
-    public class SecurityDescriptorClass : IADsSecurityDescriptor
-    {
-        private object _dacl = new AccessControlListClass();
-
-        public object DiscretionaryAcl
-        {
-            get { return _dacl; }
-            set { _dacl = value; }
-        }
     }
 }
