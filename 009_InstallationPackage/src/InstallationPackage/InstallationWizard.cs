@@ -1567,14 +1567,12 @@ namespace InstallationPackage
             // 
             // propertyGridDB
             // 
-            this.propertyGridDB.CategorySplitterColor = System.Drawing.SystemColors.ActiveBorder;
             this.propertyGridDB.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.propertyGridDB.Location = new System.Drawing.Point(0, 169);
             this.propertyGridDB.Name = "propertyGridDB";
             this.propertyGridDB.PropertySort = System.Windows.Forms.PropertySort.Categorized;
             this.propertyGridDB.Size = new System.Drawing.Size(641, 236);
             this.propertyGridDB.TabIndex = 14;
-            this.propertyGridDB.ViewBorderColor = System.Drawing.Color.White;
             this.propertyGridDB.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this.propertyGridDB_PropertyValueChanged);
             // 
             // label11

@@ -61,6 +61,8 @@ namespace InstallationPackage
         {
             try
             {
+                // The paths are joined with '\'; where that is no separator, the file is named with the system's own.
+                fileName = fileName.Replace('\\', Path.DirectorySeparatorChar);
                 ProcessStartInfo info = new ProcessStartInfo(fileName, arguments);
                 info.UseShellExecute = false;
                 info.WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(fileName));
@@ -78,9 +80,12 @@ namespace InstallationPackage
             }
         }
 
+        /// <summary>
+        /// Full path of the configuration tool; true when it exists.
+        /// </summary>
         public static bool PamConfigPath(ref string path)
         {
-            path = SpecialTools.PAMConfigPath;
+            path = Path.GetFullPath(SpecialTools.PAMConfigPath);
             return File.Exists(path);
         }
 

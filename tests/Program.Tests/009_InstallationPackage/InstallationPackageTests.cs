@@ -1,0 +1,359 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+using global::InstallationPackage;
+using global::InstallationPackage.Common.Wizard;
+using SYBEMEX.Installer;
+
+namespace Program.Tests.Installer
+{
+    // Windows are process-wide (Application.OpenForms) and the 002 tests close every other window
+    // they see, so these run in their collection.
+    [Collection("002 PermissionsUpdate")]
+    public class InstallationPackageTests : IDisposable
+    {
+        const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+        static readonly string[] SetupFolders = { "Files", "HSM", "Exchange", "Others" };
+        readonly string scratch = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> dialogs = new List<string>();
+
+        public InstallationPackageTests()
+        {
+            Directory.CreateDirectory(scratch);
+            Cleanup();
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            Directory.Delete(scratch, true);
+        }
+
+        static void Cleanup()
+        {
+            foreach (string folder in SetupFolders)
+            {
+                string path = Path.Combine(Application.StartupPath, folder);
+                if (Directory.Exists(path)) Directory.Delete(path, true);
+            }
+            foreach (string key in Tools.MSIInstallerIdentifier.Values)
+                Registry.LocalMachine.DeleteSubKeyTree(key, false);
+            Registry.LocalMachine.DeleteSubKeyTree(RegistryReflection.PAM4exchangeRegistryBase, false);
+        }
+
+        /// <summary>A tiny .NET exe whose version resource carries the given company, title and product.</summary>
+        static void MakeExe(string path, string company, string title, string product, string body = "")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string source = "using System.Reflection;" +
+                $"[assembly: AssemblyCompany(\"{company}\")][assembly: AssemblyTitle(\"{title}\")][assembly: AssemblyProduct(\"{product}\")]" +
+                "[assembly: AssemblyFileVersion(\"6.2.0.0\")][assembly: AssemblyInformationalVersion(\"6.2.0\")]" +
+                "class P { static void Main(string[] a) { " + body + " } }";
+            CompilerResults result = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = path }, source);
+            Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>()));
+        }
+
+        /// <summary>An exe that writes its arguments to ran.txt beside itself.</summary>
+        static void MakeMarkerExe(string path)
+        {
+            MakeExe(path, "Brabefen", "Tool", "Tool",
+                "System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"ran.txt\"), \"ran \" + string.Join(\" \", a));");
+        }
+
+        static void SeedInstalled(wizardProducts product, string name, string version, string location)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Tools.MSIInstallerIdentifier[product]))
+            {
+                key.SetValue("DisplayName", name);
+                key.SetValue("DisplayVersion", version);
+                key.SetValue("InstallLocation", location);
+            }
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        static void Click(Control control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+            Application.DoEvents();
+        }
+
+        static Control Find(Control root, string name)
+        {
+            return root.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// Opens the main page on its own UI thread, runs script, then closes it. Message boxes are
+        /// recorded by text and answered (Yes when offered). Two minutes at most.
+        /// </summary>
+        void WithMainPage(Action<MainPage> script)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    var page = new MainPage();
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                    {
+                        timer.Tick += (s, e) =>
+                        {
+                            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                            {
+                                if (f == page || !f.Visible) continue;
+                                // Mono's message box draws its text itself and keeps it in a private field.
+                                string text = f.Text + " " + string.Join(" ", f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                                    .Where(fi => fi.FieldType == typeof(string)).Select(fi => fi.GetValue(f)));
+                                lock (dialogs) dialogs.Add(text);
+                                Button yes = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                                if (yes != null) yes.PerformClick(); else f.Close();
+                            }
+                        };
+                        timer.Start();
+                        page.Show();
+                        Application.DoEvents();
+                        script(page);
+                        page._closeConfirmation = false;
+                        if (!page.IsDisposed) page.Close();
+                        page.Dispose();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "window thread timed out");
+            if (error != null) throw new Exception("window thread failed", error);
+        }
+
+        static Control Panel(MainPage page)
+        {
+            return Field<Panel>(page, "panelContainer").Controls.Cast<Control>().Single();
+        }
+
+        static Control Navigate(MainPage page, string label)
+        {
+            Click(Field<Control>(page, label));
+            return Panel(page);
+        }
+
+        // Job 1: the main page opens, and each menu entry opens its panel.
+        [Fact]
+        public void MainPageMenuOpensEachPanel()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Others", "pst.exe"), "Brabefen", "PST Gatherer", "PST Gatherer");
+            WithMainPage(page =>
+            {
+                Assert.IsType<WelcomeWizardControl>(Panel(page));
+                Assert.IsType<PlanningWizardControl>(Navigate(page, "labelPlanning"));
+                Assert.IsType<InstallationWizard>(Navigate(page, "labelInstallation"));
+                Assert.IsType<ToolsWizardControl>(Navigate(page, "labelTools"));
+                Assert.True(Field<Control>(page, "labelSetup").Visible);
+                Assert.IsType<InstallationWizardControl>(Navigate(page, "labelSetup"));
+                Assert.IsType<WelcomeWizardControl>(Navigate(page, "labelWelcome"));
+            });
+        }
+
+        // Job 2: setups beside the exe are matched by company and keyword; additional setups are
+        // listed under SETUPS with their icons.
+        [Fact]
+        public void SetupDiscovery()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Archive Manager Files Edition Setup", "Archive Manager Files Edition");
+            MakeExe(Path.Combine(Application.StartupPath, "HSM", "hsm setup.exe"), "Brabefen Software", "Storage Manager", "Storage Manager");
+            MakeExe(Path.Combine(Application.StartupPath, "HSM", "search.exe"), "Other Corp", "Search", "Search");
+            MakeExe(Path.Combine(Application.StartupPath, "Others", "pst.exe"), "Brabefen", "PST Gatherer", "PST Gatherer");
+            WithMainPage(page =>
+            {
+                var setups = Field<Dictionary<wizardProducts, ComponentInformation>>(page, "setupComponents");
+                Assert.Equal(new[] { wizardProducts.HSM, wizardProducts.FilesEdition }, setups.Keys.OrderBy(p => p).ToArray());
+                Assert.Equal("Archive Manager Files Edition", setups[wizardProducts.FilesEdition].ProductName);
+                Assert.Equal("6.2.0", setups[wizardProducts.FilesEdition].Version);
+                Assert.EndsWith("hsm setup.exe", setups[wizardProducts.HSM].SetupPath);
+
+                var item = Navigate(page, "labelSetup").Controls.Find("panelSmallSetups", true).Single().Controls.OfType<SmallSetupItem>().Single();
+                Assert.Equal("PST Gatherer", item.SetupProductName);
+                Assert.NotNull(item.SetupIcon);
+            });
+        }
+
+        // Job 3: installed components come from the uninstall keys, the product's registry values
+        // and its config file, and the wizard's components grid shows them.
+        [Fact]
+        public void InstalledComponentsAreReadAndShown()
+        {
+            string exchangeDir = Path.Combine(scratch, "Exchange");
+            string imapDir = Path.Combine(scratch, "IMAP");
+            Directory.CreateDirectory(imapDir);
+            SeedInstalled(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", "6.1.0", exchangeDir);
+            SeedInstalled(wizardProducts.IMAP, "Universal Access", "6.0.5", imapDir);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(RegistryReflection.PAM4exchangeRegistryDatabase))
+            {
+                key.SetValue("PamDBConnectionString", "Provider=sqloledb;Data Source=dbhost;Initial Catalog=EXPAM;Integrated Security=SSPI");
+                key.SetValue("PamDBSchema", "dbo");
+                key.SetValue("PamDBVersion", "6.1.0.12");
+            }
+            File.WriteAllText(Path.Combine(imapDir, "IMAPServerArchiveManager.exe.config"),
+                "<configuration><appSettings><add key='DataBaseType' value='SqlServer'/>" +
+                "<add key='SqlServerConnectionString' value='Data Source=imaphost;Initial Catalog=IMAPDB;Integrated Security=SSPI'/>" +
+                "<add key='User' value='imapuser'/></appSettings></configuration>");
+            MakeExe(Path.Combine(Application.StartupPath, "Exchange", "setup.exe"), "Brabefen", "Exchange Edition", "Archive Manager Exchange Edition");
+
+            WithMainPage(page =>
+            {
+                var installed = Field<Dictionary<wizardProducts, ComponentInformation>>(page, "installedComponents");
+                ComponentInformation exchange = installed[wizardProducts.ExchangeEdition];
+                Assert.Equal(new[] { "6.1.0", exchangeDir, "dbhost", "EXPAM", "dbo", "6.1.0.12" },
+                    new[] { exchange.Version, exchange.InstallPath, exchange.DatabaseServer, exchange.DatabaseName, exchange.DatabaseSchema, exchange.DatabaseVersion });
+                ComponentInformation imap = installed[wizardProducts.IMAP];
+                Assert.Equal(new[] { "imaphost", "IMAPDB", "imapuser", "imapuser", "sqloledb" },
+                    new[] { imap.DatabaseServer, imap.DatabaseName, imap.DatabaseAccount, imap.DatabaseSchema, imap.DatabaseProvider });
+                // The Users (multi-tenant) database follows the edition.
+                Assert.Equal("EXPAM", installed[wizardProducts.Users].DatabaseName);
+
+                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+                ((Button)Find(wizard, "buttonNext")).PerformClick();
+                Application.DoEvents();
+                var grid = (DataGridView)Find(wizard, "dataGridViewComponents");
+                Assert.True(grid.Visible);
+                DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single();
+                Assert.Equal(new object[] { true, wizardProducts.ExchangeEdition, "6.2.0", "6.1.0" },
+                    new[] { row.Cells[0].Value, row.Cells[1].Value, row.Cells[3].Value, row.Cells[4].Value });
+            });
+        }
+
+        // Job 4: the configuration tool link is enabled when the tool is found and starts it; Post
+        // Installation Tasks starts LaunchTools.exe from the Exchange edition's install folder.
+        [Fact]
+        public void ToolsStartConfigurationAndLaunchTools()
+        {
+            string exchangeDir = Path.Combine(scratch, "Exchange");
+            string launchTools = Path.Combine(exchangeDir, "Tools", "LaunchTools", "LaunchTools.exe");
+            MakeMarkerExe(launchTools);
+            SeedInstalled(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", "6.1.0", exchangeDir);
+            // Mono has no Common Files folder, so the tool's path is relative to the working folder.
+            string config = Path.Combine(scratch, "PAM", "PAMConfig", "PamConfig.exe");
+            MakeMarkerExe(config);
+            string before = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = scratch;
+            try
+            {
+                WithMainPage(page =>
+                {
+                    Control tools = Navigate(page, "labelTools");
+                    Assert.True(Find(tools, "labelPAMConfig").Enabled, "configuration tool link");
+                    Assert.True(Find(tools, "labelLaunchTools").Enabled, "launch tools link");
+                    Click(Find(tools, "labelPAMConfig"));
+                    Click(Find(tools, "labelLaunchTools"));
+                    File.Delete(config);
+                    Navigate(page, "labelWelcome");
+                    Assert.False(Find(Navigate(page, "labelTools"), "labelPAMConfig").Enabled);
+                });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = before;
+            }
+            Assert.Equal("ran ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(config), "ran.txt")));
+            Assert.Equal("ran ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(launchTools), "ran.txt")));
+        }
+
+        static wizardPages Current(InstallationWizard wizard)
+        {
+            return ((WizardTabPage)((TabControl)Find(wizard, "tabControlBase")).SelectedTab).PamInstallationPage;
+        }
+
+        static wizardPages Press(InstallationWizard wizard, string button)
+        {
+            ((Button)Find(wizard, button)).PerformClick();
+            Application.DoEvents();
+            return Current(wizard);
+        }
+
+        // Job 5: Next, Back and Cancel move through the pages in the main page's order; Next is
+        // refused while a page does not validate.
+        [Fact]
+        public void WizardNextBackCancel()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            bool closed = false;
+            WithMainPage(page =>
+            {
+                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+                Assert.Equal(wizardPages.Start, Current(wizard));
+                Assert.Equal(wizardPages.Start, Press(wizard, "buttonNext"));
+                Assert.Contains(dialogs, d => d.Contains("EULA"));
+                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+                Assert.Equal(wizardPages.InstallationType, Press(wizard, "buttonNext"));
+                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
+                ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
+                ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
+                // Nothing installed yet: the database engine page follows.
+                Assert.Equal(wizardPages.DatabaseEngine, Press(wizard, "buttonNext"));
+                Assert.Equal(new[] { wizardProducts.FilesEdition, wizardProducts.Auditing, wizardProducts.Users }, wizard.RequiredComponents.Keys.ToArray());
+                Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+                Assert.Equal(new[] { wizardProducts.FilesEdition }, wizard.MainSetupProducts.ToArray());
+                Assert.Equal(wizardPages.DatabaseEngine, Press(wizard, "buttonBack"));
+                Assert.Equal(wizardPages.Components, Press(wizard, "buttonBack"));
+                Assert.Equal(wizardPages.InstallationType, Press(wizard, "buttonBack"));
+                Assert.Equal(wizardPages.Start, Press(wizard, "buttonBack"));
+                page.FormClosed += (s, e) => closed = true;
+                ((Button)Find(wizard, "buttonCancel")).PerformClick();
+                Application.DoEvents();
+            });
+            Assert.True(closed);
+            Assert.Contains(dialogs, d => d.Contains("Are you sure you want to cancel"));
+        }
+
+        // Rule: once a component is installed, the installation type and database engine pages are
+        // left out, and the component page follows the start page.
+        [Fact]
+        public void InstalledSystemSkipsTypeAndEnginePages()
+        {
+            SeedInstalled(wizardProducts.HSM, "Storage Manager", "6.0.0", Path.Combine(scratch, "HSM"));
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            WithMainPage(page =>
+            {
+                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
+                Assert.False(wizard.isBaseInstallation);
+                Assert.DoesNotContain(((TabControl)Find(wizard, "tabControlBase")).TabPages.Cast<WizardTabPage>(), p => p.PamInstallationPage == wizardPages.DatabaseEngine);
+                Assert.Equal(wizardPages.Start, Press(wizard, "buttonBack"));
+            });
+        }
+
+        // Rule: script files are split at GO lines, with the install tokens replaced.
+        [Fact]
+        public void ScriptSectionsAreSplitAndTokensReplaced()
+        {
+            string script = Path.Combine(scratch, "1.sql");
+            File.WriteAllText(script, "-- create table\r\nCREATE TABLE _TABLEOWNER_.T (ID INT)\r\nGO\r\n\r\ngo\r\nINSERT INTO _TABLEOWNER_.T VALUES (_HSMSCHEMAID_)\r\n");
+            var page = new InstallPage(new WizardTabPage());
+            ScriptSectionList[] lists = page.GetScriptText(new ComponentInformation(wizardProducts.FilesEdition) { DatabaseSchema = "arch" }, new[] { script }, scratch);
+            ScriptSectionList list = lists.Single();
+            Assert.Equal(2, list.Count);
+            Assert.Equal("create table", list[0].Action);
+            Assert.Equal("-- create table\r\nCREATE TABLE arch.T (ID INT)", list[0].Text);
+            Assert.Equal("INSERT INTO arch.T VALUES (-1)", list[1].Text.Trim());
+        }
+    }
+}
