@@ -25,6 +25,8 @@ namespace InstallationPackage.Common.Wizard
         {
             base.Initialize();
             Control.InitializePlugins(ParentControl.MainSetupProducts, ParentControl.InstallationInfo.DatabaseType);
+            // The page is already shown: lay out the rows and run the checks now.
+            Control.ForceCheck();
         }
 
         public override bool Validate(bool displayError)
