@@ -84,7 +84,7 @@ namespace PermissionsUpdate
             // ISO sortable time with 'T' and ':' replaced, e.g. 2020-01-02T03:04:05 becomes
             // 2020-01-02-03-04-05, since ':' is not allowed in Windows folder names. Two runs in
             // the same second share one folder.
-            CurrentDirectory = "PermissionsUpdateLogs" + "\\" + DateTime.Now.ToString("s").Replace("T", "-").Replace(":", "-");
+            CurrentDirectory = Path.Combine("PermissionsUpdateLogs", DateTime.Now.ToString("s").Replace("T", "-").Replace(":", "-"));
 
             Directory.CreateDirectory(CurrentDirectory);
         }

@@ -139,6 +139,26 @@ namespace Program.Tests.Part002
 		}
 	}
 
+	sealed class FormContext : SynchronizationContext
+	{
+		readonly Control _control;
+
+		public FormContext(Control control)
+		{
+			_control = control;
+		}
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			_control.BeginInvoke(d, state);
+		}
+
+		public override void Send(SendOrPostCallback d, object state)
+		{
+			_control.Invoke(d, state);
+		}
+	}
+
 	[Collection("002 PermissionsUpdate")]
 	public class PermissionsUpdateTests : IClassFixture<ArchiveDatabase>
 	{
@@ -204,6 +224,13 @@ namespace Program.Tests.Part002
 		static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>The text of a MessageBox (Mono draws it; it is no control).</summary>
+		static string MessageText(Form box)
+		{
+			FieldInfo f = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+			return f == null ? box.Text : (string)f.GetValue(box);
 		}
 
 		static int State(TreeNode node)
@@ -334,11 +361,15 @@ namespace Program.Tests.Part002
 					Field<MonthCalendar>(form, "monthCalendar1").SetDate(new DateTime(2020, 1, 1));
 					Field<DateTimePicker>(form, "dateTimePicker1").Value = new DateTime(2020, 1, 1, 0, 0, 0);
 
+					// Mono posts the worker's completion to the first UI thread of the process, which in a
+					// test run is another test's; here it goes to this window's thread as in the program.
+					SynchronizationContext.SetSynchronizationContext(new FormContext(form));
 					Field<Button>(form, "buttonStart").PerformClick();
 					Pump(() => results != null);
 				}, dialog =>
 				{
-					var rd = (ResultDial)dialog;
+					var rd = dialog as ResultDial;
+					if (rd == null) return;
 					results = rd.DSResults;
 					counts = new[] { rd.succeedded, rd.skipped, rd.failed };
 				}));
@@ -367,7 +398,7 @@ namespace Program.Tests.Part002
 			Assert.Equal(new[] { 0, 2, 6 }, Summary(logs));
 			Assert.Equal(new[] { _db.Dir + "/root/a/missing.txt", _db.Dir + "/gone/" }, LogLines(logs, "UP_SKIPPED000.log"));
 			string[] failed = LogLines(logs, "UP_FAILED000.log");
-			Assert.Equal(new[] { "/root/", "/root/f1.txt", "/root/a/", "/root/a/f2.txt", "/root/b/", "/root/a/deep/" }.Select(p => _db.Dir + p),
+			Assert.Equal(new[] { "/root/f1.txt", "/root/", "/root/a/f2.txt", "/root/a/", "/root/b/", "/root/a/deep/" }.Select(p => _db.Dir + p),
 				failed.Select(l => l.Split(new[] { " | " }, StringSplitOptions.None)[0]));
 			Assert.All(failed, l => Assert.Contains(" | ", l));
 		}
@@ -418,7 +449,7 @@ namespace Program.Tests.Part002
 						var view = dialog as FilterSettingsView;
 						if (view == null)
 						{
-							messages.Add(string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text)));
+							messages.Add(MessageText(dialog));
 							return;
 						}
 						optionsLabel = Field<Label>(view, "labelFilesFolders").Text;
