@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Diagnostics;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -15,38 +17,62 @@ using SYBEMEX.Installer;
 
 namespace Program.Tests.Installer
 {
-    // Windows are process-wide (Application.OpenForms) and the 002 tests close every other window
-    // they see, so these run in their collection.
-    [Collection("002 PermissionsUpdate")]
+    /// <summary>
+    /// The installer looks for its setups beside its own exe (Application.StartupPath), so each
+    /// window job runs in a child process whose exe lies in a scratch folder: a small driver that
+    /// calls one of the public static scenarios below. The child has its own registry and the
+    /// scratch folder as working folder, and two minutes.
+    /// </summary>
     public class InstallationPackageTests : IDisposable
     {
-        const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
-        static readonly string[] SetupFolders = { "Files", "HSM", "Exchange", "Others" };
         readonly string scratch = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> dialogs = new List<string>();
+        static readonly List<string> dialogs = new List<string>();
 
         public InstallationPackageTests()
         {
             Directory.CreateDirectory(scratch);
-            Cleanup();
         }
 
         public void Dispose()
         {
-            Cleanup();
             Directory.Delete(scratch, true);
         }
 
-        static void Cleanup()
+        static string Scratch { get { return Environment.CurrentDirectory; } }
+
+        void InChild(string scenario)
         {
-            foreach (string folder in SetupFolders)
+            string app = Path.Combine(scratch, "app");
+            string driver = Path.Combine(app, "driver.exe");
+            Directory.CreateDirectory(app);
+            string source = "using System; using System.IO; using System.Reflection;" +
+                "class D { [STAThread] static int Main(string[] a) {" +
+                " string bin = Path.GetDirectoryName(a[0]);" +
+                " AppDomain.CurrentDomain.AssemblyResolve += (s, e) => { string f = Path.Combine(bin, new AssemblyName(e.Name).Name);" +
+                "  return File.Exists(f + \".dll\") ? Assembly.LoadFrom(f + \".dll\") : File.Exists(f + \".exe\") ? Assembly.LoadFrom(f + \".exe\") : null; };" +
+                " try { Assembly.LoadFrom(a[0]).GetType(a[1]).GetMethod(a[2]).Invoke(null, null); return 0; }" +
+                " catch (Exception ex) { Console.WriteLine(ex); return 1; } } }";
+            CompilerResults result = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = driver }, source);
+            Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>()));
+
+            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}", driver, new Uri(typeof(InstallationPackageTests).Assembly.CodeBase).LocalPath, typeof(InstallationPackageTests).FullName, scenario))
             {
-                string path = Path.Combine(Application.StartupPath, folder);
-                if (Directory.Exists(path)) Directory.Delete(path, true);
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = scratch
+            };
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(scratch, "registry");
+            using (Process child = Process.Start(info))
+            {
+                Task<string> output = child.StandardOutput.ReadToEndAsync();
+                if (!child.WaitForExit(120000))
+                {
+                    child.Kill();
+                    Assert.True(false, scenario + " timed out");
+                }
+                Assert.True(child.ExitCode == 0, output.Result);
             }
-            foreach (string key in Tools.MSIInstallerIdentifier.Values)
-                Registry.LocalMachine.DeleteSubKeyTree(key, false);
-            Registry.LocalMachine.DeleteSubKeyTree(RegistryReflection.PAM4exchangeRegistryBase, false);
         }
 
         /// <summary>A tiny .NET exe whose version resource carries the given company, title and product.</summary>
@@ -99,7 +125,7 @@ namespace Program.Tests.Installer
         /// Opens the main page on its own UI thread, runs script, then closes it. Message boxes are
         /// recorded by text and answered (Yes when offered). Two minutes at most.
         /// </summary>
-        void WithMainPage(Action<MainPage> script)
+        static void WithMainPage(Action<MainPage> script)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -156,7 +182,9 @@ namespace Program.Tests.Installer
 
         // Job 1: the main page opens, and each menu entry opens its panel.
         [Fact]
-        public void MainPageMenuOpensEachPanel()
+        public void MainPageMenuOpensEachPanel() { InChild(nameof(MainPageMenuOpensEachPanelScenario)); }
+
+        public static void MainPageMenuOpensEachPanelScenario()
         {
             MakeExe(Path.Combine(Application.StartupPath, "Others", "pst.exe"), "Brabefen", "PST Gatherer", "PST Gatherer");
             WithMainPage(page =>
@@ -174,7 +202,9 @@ namespace Program.Tests.Installer
         // Job 2: setups beside the exe are matched by company and keyword; additional setups are
         // listed under SETUPS with their icons.
         [Fact]
-        public void SetupDiscovery()
+        public void SetupDiscovery() { InChild(nameof(SetupDiscoveryScenario)); }
+
+        public static void SetupDiscoveryScenario()
         {
             MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Archive Manager Files Edition Setup", "Archive Manager Files Edition");
             MakeExe(Path.Combine(Application.StartupPath, "HSM", "hsm setup.exe"), "Brabefen Software", "Storage Manager", "Storage Manager");
@@ -197,10 +227,12 @@ namespace Program.Tests.Installer
         // Job 3: installed components come from the uninstall keys, the product's registry values
         // and its config file, and the wizard's components grid shows them.
         [Fact]
-        public void InstalledComponentsAreReadAndShown()
+        public void InstalledComponentsAreReadAndShown() { InChild(nameof(InstalledComponentsAreReadAndShownScenario)); }
+
+        public static void InstalledComponentsAreReadAndShownScenario()
         {
-            string exchangeDir = Path.Combine(scratch, "Exchange");
-            string imapDir = Path.Combine(scratch, "IMAP");
+            string exchangeDir = Path.Combine(Scratch, "Exchange");
+            string imapDir = Path.Combine(Scratch, "IMAP");
             Directory.CreateDirectory(imapDir);
             SeedInstalled(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", "6.1.0", exchangeDir);
             SeedInstalled(wizardProducts.IMAP, "Universal Access", "6.0.5", imapDir);
@@ -243,35 +275,28 @@ namespace Program.Tests.Installer
         // Job 4: the configuration tool link is enabled when the tool is found and starts it; Post
         // Installation Tasks starts LaunchTools.exe from the Exchange edition's install folder.
         [Fact]
-        public void ToolsStartConfigurationAndLaunchTools()
+        public void ToolsStartConfigurationAndLaunchTools() { InChild(nameof(ToolsStartConfigurationAndLaunchToolsScenario)); }
+
+        public static void ToolsStartConfigurationAndLaunchToolsScenario()
         {
-            string exchangeDir = Path.Combine(scratch, "Exchange");
+            string exchangeDir = Path.Combine(Scratch, "Exchange");
             string launchTools = Path.Combine(exchangeDir, "Tools", "LaunchTools", "LaunchTools.exe");
             MakeMarkerExe(launchTools);
             SeedInstalled(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", "6.1.0", exchangeDir);
-            // Mono has no Common Files folder, so the tool's path is relative to the working folder.
-            string config = Path.Combine(scratch, "PAM", "PAMConfig", "PamConfig.exe");
+            // Mono has no Common Files folder, so the tool's path is relative to the working folder (Scratch).
+            string config = Path.Combine(Scratch, "PAM", "PAMConfig", "PamConfig.exe");
             MakeMarkerExe(config);
-            string before = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = scratch;
-            try
+            WithMainPage(page =>
             {
-                WithMainPage(page =>
-                {
-                    Control tools = Navigate(page, "labelTools");
-                    Assert.True(Find(tools, "labelPAMConfig").Enabled, "configuration tool link");
-                    Assert.True(Find(tools, "labelLaunchTools").Enabled, "launch tools link");
-                    Click(Find(tools, "labelPAMConfig"));
-                    Click(Find(tools, "labelLaunchTools"));
-                    File.Delete(config);
-                    Navigate(page, "labelWelcome");
-                    Assert.False(Find(Navigate(page, "labelTools"), "labelPAMConfig").Enabled);
-                });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = before;
-            }
+                Control tools = Navigate(page, "labelTools");
+                Assert.True(Find(tools, "labelPAMConfig").Enabled, "configuration tool link");
+                Assert.True(Find(tools, "labelLaunchTools").Enabled, "launch tools link");
+                Click(Find(tools, "labelPAMConfig"));
+                Click(Find(tools, "labelLaunchTools"));
+                File.Delete(config);
+                Navigate(page, "labelWelcome");
+                Assert.False(Find(Navigate(page, "labelTools"), "labelPAMConfig").Enabled);
+            });
             Assert.Equal("ran ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(config), "ran.txt")));
             Assert.Equal("ran ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(launchTools), "ran.txt")));
         }
@@ -291,7 +316,9 @@ namespace Program.Tests.Installer
         // Job 5: Next, Back and Cancel move through the pages in the main page's order; Next is
         // refused while a page does not validate.
         [Fact]
-        public void WizardNextBackCancel()
+        public void WizardNextBackCancel() { InChild(nameof(WizardNextBackCancelScenario)); }
+
+        public static void WizardNextBackCancelScenario()
         {
             MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
             bool closed = false;
@@ -326,9 +353,11 @@ namespace Program.Tests.Installer
         // Rule: once a component is installed, the installation type and database engine pages are
         // left out, and the component page follows the start page.
         [Fact]
-        public void InstalledSystemSkipsTypeAndEnginePages()
+        public void InstalledSystemSkipsTypeAndEnginePages() { InChild(nameof(InstalledSystemSkipsTypeAndEnginePagesScenario)); }
+
+        public static void InstalledSystemSkipsTypeAndEnginePagesScenario()
         {
-            SeedInstalled(wizardProducts.HSM, "Storage Manager", "6.0.0", Path.Combine(scratch, "HSM"));
+            SeedInstalled(wizardProducts.HSM, "Storage Manager", "6.0.0", Path.Combine(Scratch, "HSM"));
             MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
             WithMainPage(page =>
             {
