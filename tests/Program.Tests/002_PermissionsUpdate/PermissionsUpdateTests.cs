@@ -294,9 +294,9 @@ namespace Program.Tests.Part002
 		}
 
 		/// <summary>Runs action in a scratch working folder and returns the run's log folder.</summary>
-		static string InLogFolder(Action action)
+		string InLogFolder(Action action)
 		{
-			string work = Path.Combine(Path.GetTempPath(), "pu002-logs-" + Guid.NewGuid().ToString("N"));
+			string work = Path.Combine(_db.Dir, "work-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(work);
 			string before = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = work;
