@@ -31,9 +31,10 @@ namespace Program.Tests.Part002
 	{
 		public const string Machine = "PU002TEST";
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "pu002-" + Guid.NewGuid().ToString("N"));
-		public readonly string ConnectionString;
+		public string ConnectionString;
 		public readonly int Port;
 		readonly Process _server;
+		readonly System.Threading.Timer _limit;
 
 		public ArchiveDatabase()
 		{
@@ -46,6 +47,20 @@ namespace Program.Tests.Part002
 			psi.EnvironmentVariables["SQLSERVER_PORT"] = Port.ToString();
 			psi.EnvironmentVariables["SQLSERVER_DATA"] = Path.Combine(Dir, "data");
 			_server = Process.Start(psi);
+			_limit = new System.Threading.Timer(_ => Stop(), null, TimeSpan.FromMinutes(10), Timeout.InfiniteTimeSpan);
+			try
+			{
+				Fill(root);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		void Fill(string root)
+		{
 			ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog=master;User ID=sa;Password=pu002", Port);
 			WaitFor(() => { try { using (var c = new TcpClient("127.0.0.1", Port)) return true; } catch (SocketException) { return false; } }, 30);
 
@@ -131,10 +146,16 @@ namespace Program.Tests.Part002
 			}
 		}
 
-		public void Dispose()
+		void Stop()
 		{
 			if (!_server.HasExited) _server.Kill();
 			_server.WaitForExit(5000);
+		}
+
+		public void Dispose()
+		{
+			_limit.Dispose();
+			Stop();
 			Directory.Delete(Dir, true);
 		}
 	}
