@@ -405,7 +405,7 @@ namespace PermissionsUpdate
 
 		private void UpdateDocumentsPermissions(int folderId, string folderName)
 		{
-			DataTable docs = _puDataAccess.GetArchivedFiles(folderId, GetTimeFilterType(), GetTimeFilter());
+			DataTable docs = _puDataAccess.GetArchivedFiles(folderId, (PUDataAccess.TimeFilterType)Properties.Settings.Default.TimeStampType, Properties.Settings.Default.TimeStamp);
 
 			foreach (DataRow dr in docs.Rows)
 			{

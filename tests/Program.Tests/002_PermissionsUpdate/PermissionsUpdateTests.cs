@@ -25,7 +25,7 @@ namespace Program.Tests.Part002
 	/// <summary>
 	/// The SQL Server stand-in with the archive schema and a small archive of one machine:
 	/// root (1) with a (2, file f2.txt and missing.txt) and a/deep (4) and b (3, last updated 2010),
-	/// file f1.txt in root, and gone (5), which is not on disk. Folder 9 belongs to another machine.
+	/// files f1.txt and old.txt (last updated 2010) in root, and gone (5), which is not on disk. Folder 9 belongs to another machine.
 	/// </summary>
 	public sealed class ArchiveDatabase : IDisposable
 	{
@@ -80,6 +80,7 @@ namespace Program.Tests.Part002
 			AddFile(10, 1, "f1.txt");
 			AddFile(11, 2, "f2.txt");
 			AddFile(12, 2, "missing.txt");
+			AddFile(13, 1, "old.txt", new DateTime(2010, 1, 1));
 			File.Delete(Path.Combine(Dir, "root/a/missing.txt"));
 			Directory.Delete(Path.Combine(Dir, "gone"));
 		}
@@ -91,11 +92,12 @@ namespace Program.Tests.Part002
 				id, (object)parent ?? DBNull.Value, machine, name, Dir + path, (object)updated ?? DBNull.Value);
 		}
 
-		void AddFile(int id, int folder, string name)
+		void AddFile(int id, int folder, string name, DateTime? updated = null)
 		{
 			string folderPath = (string)Query("SELECT FOLDER FROM dbo.PAM_FS_FOLDERS WHERE FOLDER_ID = @p0", folder).Rows[0][0];
 			File.WriteAllText(folderPath + name, name);
-			Exec("INSERT INTO dbo.PAM_FS_DOCUMENT (PAM_FS_DOC_ID, FOLDER_ID, MACHINE_ID, FILENAMEA) VALUES (@p0, @p1, 1, @p2)", id, folder, name);
+			Exec("INSERT INTO dbo.PAM_FS_DOCUMENT (PAM_FS_DOC_ID, FOLDER_ID, MACHINE_ID, FILENAMEA, LAST_UPDATE) VALUES (@p0, @p1, 1, @p2, @p3)",
+				id, folder, name, (object)updated ?? DBNull.Value);
 		}
 
 		public void Exec(string sql, params object[] args)
@@ -344,11 +346,12 @@ namespace Program.Tests.Part002
 			return File.ReadAllLines(Path.Combine(logs, name)).Select(l => l.Substring(l.IndexOf('|') + 1)).ToArray();
 		}
 
-		static void Silent(string folderSettings, bool foldersOnly)
+		static void Silent(string folderSettings, bool foldersOnly, int timeStampType = 0)
 		{
 			Settings.Default.FolderSettings = folderSettings;
 			Settings.Default.FoldersOnly = foldersOnly;
-			Settings.Default.TimeStampType = 0;
+			Settings.Default.TimeStampType = timeStampType;
+			Settings.Default.TimeStamp = new DateTime(2015, 1, 1);
 			try
 			{
 				new MainForm(true).DoWork();
@@ -412,14 +415,15 @@ namespace Program.Tests.Part002
 			string logs;
 			using (new ToolKey(_db.Port))
 			{
-				logs = InLogFolder(() => Silent("1-1,5-0", false));
+				logs = InLogFolder(() => Silent("1-1,5-0", false, 2));
 			}
 
+			// Saved filter: root with subfolders and gone alone, with files, updated after 2015 (or never).
 			Assert.Empty(Application.OpenForms.OfType<ResultDial>());
-			Assert.Equal(new[] { 0, 2, 6 }, Summary(logs));
+			Assert.Equal(new[] { 0, 2, 5 }, Summary(logs));
 			Assert.Equal(new[] { _db.Dir + "/root/a/missing.txt", _db.Dir + "/gone/" }, LogLines(logs, "UP_SKIPPED000.log"));
 			string[] failed = LogLines(logs, "UP_FAILED000.log");
-			Assert.Equal(new[] { "/root/f1.txt", "/root/", "/root/a/f2.txt", "/root/a/", "/root/b/", "/root/a/deep/" }.Select(p => _db.Dir + p),
+			Assert.Equal(new[] { "/root/f1.txt", "/root/", "/root/a/f2.txt", "/root/a/", "/root/a/deep/" }.Select(p => _db.Dir + p),
 				failed.Select(l => l.Split(new[] { " | " }, StringSplitOptions.None)[0]));
 			Assert.All(failed, l => Assert.Contains(" | ", l));
 		}
