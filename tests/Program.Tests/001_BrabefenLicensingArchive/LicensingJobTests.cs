@@ -30,9 +30,9 @@ namespace Program.Tests.Part001
 
     /// <summary>
     /// The three jobs, started as the installer's LicenseChecker starts them (product 466, File64Bit storage).
-    /// The windows run in the 002 collection: open windows are process-wide and those tests close others.
+    /// The windows run in the shared window collection: open windows are process-wide and the 002 tests close others.
     /// </summary>
-    [Collection("002 PermissionsUpdate")]
+    [Collection("Windows in this process")]
     public class LicensingJobTests : IDisposable
     {
         const string LicenseKeyPath = @"SOFTWARE\Brabefen\fsaPAM\License";

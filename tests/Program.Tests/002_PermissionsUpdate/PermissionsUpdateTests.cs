@@ -182,7 +182,7 @@ namespace Program.Tests.Part002
 		}
 	}
 
-	[Collection("002 PermissionsUpdate")]
+	[Collection("Windows in this process")]
 	public class PermissionsUpdateTests : IClassFixture<ArchiveDatabase>
 	{
 		const string KeyPath = @"Software\Brabefen\fsaPAM";
@@ -572,7 +572,7 @@ namespace Program.Tests.Part002
 		}
 	}
 
-	[Collection("002 PermissionsUpdate")]
+	[Collection("Windows in this process")]
 	public class PermissionsUpdateNoDatabaseTests
 	{
 		[DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);

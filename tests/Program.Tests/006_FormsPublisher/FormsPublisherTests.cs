@@ -10,8 +10,8 @@ using Xunit;
 namespace Program.Tests.FormsPublisher
 {
     // Open windows are process-wide (Application.OpenForms) and the 002 tests close every other window
-    // they see, so the window test runs in their collection, never beside them.
-    [Collection("002 PermissionsUpdate")]
+    // they see, so the window test runs in the shared window collection, never beside them.
+    [Collection("Windows in this process")]
     public class FormsPublisherTests : IDisposable
     {
         private readonly string scratch = Path.Combine(Path.GetTempPath(), "formspublisher-" + Guid.NewGuid().ToString("N"));
