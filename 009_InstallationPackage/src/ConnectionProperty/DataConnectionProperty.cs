@@ -37,7 +37,9 @@ namespace ConnectionProperty
 
             ReadOnlyAttribute RO = (ReadOnlyAttribute)DescriptorInfo.Attributes[typeof(ReadOnlyAttribute)];
 
-            FieldInfo FieldToChange = RO.GetType().GetField("isReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic );
+            // Mono keeps the value in the auto-property's backing field.
+            FieldInfo FieldToChange = RO.GetType().GetField("isReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic )
+                ?? RO.GetType().GetField("<IsReadOnly>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
             FieldToChange.SetValue(RO, ReadOnly);
 

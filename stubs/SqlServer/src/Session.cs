@@ -16,6 +16,8 @@ namespace SqlServer
     {
         public readonly int Number;
         public readonly byte Severity;
+        /// <summary>The batch line of the failing statement (SqlException.LineNumber).</summary>
+        public int Line = 1;
 
         public SqlError(int number, string message, byte severity = 16) : base(message)
         {
@@ -24,7 +26,7 @@ namespace SqlServer
         }
     }
 
-    internal class Session : IDisposable
+    internal partial class Session : IDisposable
     {
         private class Var
         {
@@ -52,9 +54,10 @@ namespace SqlServer
         private long _rowCount;
         private bool _noCount;
 
-        public Session(string data)
+        public Session(string data, string login)
         {
             _data = data;
+            _login = login;
             _db = new SqliteConnection("Data Source=:memory:");
             _db.Open();
             Sql("PRAGMA busy_timeout = 10000", null);
@@ -98,15 +101,24 @@ namespace SqlServer
             Dictionary<string, Var> vars = NewFrame();
             foreach (Param p in args) vars[p.Name] = new Var { Type = p.Type, Value = p.Value };
             TSqlScript script = Parse(sql);
-            Guard(() =>
+            int line = 1;
+            try
             {
-                try
+                Guard(() =>
                 {
-                    foreach (TSqlBatch batch in script.Batches)
-                        foreach (TSqlStatement s in batch.Statements) Run(s, vars, w, inProc);
-                }
-                catch (ReturnSignal) { }
-            });
+                    try
+                    {
+                        foreach (TSqlBatch batch in script.Batches)
+                            foreach (TSqlStatement s in batch.Statements) { line = s.StartLine; Run(s, vars, w, inProc); }
+                    }
+                    catch (ReturnSignal) { }
+                });
+            }
+            catch (SqlError e)
+            {
+                e.Line = line;
+                throw;
+            }
             foreach (Param p in args) if (p.Output) p.Value = vars[p.Name].Value;
         }
 
@@ -124,7 +136,7 @@ namespace SqlServer
         {
             IList<ParseError> errors;
             TSqlFragment f = new TSql160Parser(true).Parse(new StringReader(sql), out errors);
-            if (errors.Count > 0) throw new SqlError(102, errors[0].Message);
+            if (errors.Count > 0) throw new SqlError(102, errors[0].Message) { Line = errors[0].Line };
             return (TSqlScript)f;
         }
 
@@ -148,6 +160,7 @@ namespace SqlServer
         private int Call(string name, List<Param> args, TdsWriter w, bool rpc)
         {
             string procName = name.Split('.').Last().Trim().Trim('[', ']');
+            if (SystemProcedure(procName, args)) return 0;
             object text = null;
             if (Scalar("SELECT count(*) FROM dbo.sqlite_master WHERE name = '__procedures'", null).Equals(1L))
             {
@@ -296,14 +309,17 @@ namespace SqlServer
             }
             else if (s is CreateDatabaseStatement)
             {
-                string file = FileOf(((CreateDatabaseStatement)s).DatabaseName.Value);
-                if (File.Exists(file)) throw new SqlError(1801, "Database '" + ((CreateDatabaseStatement)s).DatabaseName.Value + "' already exists. Choose a different database name.");
+                string name = ((CreateDatabaseStatement)s).DatabaseName.Value;
+                string file = FileOf(name);
+                if (File.Exists(file) || name.Equals("master", StringComparison.OrdinalIgnoreCase)) throw new SqlError(1801, "Database '" + name + "' already exists. Choose a different database name.");
                 File.WriteAllBytes(file, new byte[0]);
+                Master(_data, c => Scalar(c, "INSERT OR REPLACE INTO __databases VALUES (@a, @b, 'FULL', @c)", name, CompatibilityLevel, Sid));
             }
             else if (s is UseStatement)
             {
                 Use(((UseStatement)s).DatabaseName.Value, w);
             }
+            else if (RunCatalog(s, vars, w)) { }
             else if (s is BeginTransactionStatement) Sql("BEGIN", null);
             else if (s is CommitTransactionStatement) Sql("COMMIT", null);
             else if (s is RollbackTransactionStatement) Sql("ROLLBACK", null);
@@ -318,6 +334,7 @@ namespace SqlServer
         private void Exec(ExecuteStatement s, Dictionary<string, Var> vars, TdsWriter w)
         {
             ExecutableProcedureReference e = s.ExecuteSpecification.ExecutableEntity as ExecutableProcedureReference;
+            if (e == null && RunCatalog(s, vars, w)) return;
             if (e == null || e.ProcedureReference.ProcedureReference == null) throw new SqlError(50000, "The SQL Server stand-in runs EXEC of a named procedure only.");
             List<Param> args = new List<Param>();
             foreach (ExecuteParameter ep in e.Parameters)
@@ -494,6 +511,14 @@ namespace SqlServer
             Names names = new Names();
             f.Accept(names);
             HashSet<int> schemas = new HashSet<int>(names.List.Where(n => n.SchemaIdentifier != null).Select(n => n.SchemaIdentifier.FirstTokenIndex));
+            // Catalog views: sys.<view> is read from the table CatalogTable names (schema and name tokens).
+            Dictionary<int, string> views = new Dictionary<int, string>();
+            foreach (SchemaObjectName n in names.List.Where(n => n.SchemaIdentifier != null && n.SchemaIdentifier.Value.Equals("sys", StringComparison.OrdinalIgnoreCase)))
+            {
+                views[n.SchemaIdentifier.FirstTokenIndex] = CatalogTable(n.BaseIdentifier.Value);
+                views[n.BaseIdentifier.FirstTokenIndex] = "";
+            }
+            HashSet<int> concats = Concatenations(f, vars);
             StringBuilder sb = new StringBuilder();
             int parens = 0;
             for (int i = f.FirstTokenIndex; i <= f.LastTokenIndex; i++)
@@ -502,6 +527,8 @@ namespace SqlServer
                 TSqlParserToken t = f.ScriptTokenStream[i];
                 string text = t.Text;
                 if (parens > 0 && (t.TokenType == TSqlTokenType.LeftParenthesis || t.TokenType == TSqlTokenType.RightParenthesis)) { parens--; continue; }
+                if (views.ContainsKey(i)) { sb.Append(views[i]); if (views[i].Length > 0) i++; continue; }
+                if (concats.Contains(i)) { sb.Append("||"); continue; }
                 if (schemas.Contains(i)) { sb.Append("dbo"); continue; }
                 switch (t.TokenType)
                 {
@@ -526,6 +553,7 @@ namespace SqlServer
                             case "LEN": sb.Append("LENGTH"); break;
                             case "SCOPE_IDENTITY": sb.Append("last_insert_rowid"); break;
                             case "GETDATE": case "SYSDATETIME": sb.Append(Now); parens = 2; break;
+                            case "USER_NAME": sb.Append("'dbo'"); parens = 2; break;
                             default: sb.Append(text); break;
                         }
                         break;

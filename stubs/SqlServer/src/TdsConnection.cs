@@ -57,7 +57,7 @@ namespace SqlServer
                     catch (Exception e)
                     {
                         SqlError se = e as SqlError ?? new SqlError(50000, e.Message);
-                        w.Error(se.Number, se.Severity, se.Message, null);
+                        w.Error(se.Number, se.Severity, se.Message, null, line: se.Line);
                         w.Done(type == Rpc ? (byte)0xFE : (byte)0xFD, TdsWriter.DoneError, 0, 0);
                     }
                     Send(w.ToArray());
@@ -153,16 +153,20 @@ namespace SqlServer
             string user = LoginString(m, 40);
             string database = LoginString(m, 68);
             _loginDatabase = database.Length == 0 ? "master" : database;
-            _session = new Session(_data);
+            _session = new Session(_data, user);
             try
             {
+                // The password comes with each byte XORed with 0xA5 after its nibbles were swapped.
+                byte[] password = Encoding.Unicode.GetBytes(LoginString(m, 44));
+                for (int i = 0; i < password.Length; i++) { int b = password[i] ^ 0xA5; password[i] = (byte)((b << 4 | b >> 4) & 0xFF); }
+                if (!Session.CheckLogin(_data, user, Encoding.Unicode.GetString(password))) throw new SqlError(18456, "Login failed for user '" + user + "'.", 14);
                 _session.Use(_loginDatabase, null);
             }
             catch (SqlError e)
             {
                 _session.Dispose();
                 _session = null;
-                w.Error(4060, 11, e.Message, null);
+                if (e.Number != 18456) w.Error(4060, 11, e.Message, null);
                 w.Error(18456, 14, "Login failed for user '" + user + "'.", null);
                 w.Done(0xFD, TdsWriter.DoneError, 0, 0);
                 return;

@@ -71,7 +71,7 @@ namespace SqlServer
         }
 
         /// <summary>An ERROR token, or with token 0xAB an INFO message.</summary>
-        public void Error(int number, byte severity, string message, string proc, byte token = 0xAA)
+        public void Error(int number, byte severity, string message, string proc, byte token = 0xAA, int line = 1)
         {
             Byte(token);
             UShort(4 + 1 + 1 + 2 + 2 * message.Length + 1 + 2 * "SqlServer".Length + 1 + 2 * (proc ?? "").Length + 4);
@@ -81,7 +81,7 @@ namespace SqlServer
             UsVarchar(message);
             BVarchar("SqlServer");
             BVarchar(proc ?? "");
-            Int(1);
+            Int(line);
         }
 
         public void Done(byte token, ushort status, byte curCmd, long count)

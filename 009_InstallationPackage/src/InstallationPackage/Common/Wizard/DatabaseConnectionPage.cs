@@ -72,8 +72,8 @@ namespace InstallationPackage.Common.Wizard
             SQLServerGrid.Rows.Clear();
             SQLServerGrid.ClearSelection();
             // The last column holds the wizardProducts value that the rest of the page reads from
-            // Cells[3]. It is hidden but must stay in that position.
-            SQLServerGrid.Columns.GetLastColumn(DataGridViewElementStates.None, DataGridViewElementStates.None).Visible = false;
+            // Cells[3]. It is hidden but must stay in that position. (Mono's GetLastColumn finds none.)
+            (SQLServerGrid.Columns.GetLastColumn(DataGridViewElementStates.None, DataGridViewElementStates.None) ?? SQLServerGrid.Columns[SQLServerGrid.Columns.Count - 1]).Visible = false;
             Control PropertyGridControl = GetControlByName("propertyGridDB");
             bool validConnection = true;
             ArrayList commonSQLwaProducts = new ArrayList();
@@ -190,6 +190,8 @@ namespace InstallationPackage.Common.Wizard
             if (SQLServerGrid.RowCount > 0)
             {
                 SQLServerGrid.Rows[0].Selected = true;
+                // Mono gives a hidden grid (express mode) no current row of its own; Validate saves and tests it.
+                SQLServerGrid.CurrentCell = SQLServerGrid.Rows[0].Cells[0];
             }
         }
 
@@ -302,13 +304,11 @@ namespace InstallationPackage.Common.Wizard
                         {
                             ConnectionProperty.ConnectionMSSQL connection = new ConnectionProperty.ConnectionMSSQL();
                             connection.Authentication = SetAuthentication(component);
-                            if (!String.IsNullOrEmpty(component.DatabaseName))
-                            {
-                                // This uses GetComponentDatabaseName, so the name is resolved
-                                // through the MSSQL path or taken from the server name, as for any
-                                // other component.
-                                connection.DatabaseName = GetComponentDatabaseName(component.wizardProduct, component);
-                            }
+                            // This uses GetComponentDatabaseName, so the name is resolved
+                            // through the MSSQL path or taken from the server name, as for any
+                            // other component; a component without a name (a new system) gets the
+                            // product's default name.
+                            connection.DatabaseName = GetComponentDatabaseName(component.wizardProduct, component);
                             if (!String.IsNullOrEmpty(component.DatabaseServer))
                             {
                                 connection.ServerName = component.DatabaseServer;
@@ -846,7 +846,7 @@ namespace InstallationPackage.Common.Wizard
                 // not be read are listed along with those below 100.
                 if (test > 0)
                 {
-                    dbInfo.Add(new string[] { product.ToString(), component.DatabaseServer, component.DatabaseName, level.ToString(), component.DatabaseConnectionStringSimpleWithoutProvider });
+                    dbInfo.Add(new string[] { product.ToString(), component.DatabaseServer, component.DatabaseName, level.ToString(), component.DatabaseConnectionStringWithoutProvider });
                 }
             }
             if (dbInfo.Count > 0)
