@@ -17,29 +17,23 @@ using static Program.Tests.Installer.InstallationPackageTests;
 namespace Program.Tests.Installer
 {
     /// <summary>
-    /// The installer's database jobs on the SQL Server stand-in (started by 002's fixture; its
-    /// address reaches the child process in DB009_SERVER). Each job runs in a child process as in
+    /// The installer's database jobs on the SQL Server stand-in (started as 002's fixture starts it;
+    /// its address reaches the child process in DB009_SERVER). Each job runs in a child process as in
     /// InstallationPackageTests. On Mono no user passes the Superuser page (no domain look-up) and
     /// without a licence key the licence prerequisite fails, so the wizard is moved over those two
     /// pages as its Next does after a successful check, with what the Superuser check sets.
     /// </summary>
-    public class DatabaseInstallTests : IClassFixture<ArchiveDatabase>, IDisposable
+    public class DatabaseInstallTests
     {
-        readonly InstallationPackageTests installer = new InstallationPackageTests();
-
-        public DatabaseInstallTests(ArchiveDatabase db)
+        /// <summary>Runs the scenario in a child process with a SQL Server stand-in of its own.</summary>
+        static void InChild(string scenario)
         {
-            Environment.SetEnvironmentVariable("DB009_SERVER", "127.0.0.1," + db.Port);
-        }
-
-        public void Dispose()
-        {
-            installer.Dispose();
-        }
-
-        void InChild(string scenario)
-        {
-            installer.InChild(scenario, typeof(DatabaseInstallTests));
+            using (var db = new ArchiveDatabase())
+            using (var installer = new InstallationPackageTests())
+            {
+                Environment.SetEnvironmentVariable("DB009_SERVER", "127.0.0.1," + db.Port);
+                installer.InChild(scenario, typeof(DatabaseInstallTests));
+            }
         }
 
         static string Server { get { return Environment.GetEnvironmentVariable("DB009_SERVER"); } }
@@ -153,6 +147,101 @@ namespace Program.Tests.Installer
             Assert.Single(Query("master", "SELECT name FROM sys.server_principals WHERE name = 'archadmin'"));
             // The login that made the databases owns them: its user there is dbo.
             Assert.Equal("dbo", Query("MAMFILE", "SELECT dp.name FROM sys.database_principals dp JOIN sys.server_principals sp ON sp.sid = dp.sid WHERE sp.name = 'archadmin'").Single()[0]);
+        }
+    
+        static void Write(string folder, string name, string text)
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), text.Replace("\n", "\r\n"));
+        }
+
+        /// <summary>
+        /// The product's database scripts as a setup leaves them: &lt;install folder&gt;\Scripts\MSSQL, run by
+        /// name; each script logs its name in STEPS, which the first one makes.
+        /// </summary>
+        static string Scripts(string product, params string[] more)
+        {
+            string location = Path.Combine(Scratch, product);
+            string folder = Path.Combine(location, "Scripts", "MSSQL");
+            Write(folder, "01_Tables.sql", "-- Test schema Version: 7.2.15\n-- tables\nCREATE TABLE _TABLEOWNER_.STEPS (ID INT IDENTITY(1,1) PRIMARY KEY, NAME VARCHAR(50))\nGO\n" +
+                "CREATE TABLE _TABLEOWNER_.DBVERSION (APPNAME VARCHAR(50), MAJOR INT, MINOR INT, BUILD INT, REVISION INT)\nGO\n" +
+                "CREATE TABLE _TABLEOWNER_.PAM_FS_MACHINES (ID INT IDENTITY(1,1) PRIMARY KEY, NAME NVARCHAR(256))\nGO\n" +
+                "INSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES ('01')\nGO\n");
+            Write(folder, "02_Procedures.sql", "-- procedures\nCREATE PROCEDURE _TABLEOWNER_.SET_DBVERSION @APPNAME VARCHAR(50), @MAJOR INT, @MINOR INT, @BUILD INT, @REVISION INT\nAS\nBEGIN\n" +
+                "  INSERT INTO _TABLEOWNER_.DBVERSION VALUES (@APPNAME, @MAJOR, @MINOR, @BUILD, @REVISION)\nEND\nGO\n" +
+                "CREATE PROCEDURE _TABLEOWNER_.SP_EXPAM_ADDACCESSPERM @SID VARCHAR(184), @USERNAME NVARCHAR(256), @ISGROUP BIT, @ALLOW_MASK BIGINT, @DENY_MASK BIGINT\nAS\nBEGIN\n" +
+                "  INSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES (@USERNAME)\nEND\nGO\n" +
+                "INSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES ('02')\nGO\n");
+            Write(folder, "10_StandardValues.sql", "DECLARE @MajorVer INT, @MinorVer INT, @BuildVer INT, @RevisionVer INT\nSET @MajorVer = 7;\nSET @MinorVer = 3;\nSET @BuildVer = 1;\nSET @RevisionVer = 4;\n" +
+                "INSERT INTO _TABLEOWNER_.PAM_FS_MACHINES (NAME) VALUES ('_MACHINENAME_')\nINSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES ('10')\nGO\n");
+            for (int i = 0; i < more.Length; i += 2) Write(folder, more[i], more[i + 1]);
+            return location;
+        }
+
+        /// <summary>What the product's setup leaves: its uninstall entry and its registry key.</summary>
+        static void SetupRan(wizardProducts product, string name, string location, string key)
+        {
+            SeedInstalled(product, name, "6.2.0", location);
+            Registry.LocalMachine.CreateSubKey(key).Close();
+        }
+
+        static InstallPage InstallPage(InstallationWizard wizard)
+        {
+            return new InstallPage(((TabControl)Find(wizard, "tabControlBase")).TabPages.Cast<WizardTabPage>().Single(p => p.PamInstallationPage == wizardPages.Installation));
+        }
+
+        static bool ConfigureDatabase(InstallationWizard wizard, wizardProducts product)
+        {
+            object[] args = { Find(wizard, "statusReport"), product };
+            return (bool)typeof(InstallPage).GetMethod("ConfigureDatabase", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(InstallPage(wizard), args);
+        }
+
+        // Job 2: ConfigureDatabase runs each edition's scripts in name order, sets the version and the
+        // installing user's access, and writes where the database is; 002 opens the Files database
+        // from that, and the installer reads the Exchange values back as installed on its next start.
+        [Fact]
+        public void InstallConfiguresFilesAndExchangeDatabases() { InChild(nameof(InstallConfiguresFilesAndExchangeDatabasesScenario)); }
+
+        public static void InstallConfiguresFilesAndExchangeDatabasesScenario()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            MakeExe(Path.Combine(Application.StartupPath, "Exchange", "setup.exe"), "Brabefen", "Exchange Edition", "Archive Manager Exchange Edition");
+            WithMainPage(page =>
+            {
+                InstallationWizard wizard = ToDatabasePage(page, true, true);
+                SignIn(wizard, "Secret1");
+                Assert.NotEqual(wizardPages.DatabaseConnection, Press(wizard, "buttonNext"));
+                SetupRan(wizardProducts.FilesEdition, "Archive Manager Files Edition", Scripts("Files"), @"SOFTWARE\Brabefen\fsaPAM");
+                SetupRan(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", Scripts("Exchange"), @"SOFTWARE\Brabefen\exchangePAM\Database");
+                Assert.True(ConfigureDatabase(wizard, wizardProducts.FilesEdition), string.Join("\n", dialogs));
+                // On Mono the installing user's SID (WindowsIdentity.User) is not implemented, so the
+                // Exchange run stops before SP_EXPAM_ADDACCESSPERM; that call is made below with a SID of the test's.
+                ConfigureDatabase(wizard, wizardProducts.ExchangeEdition);
+                InstallPage(wizard).ExecuteProcedure(wizard.RequiredComponents[wizardProducts.ExchangeEdition], "SP_EXPAM_ADDACCESSPERM", new[]
+                {
+                    new ProcedureParameter("SID", ParameterType.VARCHAR, 184, System.Data.ParameterDirection.Input, "S-1-5-21-1-2-3-1000"),
+                    new ProcedureParameter("USERNAME", ParameterType.NVARCHAR, 256, System.Data.ParameterDirection.Input, @"TESTDOM\archadmin"),
+                    new ProcedureParameter("ISGROUP", ParameterType.BOOLEAN, 0, System.Data.ParameterDirection.Input, false),
+                    new ProcedureParameter("ALLOW_MASK", ParameterType.LONGINT, 0, System.Data.ParameterDirection.Input, long.MaxValue),
+                    new ProcedureParameter("DENY_MASK", ParameterType.LONGINT, 0, System.Data.ParameterDirection.Input, 0)
+                });
+            });
+            Assert.Equal(new[] { "01", "02", "10" }, Query("MAMFILE", "SELECT NAME FROM dbo.STEPS ORDER BY ID").Select(r => (string)r[0]));
+            Assert.Equal(new object[] { "EXCHANGEPAM", 7, 3, 1, 4 }, Query("MAMEXCH", "SELECT * FROM dbo.DBVERSION").Single());
+            Assert.Equal(@"TESTDOM\archadmin", Query("MAMEXCH", "SELECT NAME FROM dbo.STEPS ORDER BY ID").Last()[0]);
+
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Brabefen\fsaPAM"))
+                Assert.Equal(new object[] { "sqlserver", "7.2.15.0", "dbo", "archadmin" }, new[] { "dbtype", "dbversion", "dbschema", "dbuser" }.Select(n => key.GetValue(n)));
+            var files = new PermissionsUpdate.PUDataAccess();
+            Assert.True(files.TestConnection());
+            Assert.Equal(1, files._machineID);
+
+            WithMainPage(page =>
+            {
+                ComponentInformation exchange = Field<Dictionary<wizardProducts, ComponentInformation>>(page, "installedComponents")[wizardProducts.ExchangeEdition];
+                Assert.Equal(new[] { Server, "MAMEXCH", "dbo", "7.3.1.4", "archadmin", "Secret1" },
+                    new[] { exchange.DatabaseServer, exchange.DatabaseName, exchange.DatabaseSchema, exchange.DatabaseVersion, exchange.DatabaseAccount, exchange.DatabasePassword });
+            });
         }
     }
 }

@@ -123,7 +123,8 @@ namespace Program.Tests.Installer
 
         /// <summary>
         /// Opens the main page on its own UI thread, runs script, then closes it. Message boxes are
-        /// recorded by text and answered (Yes when offered). Two minutes at most.
+        /// recorded by text and answered (Yes when offered); the script dialog is left to the script.
+        /// Two minutes at most.
         /// </summary>
         internal static void WithMainPage(Action<MainPage> script)
         {
@@ -139,7 +140,8 @@ namespace Program.Tests.Installer
                         {
                             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                             {
-                                if (f == page || !f.Visible) continue;
+                                // The script dialog closes itself when its run succeeds.
+                                if (f == page || !f.Visible || f is ExecScriptsWizard) continue;
                                 // Mono's message box draws its text itself and keeps it in a private field.
                                 string text = f.Text + " " + string.Join(" ", f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                                     .Where(fi => fi.FieldType == typeof(string)).Select(fi => fi.GetValue(f)));

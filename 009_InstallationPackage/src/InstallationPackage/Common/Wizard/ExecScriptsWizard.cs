@@ -75,8 +75,9 @@ namespace InstallationPackage.Common.Wizard
             _connection = connection;
 
             _showErrorDetailsEventHandler = new LinkLabelLinkClickedEventHandler(OnShowErrorDetails);
-            // Only silent mode builds the status rows and starts execution from the constructor.
-            // Otherwise _statusRows stays null, and the row updates in ExecuteScripts would throw.
+            // Only silent mode builds the status rows and starts execution once the dialog is shown
+            // (a run that ended before ShowDialog would lose its result). Otherwise _statusRows
+            // stays null, and the row updates in ExecuteScripts would throw.
             if (_silentRun)
             {
                 _statusRows = new List<ExecutionStatusRow>(scripts.Length);
@@ -93,7 +94,7 @@ namespace InstallationPackage.Common.Wizard
                     _statusRows.Add(row);
                 }
                 labelExecStatus.Text = "Executing SQL Scripts...";
-                ExecuteScripts();
+                Shown += delegate { ExecuteScripts(); };
             }
         }
 

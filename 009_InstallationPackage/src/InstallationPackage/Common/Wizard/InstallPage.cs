@@ -240,7 +240,7 @@ namespace InstallationPackage.Common.Wizard
                     });
             
 
-            // There is one ScriptSectionList per file, in the order Directory.GetFiles returns.
+            // There is one ScriptSectionList per file, in the order given (by name).
             // Each file is split into the sections that ScriptReader yields until it returns null.
             for (int i = 0; i < scripts.Length; i++)
             {
@@ -419,6 +419,8 @@ namespace InstallationPackage.Common.Wizard
                 // <scripts>/MSSQL.
                 string path = Path.Combine(ScriptPath, SpecialTools.GetDatabaseType(component.DatabaseProvider));
                 string[] ScriptsInFolder = Directory.GetFiles(path, "*.sql");
+                // Run in name order, as Windows lists them (Linux lists them unsorted).
+                Array.Sort(ScriptsInFolder, StringComparer.OrdinalIgnoreCase);
 
                 if (ScriptsInFolder == null || ScriptsInFolder.Length == 0)
                 {
@@ -2066,9 +2068,9 @@ namespace InstallationPackage.Common.Wizard
                 }
 
                 regkey.SetValue("PamDBConnectionString", component.DatabaseConnectionStringSimple);
-                regkey.SetValue("NorneniaDBSchema", component.DatabaseSchema);
-                regkey.SetValue("NorneniaDBPassword", password);
-                regkey.SetValue("NorneniaDBVersion", component.DatabaseVersion);
+                regkey.SetValue("PamDBSchema", component.DatabaseSchema);
+                regkey.SetValue("PamDBPassword", password);
+                regkey.SetValue("PamDBVersion", component.DatabaseVersion);
 
 
                 /*
