@@ -637,7 +637,9 @@ namespace InstallationPackage
         /// <param name="e"></param>
         private void dataGridViewDB_SelectionChanged(object sender, EventArgs e)
         {
-            ((DatabaseConnectionPage)(tabControlBase.SelectedTab as WizardTabPage).TabPageClass).dataGridViewDB_SelectionChanged(sender, e); 
+            // The grid also changes its selection while another page is shown (when it is disposed).
+            DatabaseConnectionPage page = (tabControlBase.SelectedTab as WizardTabPage).TabPageClass as DatabaseConnectionPage;
+            if (page != null) page.dataGridViewDB_SelectionChanged(sender, e);
         }
         private void fulltextSearchComponentChange(object sender, EventArgs e)
         {

@@ -41,9 +41,10 @@ namespace SqlServer
         /// <summary>The login's security identifier: its lower-cased name.</summary>
         private string Sid { get { return _login.ToLowerInvariant(); } }
 
-        /// <summary>False when the login was made by CREATE LOGIN with another password.</summary>
+        /// <summary>False for no login name, or a login made by CREATE LOGIN with another password.</summary>
         public static bool CheckLogin(string data, string login, string password)
         {
+            if (login.Length == 0) return false;
             object stored = Master(data, c => Scalar(c, "SELECT password FROM __logins WHERE name = @a", login));
             return stored == null || stored is DBNull || (string)stored == Hash(password);
         }

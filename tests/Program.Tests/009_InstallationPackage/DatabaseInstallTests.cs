@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Microsoft.Win32;
 using Xunit;
 using global::InstallationPackage;
@@ -149,6 +150,61 @@ namespace Program.Tests.Installer
             Assert.Equal("dbo", Query("MAMFILE", "SELECT dp.name FROM sys.database_principals dp JOIN sys.server_principals sp ON sp.sid = dp.sid WHERE sp.name = 'archadmin'").Single()[0]);
         }
     
+        // Job 1: a mistake the page checks (a wrong password) gets its message and Next is refused;
+        // an existing database below compatibility level 100 is listed, Yes raises it, and the page
+        // goes on, with the installer's login made a user of that database.
+        [Fact]
+        public void DatabasePageChecksPasswordAndCompatibilityLevel() { InChild(nameof(DatabasePageChecksPasswordAndCompatibilityLevelScenario)); }
+
+        public static void DatabasePageChecksPasswordAndCompatibilityLevelScenario()
+        {
+            Query("master", "CREATE LOGIN archadmin WITH PASSWORD = 'Secret1'");
+            Query("master", "CREATE DATABASE MAMFILE; ALTER DATABASE MAMFILE SET COMPATIBILITY_LEVEL = 90");
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            WithMainPage(page =>
+            {
+                InstallationWizard wizard = ToDatabasePage(page, true, false);
+                SignIn(wizard, "Wrong1");
+                Assert.Equal(wizardPages.DatabaseConnection, Press(wizard, "buttonNext"));
+                lock (dialogs) Assert.Contains(dialogs, d => d.Contains("Test connection failed for specified components. Login failed for user 'archadmin'."));
+
+                Type(wizard, "Password", "Secret1");
+                wizardPages next = Press(wizard, "buttonNext");
+                lock (dialogs) Assert.True(next == wizardPages.HSM, next + ": " + string.Join("\n", dialogs));
+                lock (dialogs) Assert.Contains("Database compatibility level", dialogs.Last());
+            });
+            // Only the database below 100 was listed and changed; the new ones keep their level.
+            Assert.Equal(new[] { "MAMAUDIT 160", "MAMFILE 100", "MAMUSER 160" },
+                Query("master", "SELECT name, compatibility_level FROM sys.databases WHERE name LIKE 'MAM%' ORDER BY name").Select(r => r[0] + " " + r[1]));
+            Assert.Equal(new object[] { "archadmin", "dbo" }, Query("MAMFILE", "SELECT name, default_schema_name FROM sys.database_principals WHERE name = 'archadmin'").Single());
+        }
+
+        // Job 2: a failing script section stops the run, and its error report marks the failing
+        // statement's line in the file.
+        [Fact]
+        public void FailingScriptReportsItsLine() { InChild(nameof(FailingScriptReportsItsLineScenario)); }
+
+        public static void FailingScriptReportsItsLineScenario()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            bool result = true;
+            WithMainPage(page =>
+            {
+                InstallationWizard wizard = ToDatabasePage(page, true, false);
+                SignIn(wizard, "Secret1");
+                Press(wizard, "buttonNext");
+                SetupRan(wizardProducts.FilesEdition, "Archive Manager Files Edition", Scripts("Files", "20_Broken.sql",
+                    "-- broken\nINSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES ('20')\nGO\n-- second\nINSERT INTO _TABLEOWNER_.STEPS (NAME) VALUES ('21')\nINSERT INTO _TABLEOWNER_.NOTHERE (NAME) VALUES ('x')\nGO\n"),
+                    @"SOFTWARE\Brabefen\fsaPAM");
+                result = ConfigureDatabase(wizard, wizardProducts.FilesEdition);
+            });
+            Assert.False(result);
+            Assert.Equal(new[] { "01", "02", "10", "20", "21" }, Query("MAMFILE", "SELECT NAME FROM dbo.STEPS ORDER BY ID").Select(r => (string)r[0]));
+            string report = File.ReadAllText(Directory.GetFiles(Application.StartupPath, "20_Broken_*.html").Single());
+            Assert.Contains("<font color=\"#ee0000\"><b>INSERT INTO dbo.NOTHERE (NAME) VALUES (&#39;x&#39;)</b></font>", report);
+            Assert.Contains("20_Broken.sql\"</a> at line 6", report);
+        }
+
         static void Write(string folder, string name, string text)
         {
             Directory.CreateDirectory(folder);
@@ -193,7 +249,17 @@ namespace Program.Tests.Installer
         static bool ConfigureDatabase(InstallationWizard wizard, wizardProducts product)
         {
             object[] args = { Find(wizard, "statusReport"), product };
-            return (bool)typeof(InstallPage).GetMethod("ConfigureDatabase", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(InstallPage(wizard), args);
+            // A failed run leaves the script dialog open for its report link: closed here once it ends.
+            using (var close = new Timer { Interval = 100 })
+            {
+                close.Tick += (s, e) =>
+                {
+                    foreach (ExecScriptsWizard d in Application.OpenForms.OfType<ExecScriptsWizard>().ToList())
+                        if (Field<Label>(d, "labelExecStatus").Text.StartsWith("There were some errors")) d.Close();
+                };
+                close.Start();
+                return (bool)typeof(InstallPage).GetMethod("ConfigureDatabase", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(InstallPage(wizard), args);
+            }
         }
 
         // Job 2: ConfigureDatabase runs each edition's scripts in name order, sets the version and the
