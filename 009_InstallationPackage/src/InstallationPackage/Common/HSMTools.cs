@@ -31,7 +31,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamServReg != null)
+                if (pamServReg != null && Marshal.IsComObject(pamServReg))
                 {
                     Marshal.ReleaseComObject(pamServReg);
                     pamServReg = null;
@@ -62,7 +62,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamServReg != null)
+                if (pamServReg != null && Marshal.IsComObject(pamServReg))
                 {
                     Marshal.ReleaseComObject(pamServReg);
                     pamServReg = null;
@@ -92,7 +92,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamServReg != null)
+                if (pamServReg != null && Marshal.IsComObject(pamServReg))
                 {
                     Marshal.ReleaseComObject(pamServReg);
                     pamServReg = null;
@@ -131,7 +131,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamHSMAdmin != null)
+                if (pamHSMAdmin != null && Marshal.IsComObject(pamHSMAdmin))
                 {
                     Marshal.ReleaseComObject(pamHSMAdmin);
                     pamHSMAdmin = null;
@@ -176,7 +176,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamServReg != null)
+                if (pamServReg != null && Marshal.IsComObject(pamServReg))
                 {
                     Marshal.ReleaseComObject(pamServReg);
                     pamServReg = null;
@@ -256,7 +256,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamHSMAdmin != null)
+                if (pamHSMAdmin != null && Marshal.IsComObject(pamHSMAdmin))
                 {
                     Marshal.ReleaseComObject(pamHSMAdmin);
                     pamHSMAdmin = null;
@@ -296,7 +296,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamHSMAdmin != null)
+                if (pamHSMAdmin != null && Marshal.IsComObject(pamHSMAdmin))
                 {
                     Marshal.ReleaseComObject(pamHSMAdmin);
                     pamHSMAdmin = null;
@@ -352,7 +352,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamHSMAdmin != null)
+                if (pamHSMAdmin != null && Marshal.IsComObject(pamHSMAdmin))
                 {
                     Marshal.ReleaseComObject(pamHSMAdmin);
                     pamHSMAdmin = null;
@@ -456,7 +456,7 @@ namespace InstallationPackage.Common
             }
             finally
             {
-                if (pamHSMAdmin != null)
+                if (pamHSMAdmin != null && Marshal.IsComObject(pamHSMAdmin))
                 {
                     Marshal.ReleaseComObject(pamHSMAdmin);
                     pamHSMAdmin = null;
