@@ -23,9 +23,10 @@ namespace InstallationPackage.Common.Wizard
             base.Initialize();
 
             // Default server for newly required components: this machine when HSM is installed
-            // here, otherwise empty so the user must enter one.
+            // here or in express mode (whose grid is hidden), otherwise empty so the user must
+            // enter one.
             String address;
-           if ( ParentControl.InstallationInfo.InstallHSM == false)  
+           if ( ParentControl.InstallationInfo.InstallHSM == false && !ParentControl.isBaseInstallation)  
            {
                address = "";
            }
