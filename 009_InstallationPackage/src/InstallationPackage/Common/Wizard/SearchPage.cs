@@ -8,7 +8,8 @@ namespace InstallationPackage.Common.Wizard
 {
     /// <summary>
     /// Wizard page of the search component: search server, the index folders of the Exchange and
-    /// Files editions and the search cache, kept in the search component's information.
+    /// Files editions and the search cache, kept in the search component's information and in
+    /// the installation information.
     /// </summary>
     public class SearchPage : WizardTabPageClass
     {
@@ -94,6 +95,13 @@ namespace InstallationPackage.Common.Wizard
             search.SearchFileIndexCacheFolder = GetControlByName("textBoxFTIndexFiles").Text;
             search.SearchCacheDB = GetControlByName("textBoxSearchCache").Text;
             ParentControl.InstallationInfo.FullTextSearchCache = search.SearchCacheDB;
+            // installinfo.xml carries the choices to the setups, under the search config's keys.
+            ParentControl.InstallationInfo.UseFullTextAs = msSearch ? FullTextUsage.MSSearch : FullTextUsage.Lucene;
+            ParentControl.InstallationInfo.FullTextIndexPath = search.SearchExchangeIndexCacheFolder;
+            ParentControl.InstallationInfo.ChangeFulltextSetting("searchenginetype", search.SearchProvider);
+            ParentControl.InstallationInfo.ChangeFulltextSetting("indexdir", search.SearchExchangeIndexCacheFolder);
+            ParentControl.InstallationInfo.ChangeFulltextSetting("fileindexdir", search.SearchFileIndexCacheFolder);
+            ParentControl.InstallationInfo.ChangeFulltextSetting("SearchCacheDB", search.SearchCacheDB);
             return true;
         }
 
