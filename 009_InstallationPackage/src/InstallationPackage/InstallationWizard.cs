@@ -625,9 +625,10 @@ namespace InstallationPackage
         private void checkBoxAllowFirewallExceptions_CheckedChanged(object sender, EventArgs e)
         {
             // The setting is stored as bool.ToString(), which gives "True" or "False" with a
-            // capital letter.
+            // capital letter, in the product and the HSM settings alike.
             InstallationInfo.FirewallExceptionsEnabled = checkBoxAllowFirewallExceptions.Checked;
             InstallationInfo.ChangeProductSetting("FirewallExceptionsEnabled", InstallationInfo.FirewallExceptionsEnabled.ToString());
+            InstallationInfo.ChangeHSMSetting("FirewallExceptionsEnabled", InstallationInfo.FirewallExceptionsEnabled.ToString());
         }
         
         /// <summary>
