@@ -44,7 +44,7 @@ namespace InstallationPackage.Common.Wizard
                         if (ci.wizardProduct == wizardProducts.Search)
 			            {
                             tb.AppendText(string.Format("   Search provider: {0} {1}", ci.SearchProvider, Environment.NewLine));
-                            tb.AppendText(String.Format("   Search cache folder: {0} {1}", ci.SearchFileIndexCacheFolder, Environment.NewLine));
+                            tb.AppendText(String.Format("   Search cache folder: {0} {1}", ci.SearchCacheDB, Environment.NewLine));
                             if (!string.IsNullOrEmpty(ci.SearchExchangeIndexCacheFolder))
                             {
                                 tb.AppendText(String.Format("   Search index folder (Exchange edition): {0} {1}", ci.SearchExchangeIndexCacheFolder, Environment.NewLine));
@@ -86,7 +86,7 @@ namespace InstallationPackage.Common.Wizard
                             if (ci.wizardProduct == wizardProducts.Search)
 			                {
                                 tb.AppendText(string.Format("   Search provider: {0} {1}", ci.SearchProvider, Environment.NewLine));
-                                tb.AppendText(String.Format("   Search cache folder: {0} {1}", ci.SearchFileIndexCacheFolder, Environment.NewLine));
+                                tb.AppendText(String.Format("   Search cache folder: {0} {1}", ci.SearchCacheDB, Environment.NewLine));
                                 if (!string.IsNullOrEmpty(ci.SearchExchangeIndexCacheFolder))
                                 {
                                     tb.AppendText(String.Format("   Search index folder (Exchange Edition): {0} {1}", ci.SearchExchangeIndexCacheFolder, Environment.NewLine));
