@@ -79,30 +79,30 @@ namespace InstallationPackage.Common.Wizard
             // Exchange services, then the log and HSM services. Each service is stopped
             // independently, so a service that is missing or fails to stop only adds a trace line.
             string[] NorneniaServices = new string[] { 
-                "NorneniaSearch", 
-                "NORNENIAPostProcessingSv", 
-                "NORNENIA Auditing Service", 
+                "PAMSearch", 
+                "PAMPostProcessingSv", 
+                "PAM Auditing Service", 
                 "SYBEMEXMonitoringSv",
                 "PAMfsaGuardSv", 
                 "PAMfsaArchiverSv", 
                 "PAMfsaRemoteServerSv", 
-                "fsaNORNENIAAutoRetrieverSv", 
+                "fsaPAMAutoRetrieverSv", 
                 "mamfltsvc", 
-                "fsaNORNENIAHandlerSv",
-                "NorneniaExGuardSv", 
+                "fsaPAMHandlerSv",
+                "PamExGuardSv", 
                 "PAMPSTImporterSv", 
-                "ExchangeNorneniaDirectArchiveSv", 
-                "NorneniaMAPIServices",
-                "NorneniaExSchedulerSv", 
-                "NORNENIAExExchangeSv", 
-                "NorneniaExHandler", 
-                "exchangeNORNENIAManagerSv",
+                "ExchangePamDirectArchiveSv", 
+                "PamMAPIServices",
+                "PamExSchedulerSv", 
+                "PAMExExchangeSv", 
+                "PamExHandler", 
+                "exchangePAMManagerSv",
                 "SYBEMEXExCoreSv",
-                "NorneniaLogSv", 
+                "PamLogSv", 
                 "WcfDirectArchiveWinServ", 
                 "SYBEMEXExNotificationSv",
-                "NorneniaHSMTSv", 
-                "NorneniaHsmAs",
+                "PamHSMTSv", 
+                "PamHsmAs",
                 "HsmKomplianceStoreSv" };
 
             Tools.TraceOutput("Installation", "Trying to stop services", "");
@@ -137,23 +137,23 @@ namespace InstallationPackage.Common.Wizard
             // notification and HSM services are stopped before installation but are never started
             // again here.
             string[] NorneniaServices = new string[] { 
-                "NorneniaSearch", 
-                "NORNENIAPostProcessingSv", 
-                "NORNENIA Auditing Service", 
+                "PAMSearch", 
+                "PAMPostProcessingSv", 
+                "PAM Auditing Service", 
                 "PAMfsaArchiverSv", 
                 "PAMfsaRemoteServerSv", 
                  "mamfltsvc", 
-                "fsaNORNENIAHandlerSv",
-                "NorneniaExGuardSv", 
+                "fsaPAMHandlerSv",
+                "PamExGuardSv", 
                 "PAMPSTImporterSv", 
-                "ExchangeNorneniaDirectArchiveSv", 
-                "exchangeNORNENIAManagerSv",
+                "ExchangePamDirectArchiveSv", 
+                "exchangePAMManagerSv",
                 "SYBEMEXExCoreSv",
-                "NorneniaMAPIServices",
-                "NorneniaExHandler", 
-                "NorneniaExSchedulerSv", 
-                "NORNENIAExExchangeSv",
-                "NorneniaLogSv"
+                "PamMAPIServices",
+                "PamExHandler", 
+                "PamExSchedulerSv", 
+                "PAMExExchangeSv",
+                "PamLogSv"
             };
             Tools.TraceOutput("Installation", "Trying to start services", "");
 
@@ -1526,8 +1526,8 @@ namespace InstallationPackage.Common.Wizard
                 else if (product == wizardProducts.Auditing)
                 {
                     // The install folder is taken from the service executable path. For example,
-                    // C:\X\NORNENIAAuditingSv.exe gives C:\X.
-                    InstallationLocation = SvcUtility.GetServiceExePath("NORNENIA Auditing Service");
+                    // C:\X\PAMAuditingSv.exe gives C:\X.
+                    InstallationLocation = SvcUtility.GetServiceExePath("PAM Auditing Service");
                     if (!string.IsNullOrEmpty(InstallationLocation))
                         InstallationLocation = InstallationLocation.Replace(@"\PAMAuditingSv.exe","");
                 }
@@ -1604,7 +1604,7 @@ namespace InstallationPackage.Common.Wizard
                             }
                             break;
                         case wizardProducts.Users:
-                            UpdateDatabaseInformationForMultiTenant(component, Path.Combine(InstallationLocation, @"NORNENIA\Web\MultiTenantWS\"));
+                            UpdateDatabaseInformationForMultiTenant(component, Path.Combine(InstallationLocation, @"PAM\Web\MultiTenantWS\"));
                             if (scriptresult)
                             {
                                 SetDatabaseVersion(component, "Users", ".MULTITENANT");
@@ -2182,7 +2182,7 @@ namespace InstallationPackage.Common.Wizard
 
                 // The section name depends on the product, so the Exchange and Files settings live
                 // side by side in one config file.
-                UpdateConfigFile(Path.Combine(SpecialTools.CommonFiles, @"NORNENIA\Services\NorneniaPostProcessingSv\NORNENIAPostProcessingSv.exe.config"), configNames, configValues, (component.wizardProduct == wizardProducts.ExchangeEdition ? "exchange" : "file"));
+                UpdateConfigFile(Path.Combine(SpecialTools.CommonFiles, @"PAM\Services\PamPostProcessingSv\PAMPostProcessingSv.exe.config"), configNames, configValues, (component.wizardProduct == wizardProducts.ExchangeEdition ? "exchange" : "file"));
             }
             catch (Exception ex)
             {
@@ -2481,7 +2481,7 @@ namespace InstallationPackage.Common.Wizard
             #region Update Config
             try
             {
-                string configFile = Path.Combine(InstallPath, @"NORNENIAAuditingSv.exe.config");
+                string configFile = Path.Combine(InstallPath, @"PAMAuditingSv.exe.config");
                 if (!File.Exists(configFile))
                 {
                     return;
