@@ -92,10 +92,10 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 }
 
                 var myDelegate = new BoolDelegate(CheckPowerShellPresence);
-                // Stores true when the shell is found, despite the field's name.
-                InstallationWizard._cdoexmMissing = (bool)Invoke(myDelegate);
+                // Stores true when the shell is missing, as the field's name says.
+                InstallationWizard._cdoexmMissing = !(bool)Invoke(myDelegate);
 
-                if (InstallationWizard._cdoexmMissing)
+                if (!InstallationWizard._cdoexmMissing)
                 {
                     info += "Exchange Management Shell is installed.";
                     info += Environment.NewLine;
