@@ -95,7 +95,7 @@ namespace Program.Tests.Installer
                 "System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"ran.txt\"), \"ran \" + string.Join(\" \", a));");
         }
 
-        internal static void SeedInstalled(wizardProducts product, string name, string version, string location)
+        static void SeedInstalled(wizardProducts product, string name, string version, string location)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Tools.MSIInstallerIdentifier[product]))
             {
@@ -110,7 +110,7 @@ namespace Program.Tests.Installer
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
-        internal static void Click(Control control)
+        static void Click(Control control)
         {
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
             Application.DoEvents();
@@ -169,7 +169,7 @@ namespace Program.Tests.Installer
             if (error != null) throw new Exception("window thread failed", error);
         }
 
-        internal static Control Panel(MainPage page)
+        static Control Panel(MainPage page)
         {
             return Field<Panel>(page, "panelContainer").Controls.Cast<Control>().Single();
         }
