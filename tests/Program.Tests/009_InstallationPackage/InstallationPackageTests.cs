@@ -95,7 +95,7 @@ namespace Program.Tests.Installer
                 "System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"ran.txt\"), \"ran \" + string.Join(\" \", a));");
         }
 
-        static void SeedInstalled(wizardProducts product, string name, string version, string location)
+        internal static void SeedInstalled(wizardProducts product, string name, string version, string location)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Tools.MSIInstallerIdentifier[product]))
             {
