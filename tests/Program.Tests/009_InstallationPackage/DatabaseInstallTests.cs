@@ -122,7 +122,7 @@ namespace Program.Tests.Installer
             Application.DoEvents();
         }
 
-        static void SignIn(InstallationWizard wizard, string password)
+        internal static void SignIn(InstallationWizard wizard, string password)
         {
             Type(wizard, "Authentication", "SQL Server Authentication");
             Type(wizard, "ServerName", Server);

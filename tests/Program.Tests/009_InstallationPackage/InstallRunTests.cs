@@ -18,11 +18,17 @@ namespace Program.Tests.Installer
     /// the real wizard in a child process (InstallationPackageTests' runner). The prerequisites page
     /// refuses Next here (no licence: that check stays in force) and the Superuser page cannot
     /// validate on Mono, so both are passed over the way the wizard moves, with what the Superuser
-    /// page's Validate sets on success set in its place.
+    /// page's Validate sets on success set in its place. The database connection page takes Next
+    /// with SQL authentication on the SQL Server stand-in (002's fixture, as DatabaseInstallTests).
     /// </summary>
-    public class InstallRunTests : IDisposable
+    public class InstallRunTests : IClassFixture<Program.Tests.Part002.ArchiveDatabase>, IDisposable
     {
         readonly InstallationPackageTests host = new InstallationPackageTests();
+
+        public InstallRunTests(Program.Tests.Part002.ArchiveDatabase db)
+        {
+            Environment.SetEnvironmentVariable("DB009_SERVER", "127.0.0.1," + db.Port);
+        }
 
         public void Dispose() { host.Dispose(); }
 
@@ -46,7 +52,7 @@ namespace Program.Tests.Installer
         }
 
         /// <summary>
-        /// Start to the page after the database connection page: express with the Files edition,
+        /// Start past the database connection page: express with the Files edition,
         /// or advanced with the given rows ticked.
         /// </summary>
         static InstallationWizard PastDatabasePage(MainPage page, params wizardProducts[] advanced)
@@ -79,11 +85,10 @@ namespace Program.Tests.Installer
             info.UserName = @"CORP\archiver";
             wizard.SuperUser = new User();
 
-            // The database connection page (issue 11) does not open on Mono yet: its grid's
-            // GetLastColumn gives null there. The names its Initialize gives the database rows are set here.
-            wizard.RequiredComponents[wizardProducts.Auditing].ProductName = "Brabefen Archive Manager Auditing";
-            wizard.RequiredComponents[wizardProducts.Users].ProductName = "Brabefen Archive Manager Multitenant";
-            GoTo(wizard, wizardPages.HSM);
+            GoTo(wizard, wizardPages.DatabaseConnection);
+            DatabaseInstallTests.SignIn(wizard, "Secret-1");
+            wizardPages next = Press(wizard, "buttonNext");
+            lock (dialogs) Assert.True(next != wizardPages.DatabaseConnection, next + ": " + string.Join("\n", dialogs));
             return wizard;
         }
 
