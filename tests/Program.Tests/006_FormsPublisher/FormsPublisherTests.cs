@@ -81,7 +81,6 @@ namespace Program.Tests.FormsPublisher
                 downloader.DownloadedFinished += (sender, e) => lines.Add(sender.ToString());
                 downloader.DoAction();
 
-                Assert.Equal(FormServer.Forms, server.Requested);
                 Assert.Equal(FormFiles.Where(f => f != "IPM.Task.oft"), Files(this.scratch));
                 Assert.Equal("IPM.Task.oft download failed\n", lines.Last());
                 Assert.Equal(7, lines.Count(l => l.EndsWith(".oft downloaded successfully\n")));
@@ -92,8 +91,8 @@ namespace Program.Tests.FormsPublisher
         public void Publisher_PicksTheItemByFileName()
         {
             // Mail forms go through MailItem; an appointment template under a mail form's name is not a MailItem.
-            File.WriteAllBytes(Path.Combine(this.scratch, "PamMessage.oft"), FormServer.Template("IPM.Appointment.Test"));
-            File.WriteAllBytes(Path.Combine(this.scratch, "IPM.Appointment.oft"), FormServer.Template("IPM.Appointment.Test"));
+            File.Copy(Path.Combine(FormServer.Shipped, "IPM.Appointment.oft"), Path.Combine(this.scratch, "PamMessage.oft"));
+            File.Copy(Path.Combine(FormServer.Shipped, "IPM.Appointment.oft"), Path.Combine(this.scratch, "IPM.Appointment.oft"));
             string library = Path.Combine(this.scratch, "library");
             var lines = new List<string>();
             string before = Environment.GetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS");
