@@ -20,5 +20,17 @@ namespace System.Windows.Forms
                 base.WndProc(ref m);
             }
         }
+
+        // Mono never sends 0x1328: there the page is given the whole control as well, so it
+        // covers the tab strip, and the keys that switch tabs are not passed on.
+        public override Drawing.Rectangle DisplayRectangle
+        {
+            get { return this.DesignMode ? base.DisplayRectangle : this.ClientRectangle; }
+        }
+
+        protected override void OnKeyDown(KeyEventArgs ke)
+        {
+            if (this.DesignMode) base.OnKeyDown(ke); else ke.Handled = true;
+        }
     }
 }
