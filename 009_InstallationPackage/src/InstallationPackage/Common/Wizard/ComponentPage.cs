@@ -158,7 +158,9 @@ namespace InstallationPackage.Common.Wizard
                     view.Rows.Add(new object[] { upgrade, product, ParentControl.SetupComponents[product].ProductName, ParentControl.SetupComponents[product].Version, found ? ParentControl.InstalledComponents[product].Version : "", "" });
 
                     var row = view.Rows[view.Rows.Count - 1];
-                    row.ReadOnly = true;
+                    // Each cell is made read-only rather than the row: Mono keeps every cell of a
+                    // read-only row read-only, whatever the cell says.
+                    foreach (DataGridViewCell cell in row.Cells) cell.ReadOnly = true;
                     // isMaintenance is always true here, so the checkbox cell is never made
                     // read-only and the highlight colour below is not applied.
                     row.Cells[0].ReadOnly = (found && !isMaintenance);
