@@ -1054,6 +1054,7 @@ namespace InstallationPackage
             this.checkBoxAcceptLicense.Text = "I accept the terms of the license agreement.";
             this.checkBoxAcceptLicense.TextAlign = System.Drawing.ContentAlignment.TopLeft;
             this.checkBoxAcceptLicense.UseVisualStyleBackColor = true;
+            this.checkBoxAcceptLicense.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
             // tabPageComponents
             // 
@@ -1095,6 +1096,7 @@ namespace InstallationPackage
             this.checkBoxFiles.TabIndex = 34;
             this.checkBoxFiles.Text = "Install Brabefen Archive Manager Files Edition";
             this.checkBoxFiles.UseVisualStyleBackColor = true;
+            this.checkBoxFiles.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
             // label9
             // 
@@ -1130,6 +1132,7 @@ namespace InstallationPackage
             this.checkBoxExchange.TabIndex = 33;
             this.checkBoxExchange.Text = "Install Brabefen Archive Manager Exchange Edition";
             this.checkBoxExchange.UseVisualStyleBackColor = true;
+            this.checkBoxExchange.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
             // dataGridViewComponents
             // 

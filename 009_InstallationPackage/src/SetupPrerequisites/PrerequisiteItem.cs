@@ -272,6 +272,7 @@ namespace SetupPrerequisites
             this.linkLabel1.TabIndex = 91;
             this.linkLabel1.TabStop = true;
             this.linkLabel1.Text = "Details";
+            this.linkLabel1.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
             // 
             // imageList
             // 
