@@ -147,6 +147,11 @@ namespace SetupPrerequisites
             if (criticalItems.ContainsKey(typeof(RedistributableChecker)))
                 criticalItems.Remove(typeof(RedistributableChecker));
 
+            // The rows of an earlier selection report no more, so a failure they left behind
+            // (IIS, MDAC, MAPI) is cleared until the new rows report.
+            foreach (Type type in new List<Type>(criticalItems.Keys))
+                criticalItems[type] = true;
+
             // Running display position of each item; it indexes the number image list, which has
             // entries 0 to 9, so at most ten items fit.
             int i = 0;

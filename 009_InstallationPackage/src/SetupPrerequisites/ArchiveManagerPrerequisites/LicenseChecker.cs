@@ -128,17 +128,6 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                                                     k.SetValue(valueName, pamLicenseInfo.GetValue(valueName), pamLicenseInfo.GetValueKind(valueName));
                                             }
                                         }
-                                        RegistryKey BrabefenLicenseKeyHost;
-                                        // Removes the edition's subtree under the Brabefen key in
-                                        // the 64-bit view, then removes the Brabefen key itself if
-                                        // nothing else is left under it.
-                                        if ((BrabefenLicenseKeyHost = k64.OpenSubKey("Brabefen", true)) != null)
-                                        {
-                                            if (BrabefenLicenseKeyHost.SubKeyCount > 0)
-                                                BrabefenLicenseKeyHost.DeleteSubKeyTree(EditionHiveName);
-                                            if (BrabefenLicenseKeyHost.SubKeyCount == 0)
-                                                k64.DeleteSubKey("Brabefen");
-                                        }
                                     }
                                 }
                             }

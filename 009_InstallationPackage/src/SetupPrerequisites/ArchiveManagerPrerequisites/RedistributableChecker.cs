@@ -452,6 +452,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 if (newerPackageInstalled.Count + errorList.Count < 3)
                 {
                     this.Status = CheckStatus.Success;
+                    // The text goes with the status, so the row sends Changed as after a check.
+                    SetText("Visual C++ Redistributable Package was detected.");
                     labelInstallationSuccess.ForeColor = System.Drawing.Color.Green;
                     labelInstallationSuccess.Text = "Installation Successful";
                     labelInstallationSuccess.Visible = true;
