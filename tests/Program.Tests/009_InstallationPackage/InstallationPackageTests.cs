@@ -26,7 +26,7 @@ namespace Program.Tests.Installer
     public class InstallationPackageTests : IDisposable
     {
         readonly string scratch = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"));
-        static readonly List<string> dialogs = new List<string>();
+        internal static readonly List<string> dialogs = new List<string>();
 
         public InstallationPackageTests()
         {
@@ -38,9 +38,9 @@ namespace Program.Tests.Installer
             Directory.Delete(scratch, true);
         }
 
-        static string Scratch { get { return Environment.CurrentDirectory; } }
+        internal static string Scratch { get { return Environment.CurrentDirectory; } }
 
-        void InChild(string scenario)
+        internal void InChild(string scenario, Type owner = null)
         {
             string app = Path.Combine(scratch, "app");
             string driver = Path.Combine(app, "driver.exe");
@@ -56,7 +56,7 @@ namespace Program.Tests.Installer
                 new CompilerParameters { GenerateExecutable = true, OutputAssembly = driver }, source);
             Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>()));
 
-            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}", driver, new Uri(typeof(InstallationPackageTests).Assembly.CodeBase).LocalPath, typeof(InstallationPackageTests).FullName, scenario))
+            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}", driver, new Uri(typeof(InstallationPackageTests).Assembly.CodeBase).LocalPath, (owner ?? typeof(InstallationPackageTests)).FullName, scenario))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -76,7 +76,7 @@ namespace Program.Tests.Installer
         }
 
         /// <summary>A tiny .NET exe whose version resource carries the given company, title and product.</summary>
-        static void MakeExe(string path, string company, string title, string product, string body = "")
+        internal static void MakeExe(string path, string company, string title, string product, string body = "")
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             string source = "using System.Reflection;" +
@@ -105,7 +105,7 @@ namespace Program.Tests.Installer
             }
         }
 
-        static T Field<T>(object owner, string name)
+        internal static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
@@ -116,7 +116,7 @@ namespace Program.Tests.Installer
             Application.DoEvents();
         }
 
-        static Control Find(Control root, string name)
+        internal static Control Find(Control root, string name)
         {
             return root.Controls.Find(name, true).Single();
         }
@@ -125,7 +125,7 @@ namespace Program.Tests.Installer
         /// Opens the main page on its own UI thread, runs script, then closes it. Message boxes are
         /// recorded by text and answered (Yes when offered). Two minutes at most.
         /// </summary>
-        static void WithMainPage(Action<MainPage> script)
+        internal static void WithMainPage(Action<MainPage> script)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -174,7 +174,7 @@ namespace Program.Tests.Installer
             return Field<Panel>(page, "panelContainer").Controls.Cast<Control>().Single();
         }
 
-        static Control Navigate(MainPage page, string label)
+        internal static Control Navigate(MainPage page, string label)
         {
             Click(Field<Control>(page, label));
             return Panel(page);
@@ -301,12 +301,12 @@ namespace Program.Tests.Installer
             Assert.Equal("ran ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(launchTools), "ran.txt")));
         }
 
-        static wizardPages Current(InstallationWizard wizard)
+        internal static wizardPages Current(InstallationWizard wizard)
         {
             return ((WizardTabPage)((TabControl)Find(wizard, "tabControlBase")).SelectedTab).PamInstallationPage;
         }
 
-        static wizardPages Press(InstallationWizard wizard, string button)
+        internal static wizardPages Press(InstallationWizard wizard, string button)
         {
             ((Button)Find(wizard, button)).PerformClick();
             Application.DoEvents();
