@@ -2,7 +2,8 @@
 // PamHSMAdmin lists the HSM stores and schemes and adds or changes schemes. ReadValues reads the
 // HSM settings from HKLM\SOFTWARE\Brabefen\PAM-HSM (the database the installer configured there);
 // the stores are the media stores under its MediaStores key and the schemes are kept under its
-// Schemes key, which CreateTables makes.
+// Schemes key, which CreateTables makes (each scheme's name also in a value: the file-backed registry
+// lower-cases key names).
 namespace PAMHSMLib
 {
     using System;
@@ -133,6 +134,7 @@ namespace PAMHSMLib
                     key.DeleteSubKey(existingName);
                 using (RegistryKey target = key.CreateSubKey(scheme.bsSchemeName))
                 {
+                    target.SetValue("Name", scheme.bsSchemeName);
                     target.SetValue("SchemeID", scheme.SchemeID, RegistryValueKind.DWord);
                     target.SetValue("FrontInStore", scheme.FrontInStore, RegistryValueKind.DWord);
                     target.SetValue("EnforceStoreWrite", scheme.EnforceStoreWrite, RegistryValueKind.DWord);
@@ -171,7 +173,7 @@ namespace PAMHSMLib
         private static HSM_SCHEME_ENTRY6 ReadScheme(string name, RegistryKey key)
         {
             HSM_SCHEME_ENTRY6 entry = new HSM_SCHEME_ENTRY6();
-            entry.bsSchemeName = name;
+            entry.bsSchemeName = (string)key.GetValue("Name", name);
             entry.SchemeID = (int)key.GetValue("SchemeID", 0);
             entry.FrontInStore = (int)key.GetValue("FrontInStore", 0);
             entry.EnforceStoreWrite = (int)key.GetValue("EnforceStoreWrite", 0);

@@ -10,6 +10,7 @@ using Timer = System.Windows.Forms.Timer;
 using Microsoft.Win32;
 using Xunit;
 using global::InstallationPackage;
+using global::InstallationPackage.Common;
 using global::InstallationPackage.Common.Wizard;
 using Program.Tests.Part002;
 using SYBEMEX.Installer;
@@ -279,7 +280,15 @@ namespace Program.Tests.Installer
                 Assert.NotEqual(wizardPages.DatabaseConnection, Press(wizard, "buttonNext"));
                 SetupRan(wizardProducts.FilesEdition, "Archive Manager Files Edition", Scripts("Files"), @"SOFTWARE\Brabefen\fsaPAM");
                 SetupRan(wizardProducts.ExchangeEdition, "Archive Manager Exchange Edition", Scripts("Exchange"), @"SOFTWARE\Brabefen\exchangePAM\Database");
+                using (RegistryKey hsm = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Brabefen\PAM-HSM"))
+                    hsm.SetValue("DBConnectionString", "Data Source=" + Server + ";Initial Catalog=MAMFILE");
+                wizard.InstallationInfo.HsmStorePath = Path.Combine(Scratch, "store");
+                wizard.InstallationInfo.HsmStoreName = "ArchStore";
+                wizard.InstallationInfo.HsmSchemaName = "ArchSchema";
                 Assert.True(ConfigureDatabase(wizard, wizardProducts.FilesEdition), string.Join("\n", dialogs));
+                // A new Files edition without HSM installed gets the HSM store and schema chosen on the HSM page.
+                Assert.Equal(Path.Combine(Scratch, "store"), new HSMTools().GetStorePath("ArchStore"));
+                Assert.NotNull(new HSMTools().GetSchemes("ArchStore", "ArchSchema"));
                 // On Mono the installing user's SID (WindowsIdentity.User) is not implemented, so the
                 // Exchange run stops before SP_EXPAM_ADDACCESSPERM; that call is made below with a SID of the test's.
                 ConfigureDatabase(wizard, wizardProducts.ExchangeEdition);

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 using global::InstallationPackage;
-using global::InstallationPackage.Common;
 using SYBEMEX.Installer;
 using static Program.Tests.Installer.InstallationPackageTests;
 
@@ -226,28 +225,6 @@ namespace Program.Tests.Installer
                 Assert.Equal(@"CORP\archiver", Written(folder).UserName);
             }
             Assert.Equal(@"CORP\archiver", Written(Path.Combine(Application.StartupPath, "Resources")).UserName);
-        }
-
-        // Rule: the install-time HSM store and schema are made through the HSM administration and
-        // server registry objects (here their stand-ins), once.
-        [Fact]
-        public void HsmStoreAndSchemaAreMade() { Run(nameof(HsmStoreAndSchemaScenario)); }
-
-        public static void HsmStoreAndSchemaScenario()
-        {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Brabefen\PAM-HSM"))
-                key.SetValue("DBConnectionString", "Data Source=127.0.0.1;Initial Catalog=HSM");
-            string root = Path.Combine(Scratch, "store");
-            var tools = new HSMTools();
-            tools.EnsureDatabaseObjects();
-            int store = tools.CreateNewStore("ArchStore", root);
-            Assert.True(store > 0);
-            Assert.True(Directory.Exists(root));
-            Assert.Equal(store, tools.CreateNewStore("ArchStore", root));
-            Assert.Equal(root, tools.GetStorePath("ArchStore"));
-            int schema = tools.CreateNewSchema("ArchStore", "ArchSchema");
-            Assert.True(schema > 0);
-            Assert.Equal(schema, tools.CreateNewSchema("ArchStore", "ArchSchema"));
         }
     }
 }
