@@ -59,7 +59,7 @@ namespace Program.Tests.Installer
         }
 
         /// <summary>The wizard's own move to the next page, as Next makes it once the page is valid.</summary>
-        static wizardPages Advance(InstallationWizard wizard)
+        internal static wizardPages Advance(InstallationWizard wizard)
         {
             MethodInfo index = typeof(InstallationWizard).GetMethod("GetPageIndex", BindingFlags.Instance | BindingFlags.NonPublic);
             MethodInfo set = typeof(InstallationWizard).GetMethod("SetCurrentTabPage", BindingFlags.Instance | BindingFlags.NonPublic);

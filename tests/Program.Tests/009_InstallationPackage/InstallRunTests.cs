@@ -42,14 +42,6 @@ namespace Program.Tests.Installer
             return Path.GetDirectoryName(path);
         }
 
-        static void GoTo(InstallationWizard wizard, wizardPages page)
-        {
-            var keys = Field<Dictionary<wizardPages, string>>(wizard, "ProductTabControlCollection").Keys.ToList();
-            typeof(InstallationWizard).GetMethod("SetCurrentTabPage", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(wizard, new object[] { keys.IndexOf(page), true });
-            Application.DoEvents();
-        }
-
         /// <summary>
         /// Start past the database connection page: express with the Files edition,
         /// or advanced with the given rows ticked.
@@ -67,8 +59,7 @@ namespace Program.Tests.Installer
                 row.Cells[0].Value = advanced.Contains((wizardProducts)row.Cells[1].Value);
             Assert.Equal(wizardPages.DatabaseEngine, Press(wizard, "buttonNext"));
             Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
-            GoTo(wizard, wizardPages.Superuser);
-            Assert.Equal(wizardPages.Superuser, Current(wizard));
+            Assert.Equal(wizardPages.Superuser, DatabaseInstallTests.Advance(wizard));
 
             // What SuperUserPage.Validate sets on success.
             InstallationInfo info = wizard.InstallationInfo;
@@ -84,7 +75,7 @@ namespace Program.Tests.Installer
             info.UserName = @"CORP\archiver";
             wizard.SuperUser = new User();
 
-            GoTo(wizard, wizardPages.DatabaseConnection);
+            DatabaseInstallTests.Advance(wizard);
             DatabaseInstallTests.SignIn(wizard, "Secret-1");
             wizardPages next = Press(wizard, "buttonNext");
             lock (dialogs) Assert.True(next != wizardPages.DatabaseConnection, next + ": " + string.Join("\n", dialogs));
