@@ -15,9 +15,11 @@ namespace System.Management.Automation
 {
     /// <summary>
     /// The organisation: root element Organisation (attributes Domain, PowerShellVersion) holding
-    /// SnapIn, Server, MailboxDatabase, User (Database set = has a mailbox), PublicFolder (child
-    /// Permission), ADPermission, MailboxPermission, ExchangeAdministrator, RoleGroup (child Member),
-    /// ManagementRoleAssignment and ThrottlingPolicy elements. Users are referred to by SamAccountName.
+    /// SnapIn (Name, ModuleName, optional Formats: format file names beside the module, a missing
+    /// one gives a load warning), Server, MailboxDatabase, User (Database set = has a mailbox),
+    /// PublicFolder (child Permission), ADPermission, MailboxPermission, ExchangeAdministrator,
+    /// RoleGroup (child Member), ManagementRoleAssignment and ThrottlingPolicy elements. Users are
+    /// referred to by SamAccountName.
     /// </summary>
     internal sealed class ExchangeOrganisation
     {
@@ -49,7 +51,7 @@ namespace System.Management.Automation
 
         internal IEnumerable<PSSnapInInfo> RegisteredSnapIns()
         {
-            return Root.Elements("SnapIn").Select(e => new PSSnapInInfo(A(e, "Name"), A(e, "ModuleName")));
+            return Root.Elements("SnapIn").Select(e => new PSSnapInInfo(A(e, "Name"), A(e, "ModuleName"), A(e, "Formats")));
         }
 
         internal XElement FindNamed(string kind, string id)

@@ -5,6 +5,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Management.Automation.Remoting;
 using System.Threading.Tasks;
@@ -36,9 +37,15 @@ namespace System.Management.Automation.Runspaces
 
     public sealed class PSSnapInInfo
     {
-        internal PSSnapInInfo(string name, string moduleName) { Name = name; ModuleName = moduleName; }
+        internal PSSnapInInfo(string name, string moduleName, string formats = null)
+        {
+            Name = name; ModuleName = moduleName;
+            Formats = new Collection<string>((formats ?? "").Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToList());
+        }
         public string Name { get; private set; }
         public string ModuleName { get; private set; }
+        /// <summary>The format data files registered with the snap-in, beside its module.</summary>
+        internal Collection<string> Formats { get; private set; }
     }
 
     public sealed class RunspaceConfiguration
@@ -47,7 +54,10 @@ namespace System.Management.Automation.Runspaces
         private RunspaceConfiguration() { }
         public static RunspaceConfiguration Create() { return new RunspaceConfiguration(); }
 
-        /// <summary>Adds a snap-in registered on this computer; otherwise the out exception says why.</summary>
+        /// <summary>
+        /// Adds a snap-in registered on this computer; otherwise the out exception says why. A format
+        /// file of the snap-in that cannot be found is a warning: the snap-in is added all the same.
+        /// </summary>
         public PSSnapInInfo AddPSSnapIn(string name, out PSSnapInException warning)
         {
             warning = null;
@@ -60,6 +70,9 @@ namespace System.Management.Automation.Runspaces
             }
             if (!SnapIns.Any(s => string.Equals(s.Name, info.Name, StringComparison.OrdinalIgnoreCase)))
                 SnapIns.Add(info);
+            string missing = info.Formats.Select(f => Path.Combine(Path.GetDirectoryName(info.ModuleName) ?? "", f)).FirstOrDefault(f => !File.Exists(f));
+            if (missing != null)
+                warning = new PSSnapInException("The Windows PowerShell snap-in '" + info.Name + "' loaded with the following warnings: There were errors in loading the format data file: " + missing + ": File not found.");
             return info;
         }
     }
