@@ -77,12 +77,11 @@ namespace Brabefen.BPOS.PShell
                     if (ShellWrapperFactory.Instance.IsRegistered(_snapIn))
                     {
                         rc.AddPSSnapIn(GetSnapInName(_snapIn), out psse);
-                        // On a snap-in load error the message is traced and the method returns
-                        // without a runspace, so r and _shellProvider stay null.
+                        // A load warning is only traced: the snap-in is added all the same, so the
+                        // runspace is still created.
                         if (psse != null)
                         {
                             Trace.WriteLine(psse.Message);
-                            return;
                         }
                     }
                 }

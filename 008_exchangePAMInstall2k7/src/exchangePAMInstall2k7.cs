@@ -174,10 +174,10 @@ namespace exchangePAMInstall2k7
 
             rc.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out pssnapinex);
             
+            // A load warning is only traced: the snap-in is added all the same.
             if (pssnapinex != null)
             {
                 Trace.WriteLine(pssnapinex.Message);
-                return;
             }
             
             r = System.Management.Automation.Runspaces.RunspaceFactory.CreateRunspace(rc);

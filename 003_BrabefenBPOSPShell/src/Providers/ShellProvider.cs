@@ -66,8 +66,10 @@ namespace Brabefen.BPOS.PShell.Providers
                     // Polls every 100 ms, so a stop request takes effect up to about 100 ms late.
                     Thread.Sleep(100);
                 }
-                // A stopped or failed pipeline still returns whatever output was produced so far;
-                // no exception is raised here.
+                // A failed pipeline throws its reason, as Invoke does without a handler; a stopped
+                // one still returns whatever output was produced so far.
+                if (pipeline.PipelineStateInfo.State == PipelineState.Failed)
+                    throw pipeline.PipelineStateInfo.Reason;
                 return pipeline.Output.ReadToEnd();
             }
         }

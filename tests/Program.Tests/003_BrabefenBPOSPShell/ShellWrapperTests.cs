@@ -25,7 +25,7 @@ namespace Program.Tests.PowerShellWrappers
             Environment.SetEnvironmentVariable("EXCHANGE_STATE_FILE", _file);
         }
 
-        public void Reset() { File.WriteAllText(_file, ExchangeJob.Organisation("E2010")); }
+        public void Reset(string organisation = null) { File.WriteAllText(_file, organisation ?? ExchangeJob.Organisation("E2010")); }
 
         public void Dispose()
         {
@@ -40,7 +40,9 @@ namespace Program.Tests.PowerShellWrappers
     [Collection(ExchangeStandIn.Collection)]
     public class ShellWrapperTests
     {
-        public ShellWrapperTests(ExchangeStandIn organisation) { organisation.Reset(); }
+        private readonly ExchangeStandIn _organisation;
+
+        public ShellWrapperTests(ExchangeStandIn organisation) { _organisation = organisation; organisation.Reset(); }
 
         [Fact]
         public void IsRegistered_OnlyForSnapInsInstalled()
@@ -68,6 +70,35 @@ namespace Program.Tests.PowerShellWrappers
                 missing.Parameters.Add("Identity", "jdoe");
                 Assert.Empty(wrapper.PipelineInvoke(missing, out errors, null));
                 Assert.Contains("'jdoe' couldn't be found", errors.Single().ToString());
+            }
+        }
+
+        [Fact]
+        public void PipelineInvoke_SnapInLoadedWithWarning_RunsItsCommands()
+        {
+            // The 2010 snap-in's format file is missing: it loads with a warning.
+            _organisation.Reset(ExchangeJob.Organisation("E2010").Replace("ModuleName=", "Formats='Exchange.format.ps1xml' ModuleName="));
+            using (ShellWrapper wrapper = ShellWrapperFactory.Instance.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
+            {
+                IList<object> errors;
+                Command get = new Command("Get-Mailbox");
+                get.Parameters.Add("Identity", "archadmin");
+                Assert.Equal(new object[] { "Archive Admin" }, wrapper.PipelineInvoke(get, out errors, null).Select(o => o.Properties["Name"].Value));
+                Assert.Empty(errors);
+            }
+        }
+
+        [Fact]
+        public void PipelineInvoke_PowerShell1WithStateHandler_TerminatingErrorThrows()
+        {
+            _organisation.Reset(ExchangeJob.Organisation("E2010", "1.0"));
+            using (ShellWrapper wrapper = ShellWrapperFactory.Instance.GetShellWrapper(PSSnapInTypes.Exchange2007, PSSnapInTypes.Exchange2010))
+            {
+                // A 2007 cmdlet the 2010 shell does not have.
+                Command get = new Command("Get-ExchangeAdministrator");
+                get.Parameters.Add("Identity", "archadmin");
+                IList<object> errors;
+                Assert.Throws<System.Management.Automation.CommandNotFoundException>(() => wrapper.PipelineInvoke(get, out errors, new CommandStateHandler()));
             }
         }
     }

@@ -134,5 +134,13 @@ namespace Program.Tests.ExchangeCommandRunner
             using (ExchangeJob job = new ExchangeJob(ExchangeJob.Organisation("Admin")))
                 Assert.Equal(new[] { "Archive Admin", "John Doe" }, ((ArrayList)job.Run(EMSCommandType.Test)).ToArray());
         }
+
+        [Fact]
+        public void Test_SnapInLoadedWithWarning_ListsTheUsers()
+        {
+            // The 2007 snap-in's format file is missing: it loads with a warning.
+            using (ExchangeJob job = new ExchangeJob(ExchangeJob.Organisation("Admin").Replace("ModuleName=", "Formats='Exchange.format.ps1xml' ModuleName=")))
+                Assert.Equal(new[] { "Archive Admin", "John Doe" }, ((ArrayList)job.Run(EMSCommandType.Test)).ToArray());
+        }
     }
 }
