@@ -293,10 +293,15 @@ namespace Brabefen.BPOS.PShell
         {
             // Closing the runspace ends the session; a later call creates a new runspace, losing
             // variables set before.
-            ri = null;
+            if (ri != null)
+            {
+                ri.Dispose();
+                ri = null;
+            }
             if (r != null)
             {
                 r.Close();
+                r.Dispose();
                 r = null;
             }
         }

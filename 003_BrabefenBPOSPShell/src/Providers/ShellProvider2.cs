@@ -61,12 +61,12 @@ namespace Brabefen.BPOS.PShell.Providers
             else
             {
                 IAsyncResult async = shell.BeginInvoke();
-                // The handler is attached to the handler's OnStop event and never removed, so a
-                // handler reused across runs keeps calling Stop on earlier shells.
-                stateHandler.OnStop += delegate(object sender, EventArgs e)
+                // Attached to the handler's OnStop event for this run only; removed when it ends.
+                EventHandler stop = delegate(object sender, EventArgs e)
                 {
                     shell.Stop();
                 };
+                stateHandler.OnStop += stop;
                 // Forwards each progress record as it arrives; this runs on the PowerShell thread,
                 // not the caller's.
                 shell.Streams.Progress.DataAdded += delegate(object sender, DataAddedEventArgs e)
@@ -78,6 +78,7 @@ namespace Brabefen.BPOS.PShell.Providers
                 // Blocks the calling thread until the run ends, whether it completes, fails or is
                 // stopped.
                 async.AsyncWaitHandle.WaitOne();
+                stateHandler.OnStop -= stop;
                 if (shell.InvocationStateInfo.State == PSInvocationState.Stopped)
                 {
                     // A stopped run throws instead of returning partial output, unlike the 1.0
@@ -131,66 +132,75 @@ namespace Brabefen.BPOS.PShell.Providers
         }
         public ICollection<PSObject> PipelineInvoke(Runspace r, Collection<Command> EMSCommands, CommandStateHandler stateHandler)
         {
-            PowerShell shell = GetShellObject(r);
-
-            foreach (Command c in EMSCommands)
+            using (PowerShell shell = GetShellObject(r))
             {
-                // Commands are chained in collection order into one pipeline.
-                shell.Commands.AddCommand(c);
-            }
+                foreach (Command c in EMSCommands)
+                {
+                    // Commands are chained in collection order into one pipeline.
+                    shell.Commands.AddCommand(c);
+                }
 
-            return InvokeShell(shell, stateHandler);
+                return InvokeShell(shell, stateHandler);
+            }
         }
         public ICollection<PSObject> PipelineInvoke(Runspace r, Collection<Command> EMSCommands, out IList<object> Errors, CommandStateHandler stateHandler)
         {
-            PowerShell shell = GetShellObject(r);
-            foreach (Command c in EMSCommands)
+            using (PowerShell shell = GetShellObject(r))
             {
-                shell.Commands.AddCommand(c);
-            }
+                foreach (Command c in EMSCommands)
+                {
+                    shell.Commands.AddCommand(c);
+                }
 
-            ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
-            // Errors are read after the run, so they hold all records the pipeline wrote.
-            Errors = ConvertErrorsToObjects(shell.Streams.Error);
-            return psoCollection;
+                ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
+                // Errors are read after the run, so they hold all records the pipeline wrote.
+                Errors = ConvertErrorsToObjects(shell.Streams.Error);
+                return psoCollection;
+            }
         }
         public ICollection<PSObject> PipelineInvoke(Runspace r, Collection<Command> EMSCommands, out IList<string> Errors, CommandStateHandler stateHandler)
         {
-            PowerShell shell = GetShellObject(r);
-            foreach (Command c in EMSCommands)
+            using (PowerShell shell = GetShellObject(r))
             {
-                shell.Commands.AddCommand(c);
-            }
+                foreach (Command c in EMSCommands)
+                {
+                    shell.Commands.AddCommand(c);
+                }
 
-            ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
-            Errors = ConvertErrors(shell.Streams.Error);
-            return psoCollection;
+                ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
+                Errors = ConvertErrors(shell.Streams.Error);
+                return psoCollection;
+            }
         }
         public ICollection<PSObject> PipelineInvoke(Runspace r, Collection<Command> EMSCommands, out IList<object> Errors, out IList<string> Warnings, CommandStateHandler stateHandler)
         {
-            PowerShell shell = GetShellObject(r);
-            foreach (Command c in EMSCommands)
+            using (PowerShell shell = GetShellObject(r))
             {
-                shell.Commands.AddCommand(c);
-            }
+                foreach (Command c in EMSCommands)
+                {
+                    shell.Commands.AddCommand(c);
+                }
 
-            ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
-            Errors = ConvertErrorsToObjects(shell.Streams.Error);
-            Warnings = ConvertWarnings(shell.Streams.Warning);
-            return psoCollection;
+                ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
+                Errors = ConvertErrorsToObjects(shell.Streams.Error);
+                Warnings = ConvertWarnings(shell.Streams.Warning);
+                return psoCollection;
+            }
         }
         public ICollection<PSObject> PipelineInvoke(Runspace r, Collection<Command> EMSCommands, out IList<string> Errors, out IList<string> Warnings, CommandStateHandler stateHandler)
         {
-            PowerShell shell = GetShellObject(r);
-            foreach (Command c in EMSCommands)
+            using (PowerShell shell = GetShellObject(r))
             {
-                shell.Commands.AddCommand(c);
-            }
+                foreach (Command c in EMSCommands)
+                {
+                    shell.Commands.AddCommand(c);
+                }
 
-            ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
-            Errors = ConvertErrors(shell.Streams.Error);
-            Warnings = ConvertWarnings(shell.Streams.Warning);
-            return psoCollection;
+                ICollection<PSObject> psoCollection = InvokeShell(shell, stateHandler);
+                Errors = ConvertErrors(shell.Streams.Error);
+                Warnings = ConvertWarnings(shell.Streams.Warning);
+                return psoCollection;
+            }
         }
         #endregion
         #endregion
