@@ -78,9 +78,13 @@ namespace PermissionsUpdate
                         //Return the path of the folder based on its ID.
                         PUDataAccess localData = new PUDataAccess();
                         // The ID is stored as long but narrowed to int for the lookup. Only the
-                        // first returned row is read, so an ID with no archived folder throws on
-                        // Rows[0].
+                        // first returned row is read; an ID with no archived folder is not shown,
+                        // as a run has nothing to process for it.
                         DataTable requestedFolders = localData.GetArchivedFolders((int)id);
+                        if (requestedFolders.Rows.Count == 0)
+                        {
+                            continue;
+                        }
 
                         DataRow row = localTable.NewRow();
                         row["Path"] = requestedFolders.Rows[0]["Folder"].ToString();

@@ -496,6 +496,35 @@ namespace Program.Tests.Part002
 		}
 
 		[Fact]
+		public void ViewFilter_SavedFolderNoLongerArchived_ShowsTheOthers()
+		{
+			DataTable shown = null;
+
+			Settings.Default.FolderSettings = "1-1,77-0";
+			try
+			{
+				using (new ToolKey(_db.Port))
+				{
+					WithWindow(form =>
+					{
+						Field<Button>(form, "buttonLoadSettings").PerformClick();
+						Pump(() => shown != null);
+					}, dialog =>
+					{
+						var view = dialog as FilterSettingsView;
+						if (view != null) shown = (DataTable)Field<DataGridView>(view, "dataGridView1").DataSource ?? new DataTable();
+					});
+				}
+			}
+			finally
+			{
+				Settings.Default.Reload();
+			}
+
+			Assert.Equal(new[] { _db.Dir + "/root/|Yes" }, shown.Rows.Cast<DataRow>().Select(r => r["Path"] + "|" + r["Recursive"]).ToArray());
+		}
+
+		[Fact]
 		public void Checkbox_CyclesThisFolder_WithSubfolders_Off()
 		{
 			using (new ToolKey(_db.Port))
