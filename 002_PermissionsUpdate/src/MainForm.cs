@@ -329,24 +329,29 @@ namespace PermissionsUpdate
 			DateTime cDate = Properties.Settings.Default.TimeStamp;
 			PUDataAccess.TimeFilterType cFilter = (PUDataAccess.TimeFilterType)Properties.Settings.Default.TimeStampType;
 
-			foreach (NodeTag tag in _foldersToProcess)
+			try
 			{
-				var ttt = _puDataAccess.GetArchivedFolders(tag.FolderId, cFilter, cDate);
-				// A tag with the unchecked state matches neither branch and is skipped.
-				if (tag.CheckedNum == (int)SelectionState.CHECKED_NOT_RECURSIVE)
+				foreach (NodeTag tag in _foldersToProcess)
 				{
-					UpdatePermissions(ttt, updateDocs, e);
+					var ttt = _puDataAccess.GetArchivedFolders(tag.FolderId, cFilter, cDate);
+					// A tag with the unchecked state matches neither branch and is skipped.
+					if (tag.CheckedNum == (int)SelectionState.CHECKED_NOT_RECURSIVE)
+					{
+						UpdatePermissions(ttt, updateDocs, e);
+					}
+					else if (tag.CheckedNum == (int)SelectionState.CHECKED_RECURSIVE)
+					{
+						UpdatePermissions(ttt, updateDocs, e);
+						UpdateFoldersPermissionsRecursive(ttt, e);
+					}
 				}
-				else if (tag.CheckedNum == (int)SelectionState.CHECKED_RECURSIVE)
-				{
-					UpdatePermissions(ttt, updateDocs, e);
-					UpdateFoldersPermissionsRecursive(ttt, e);
-				}
+
+				stopWatch.Stop();
 			}
-
-			stopWatch.Stop();
-
-			_puLogs.CloseLogs();
+			finally
+			{
+				_puLogs.CloseLogs();
+			}
 		}
 
 		/// <summary>
@@ -400,6 +405,7 @@ namespace PermissionsUpdate
 			catch (Exception ex)
 			{
 				Trace.WriteLine("PermissionsUpdate>>UpdateFoldersPermissions: " + ex.Message);
+				throw;
 			}
 		}
 
@@ -501,10 +507,10 @@ namespace PermissionsUpdate
 
 		private void buttonSaveSettings_Click(object sender, EventArgs e)
 		{
-			if (_foldersToProcess != null)
-			{
-				InitializeToDoWork();
+			InitializeToDoWork();
 
+			if (_foldersToProcess.Count > 0)
+			{
 				string filterSettings = GetFoldersToProcess();
 
 				Properties.Settings.Default.FolderSettings = filterSettings;
@@ -569,7 +575,8 @@ namespace PermissionsUpdate
 
 		private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			InitializeToDoWork();
+			// The tree and the options are read on the UI thread.
+			this.Invoke(new ToDoDelegate(InitializeToDoWork));
 
 			UpdatePermissions(e);
 		}

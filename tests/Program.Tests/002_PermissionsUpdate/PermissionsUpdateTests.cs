@@ -410,6 +410,40 @@ namespace Program.Tests.Part002
 		}
 
 		[Fact]
+		public void Start_ReadsSelectionAndOptionsOnTheWindowThread()
+		{
+			var offThread = new List<string>();
+			bool ended = false;
+			MainForm window = null;
+			System.Configuration.SettingChangingEventHandler changing = (s, e) => { if (window != null && window.InvokeRequired) offThread.Add(e.SettingName); };
+
+			Settings.Default.SettingChanging += changing;
+			try
+			{
+				using (new ToolKey(_db.Port))
+				{
+					InLogFolder(() => WithWindow(form =>
+					{
+						window = form;
+						Field<TreeView>(form, "treeViewFolders").Nodes[1].Checked = true;
+
+						SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+						Field<Button>(form, "buttonStart").PerformClick();
+						Pump(() => ended);
+					}, dialog => ended = true));
+				}
+			}
+			finally
+			{
+				Settings.Default.SettingChanging -= changing;
+				Settings.Default.Reload();
+			}
+
+			// The options go into the settings as the tree and controls are read.
+			Assert.Empty(offThread);
+		}
+
+		[Fact]
 		public void SilentRun_ProcessesSavedFilter_WritesLogsOnly()
 		{
 			string logs;
