@@ -322,29 +322,31 @@ namespace PermissionsUpdate
 
             try
             {
-                SqlConnection conn = new SqlConnection(_connstring);
-                SqlCommand cmd = new SqlCommand();
-                cmd.Connection = conn;
-                cmd.CommandText = 
-                    string.Format(
+                using (SqlConnection conn = new SqlConnection(_connstring))
+                {
+                    SqlCommand cmd = new SqlCommand();
+                    cmd.Connection = conn;
+                    cmd.CommandText = 
+                        string.Format(
 @"SELECT f.FOLDER_ID, f.FOLDER, f.ACL_ID FROM {0}.PAM_FS_FOLDERS f left join {1}.PAM_FS_ACL a on a.ACL_ID = f.ACL_ID WHERE {2}",
 _schema,
 _schema, 
 filter);
-                // the date filter
-                if (filterType == 1)
-                {
-                    // Bound as "dt" without the @ prefix; SqlClient is expected to match it to @dt
-                    // in the text.
-                    cmd.Parameters.AddWithValue("dt", dateTimeFilter);
-                }
-                cmd.CommandType = CommandType.Text;
+                    // the date filter
+                    if (filterType == 1)
+                    {
+                        // Bound as "dt" without the @ prefix; SqlClient is expected to match it to @dt
+                        // in the text.
+                        cmd.Parameters.AddWithValue("dt", dateTimeFilter);
+                    }
+                    cmd.CommandType = CommandType.Text;
                 
-                // fill datatable with the root data
-                conn.Open();
-                SqlDataAdapter da = new SqlDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_FOLDERS"]);              
-                conn.Close();
+                    // fill datatable with the root data
+                    conn.Open();
+                    SqlDataAdapter da = new SqlDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_FOLDERS"]);              
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -365,25 +367,27 @@ filter);
 
             try
             {
-                OracleConnection conn = new OracleConnection(_connstring);
-                OracleCommand cmd = new OracleCommand();
-                cmd.Connection = conn;
-                cmd.CommandText = 
-                    string.Format(@"SELECT f.FOLDER_ID, f.FOLDER, f.ACL_ID FROM {0}.PAM_FS_FOLDERS f left join {1}.PAM_FS_ACL a on a.ACL_ID = f.ACL_ID WHERE {2}",
+                using (OracleConnection conn = new OracleConnection(_connstring))
+                {
+                    OracleCommand cmd = new OracleCommand();
+                    cmd.Connection = conn;
+                    cmd.CommandText = 
+                        string.Format(@"SELECT f.FOLDER_ID, f.FOLDER, f.ACL_ID FROM {0}.PAM_FS_FOLDERS f left join {1}.PAM_FS_ACL a on a.ACL_ID = f.ACL_ID WHERE {2}",
 _schema,
 _schema, 
 filter);
 
-                if (filterType == 1)
-                {
-                    cmd.Parameters.AddWithValue("dt", dateTimeFilter);
-                }
+                    if (filterType == 1)
+                    {
+                        cmd.Parameters.AddWithValue("dt", dateTimeFilter);
+                    }
 
-                cmd.CommandType = CommandType.Text;
-                conn.Open();
-                OracleDataAdapter da = new OracleDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_FOLDERS"]);                
-                conn.Close();
+                    cmd.CommandType = CommandType.Text;
+                    conn.Open();
+                    OracleDataAdapter da = new OracleDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_FOLDERS"]);                
+                    conn.Close();
+                }
 
             }
             catch (Exception ex)
@@ -460,13 +464,15 @@ filter);
 
             try
             {
-                SqlConnection conn = new SqlConnection(_connstring);
-                SqlCommand cmd = new SqlCommand(string.Format(@"SELECT FOLDER_ID, SHORTFOLDER, FOLDER FROM {0}.PAM_FS_FOLDERS WHERE {1}",_schema, folderFilter), conn);
-                conn.Open();
-                cmd.CommandType = CommandType.Text;
-                SqlDataAdapter da = new SqlDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_FOLDERS"]);
-                conn.Close();
+                using (SqlConnection conn = new SqlConnection(_connstring))
+                {
+                    SqlCommand cmd = new SqlCommand(string.Format(@"SELECT FOLDER_ID, SHORTFOLDER, FOLDER FROM {0}.PAM_FS_FOLDERS WHERE {1}",_schema, folderFilter), conn);
+                    conn.Open();
+                    cmd.CommandType = CommandType.Text;
+                    SqlDataAdapter da = new SqlDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_FOLDERS"]);
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -483,13 +489,15 @@ filter);
 
             try
             {
-                OracleConnection conn = new OracleConnection(_connstring);
-                OracleCommand cmd = new OracleCommand(string.Format(@"SELECT FOLDER_ID, SHORTFOLDER, FOLDER FROM {0}.PAM_FS_FOLDERS WHERE {1}",_schema, folderFilter), conn);
-                conn.Open();
-                cmd.CommandType = CommandType.Text;
-                OracleDataAdapter da = new OracleDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_FOLDERS"]);
-                conn.Close();
+                using (OracleConnection conn = new OracleConnection(_connstring))
+                {
+                    OracleCommand cmd = new OracleCommand(string.Format(@"SELECT FOLDER_ID, SHORTFOLDER, FOLDER FROM {0}.PAM_FS_FOLDERS WHERE {1}",_schema, folderFilter), conn);
+                    conn.Open();
+                    cmd.CommandType = CommandType.Text;
+                    OracleDataAdapter da = new OracleDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_FOLDERS"]);
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -542,23 +550,25 @@ filter);
             try
             {
 
-                SqlConnection conn = new SqlConnection(_connstring);
-                SqlCommand cmd = new SqlCommand(string.Format(@"SELECT PAM_FS_DOC_ID, FILENAMEA, d.ACL_ID FROM {0}.PAM_FS_DOCUMENT d left join {1}.PAM_FS_ACL a on d.ACL_ID = a.ACL_ID WHERE {2} AND {3} {4}",
+                using (SqlConnection conn = new SqlConnection(_connstring))
+                {
+                    SqlCommand cmd = new SqlCommand(string.Format(@"SELECT PAM_FS_DOC_ID, FILENAMEA, d.ACL_ID FROM {0}.PAM_FS_DOCUMENT d left join {1}.PAM_FS_ACL a on d.ACL_ID = a.ACL_ID WHERE {2} AND {3} {4}",
 _schema,
 _schema, 
 filterM,
 filter,
 filterAnd), conn);
-                if (timeFilterTypeSet != TimeFilterType.NoFilter)
-                {
-                    cmd.Parameters.AddWithValue("dt", dateTimeFilter);
-                }
+                    if (timeFilterTypeSet != TimeFilterType.NoFilter)
+                    {
+                        cmd.Parameters.AddWithValue("dt", dateTimeFilter);
+                    }
 
-                cmd.CommandType = CommandType.Text;
-                conn.Open();
-                SqlDataAdapter da = new SqlDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_DOCUMENT"]);
-                conn.Close();
+                    cmd.CommandType = CommandType.Text;
+                    conn.Open();
+                    SqlDataAdapter da = new SqlDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_DOCUMENT"]);
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -594,22 +604,24 @@ filterAnd), conn);
 
             try
             {
-                OracleConnection conn = new OracleConnection(_connstring);
-                OracleCommand cmd = new OracleCommand(string.Format(@"SELECT PAM_FS_DOC_ID, FILENAMEA, d.ACL_ID FROM {0}.PAM_FS_DOCUMENT d left join {1}.PAM_FS_ACL a on d.ACL_ID = a.ACL_ID WHERE {2} AND {3} {4}",
+                using (OracleConnection conn = new OracleConnection(_connstring))
+                {
+                    OracleCommand cmd = new OracleCommand(string.Format(@"SELECT PAM_FS_DOC_ID, FILENAMEA, d.ACL_ID FROM {0}.PAM_FS_DOCUMENT d left join {1}.PAM_FS_ACL a on d.ACL_ID = a.ACL_ID WHERE {2} AND {3} {4}",
 _schema,
 _schema, 
 filterM, 
 filter,filterAnd), conn);
-                if (timeFilterTypeSet != TimeFilterType.NoFilter)
-                {
-                    cmd.Parameters.AddWithValue("dt", dateTimeFilter);
-                }
+                    if (timeFilterTypeSet != TimeFilterType.NoFilter)
+                    {
+                        cmd.Parameters.AddWithValue("dt", dateTimeFilter);
+                    }
 
-                cmd.CommandType = CommandType.Text;
-                conn.Open();
-                OracleDataAdapter da = new OracleDataAdapter(cmd);
-                da.Fill(ds.Tables["PAM_FS_DOCUMENT"]);
-                conn.Close();
+                    cmd.CommandType = CommandType.Text;
+                    conn.Open();
+                    OracleDataAdapter da = new OracleDataAdapter(cmd);
+                    da.Fill(ds.Tables["PAM_FS_DOCUMENT"]);
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -640,16 +652,18 @@ filter,filterAnd), conn);
 
             try
             {
-                SqlConnection conn = new SqlConnection(_connstring);
-                SqlCommand cmd = new SqlCommand(string.Format(@"SELECT ID FROM {0}.PAM_FS_MACHINES WHERE NAME= @pName",_schema
+                using (SqlConnection conn = new SqlConnection(_connstring))
+                {
+                    SqlCommand cmd = new SqlCommand(string.Format(@"SELECT ID FROM {0}.PAM_FS_MACHINES WHERE NAME= @pName",_schema
 ), conn);
-                conn.Open();
-                cmd.Parameters.AddWithValue("@pName", machineName);
-                // ExecuteScalar returns the first column of the first row, so with duplicate names
-                // the first row returned wins; a null ID column would throw at Convert.ToInt32
-                // below.
-                machineId = cmd.ExecuteScalar();
-                conn.Close();
+                    conn.Open();
+                    cmd.Parameters.AddWithValue("@pName", machineName);
+                    // ExecuteScalar returns the first column of the first row, so with duplicate names
+                    // the first row returned wins; a null ID column would throw at Convert.ToInt32
+                    // below.
+                    machineId = cmd.ExecuteScalar();
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -669,14 +683,16 @@ filter,filterAnd), conn);
 
             try
             {
-                OracleConnection conn = new OracleConnection(_connstring);
-                OracleCommand cmd = new OracleCommand(
+                using (OracleConnection conn = new OracleConnection(_connstring))
+                {
+                    OracleCommand cmd = new OracleCommand(
 String.Format(@"SELECT ID FROM {0}.PAM_FS_MACHINES WHERE NAME= :pName",_schema
 ), conn);
-                conn.Open();
-                cmd.Parameters.AddWithValue(":pName", machineName);
-                machineId = cmd.ExecuteScalar();
-                conn.Close();
+                    conn.Open();
+                    cmd.Parameters.AddWithValue(":pName", machineName);
+                    machineId = cmd.ExecuteScalar();
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
