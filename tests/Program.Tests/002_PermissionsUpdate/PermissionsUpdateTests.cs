@@ -410,6 +410,40 @@ namespace Program.Tests.Part002
 		}
 
 		[Fact]
+		public void Start_ReadsSelectionAndOptionsOnTheWindowThread()
+		{
+			var offThread = new List<string>();
+			bool ended = false;
+			MainForm window = null;
+			System.Configuration.SettingChangingEventHandler changing = (s, e) => { if (window != null && window.InvokeRequired) offThread.Add(e.SettingName); };
+
+			Settings.Default.SettingChanging += changing;
+			try
+			{
+				using (new ToolKey(_db.Port))
+				{
+					InLogFolder(() => WithWindow(form =>
+					{
+						window = form;
+						Field<TreeView>(form, "treeViewFolders").Nodes[1].Checked = true;
+
+						SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+						Field<Button>(form, "buttonStart").PerformClick();
+						Pump(() => ended);
+					}, dialog => ended = true));
+				}
+			}
+			finally
+			{
+				Settings.Default.SettingChanging -= changing;
+				Settings.Default.Reload();
+			}
+
+			// The options go into the settings as the tree and controls are read.
+			Assert.Empty(offThread);
+		}
+
+		[Fact]
 		public void SilentRun_ProcessesSavedFilter_WritesLogsOnly()
 		{
 			string logs;
@@ -493,6 +527,35 @@ namespace Program.Tests.Part002
 			Assert.Equal("Filter: Folders will be processed.", optionsLabel);
 			Assert.Equal(string.Format("Time filter: Folders or files last time updated before {0} will be processed.", new DateTime(2021, 3, 4, 5, 6, 7)), timeLabel);
 			Assert.Equal(new[] { _db.Dir + "/root/|Yes", _db.Dir + "/gone/|No" }, shown.Rows.Cast<DataRow>().Select(r => r["Path"] + "|" + r["Recursive"]).ToArray());
+		}
+
+		[Fact]
+		public void ViewFilter_SavedFolderNoLongerArchived_ShowsTheOthers()
+		{
+			DataTable shown = null;
+
+			Settings.Default.FolderSettings = "1-1,77-0";
+			try
+			{
+				using (new ToolKey(_db.Port))
+				{
+					WithWindow(form =>
+					{
+						Field<Button>(form, "buttonLoadSettings").PerformClick();
+						Pump(() => shown != null);
+					}, dialog =>
+					{
+						var view = dialog as FilterSettingsView;
+						if (view != null) shown = (DataTable)Field<DataGridView>(view, "dataGridView1").DataSource ?? new DataTable();
+					});
+				}
+			}
+			finally
+			{
+				Settings.Default.Reload();
+			}
+
+			Assert.Equal(new[] { _db.Dir + "/root/|Yes" }, shown.Rows.Cast<DataRow>().Select(r => r["Path"] + "|" + r["Recursive"]).ToArray());
 		}
 
 		[Fact]
