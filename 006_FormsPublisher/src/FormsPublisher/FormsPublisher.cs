@@ -89,6 +89,12 @@ namespace FormsPublisher
 
 		private void PublishingFinished(object sender, EventArgs e)
 		{
+			if (this.w_bt_cancel.InvokeRequired)
+			{
+				this.Invoke(new EventHandler(this.PublishingFinished), new object[] { sender, e });
+				return;
+			}
+
 			this.SetRichBoxPublisher("\nAll forms done");
 			this.HideProgressBar();
 			this.w_bt_cancel.Text = "Close";
