@@ -84,11 +84,14 @@ namespace FormsPublisher
 				{
 					ps.Publish();
 				}
-			) { IsBackground = false }.Start();
+			) { IsBackground = true }.Start();
 		}
 
 		private void PublishingFinished(object sender, EventArgs e)
 		{
+			if (this.IsDisposed)
+				return;
+
 			if (this.w_bt_cancel.InvokeRequired)
 			{
 				this.Invoke(new EventHandler(this.PublishingFinished), new object[] { sender, e });
