@@ -113,6 +113,8 @@ namespace FormsPublisher
 		private void Download(string url, string location)
 		{
 			this._formName = Path.GetFileName(location);
+			WebResponse response = null;
+			FileStream outFile = null;
 			try
 			{
 				if (File.Exists(location))
@@ -141,12 +143,12 @@ namespace FormsPublisher
                 request.Credentials = credCache.GetCredential(new Uri(url_cache), "NTLM");
 				request.PreAuthenticate = true;
 				request.CookieContainer = cookies;
-				WebResponse response = request.GetResponse();
+				response = request.GetResponse();
 				Stream responseStream = response.GetResponseStream();
 
 				this.CheckDirectory(location);
 
-				FileStream outFile = System.IO.File.Open(location, FileMode.Create, FileAccess.Write, FileShare.None);
+				outFile = System.IO.File.Open(location, FileMode.Create, FileAccess.Write, FileShare.None);
 				BinaryReader reader = new BinaryReader(responseStream);
 				BinaryWriter writer = new BinaryWriter(outFile);
 				long length = 0;
@@ -184,6 +186,13 @@ namespace FormsPublisher
 			{
 				this.OnEvent(" download failed\n");
 				System.Diagnostics.Trace.WriteLine("FormDownloader >> " + this._formName + " has not been correctly downloaded: " + ex.Message);
+			}
+			finally
+			{
+				if (outFile != null)
+					outFile.Close();
+				if (response != null)
+					response.Close();
 			}
 		}
 
