@@ -104,6 +104,10 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
+                if (outlookApp != null && System.Runtime.InteropServices.Marshal.IsComObject(outlookApp))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApp); outlookApp = null;
+                }
                 this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
@@ -135,6 +139,10 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
+                if (outlookApp != null && System.Runtime.InteropServices.Marshal.IsComObject(outlookApp))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApp); outlookApp = null;
+                }
                 this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
@@ -164,6 +172,10 @@ namespace FormsPublisher
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
                 }
+                if (outlookApp != null && System.Runtime.InteropServices.Marshal.IsComObject(outlookApp))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApp); outlookApp = null;
+                }
                 this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
                 return true;
@@ -192,6 +204,10 @@ namespace FormsPublisher
                 if (desc != null && System.Runtime.InteropServices.Marshal.IsComObject(desc))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(desc); desc = null;
+                }
+                if (outlookApp != null && System.Runtime.InteropServices.Marshal.IsComObject(outlookApp))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApp); outlookApp = null;
                 }
                 this.OnEvent(Path.GetFileName(path) + " published succesfully\n");
                 System.Diagnostics.Trace.WriteLine("Publisher >> " + Path.GetFileName(path) + " published succesfully");
