@@ -47,11 +47,12 @@ namespace CheckSPPx64
                 {
                     foreach (var skName in key.GetSubKeyNames())
                     {
-                        // A product key without an InstallProperties subkey makes this null, so
-                        // sk.GetValue throws; the catch then ends the whole scan with exit code 0,
-                        // skipping any keys not yet reached.
+                        // A product key without an InstallProperties subkey makes this null; that
+                        // key is skipped and the scan goes on.
                         using (var sk = key.OpenSubKey(skName).OpenSubKey("InstallProperties"))
                         {
+                            if (sk == null)
+                                continue;
                             // Products with no DisplayName read as "no name" and match nothing.
                             // Trim removes padding so a name with trailing spaces still matches
                             // exactly.
@@ -116,9 +117,11 @@ namespace CheckSPPx64
                 {
                     foreach (var skName in key.GetSubKeyNames())
                     {
-                        // Null here throws, and the catch returns 0, as in CheckMSSearch.
+                        // Null here skips the key, as in CheckMSSearch.
                         using (var sk = key.OpenSubKey(skName).OpenSubKey("InstallProperties"))
                         {
+                            if (sk == null)
+                                continue;
                             var name = sk.GetValue("DisplayName", "no name").ToString().Trim();
                             Trace.WriteLine("CheckSPPx64 >> Display name: " + name);
 

@@ -68,6 +68,21 @@ namespace Program.Tests.CheckSPPx64
         }
 
         [Fact]
+        public void ProductKeysWithoutInstallPropertiesAreSkipped()
+        {
+            // Windows Installer leaves such keys behind; the product after them must still be found.
+            string products = Path.Combine(this.registry, "LocalMachine", "software", "microsoft", "windows", "currentversion",
+                "installer", "userdata", "s-1-5-18", "products");
+            foreach (string key in new[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" })
+                Directory.CreateDirectory(Path.Combine(products, key));
+            AddProduct("00005109110000000000000000f01fec", "Microsoft SharePoint Foundation 2010");
+            AddProduct("a0005109110000000000000000f01fec", "Microsoft Windows SharePoint Services 3.0");
+
+            Assert.Equal(1, Run("SPP", out _));
+            Assert.Equal(1, Run("MSSearch", out _));
+        }
+
+        [Fact]
         public void NoArgumentPrintsUsageAndNoProductsKeyGivesZero()
         {
             Assert.Equal(0, Run("", out string usage));
