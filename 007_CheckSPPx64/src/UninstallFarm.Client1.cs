@@ -49,7 +49,8 @@ namespace CheckSPPx64
                     {
                         // A product key without an InstallProperties subkey makes this null; that
                         // key is skipped and the scan goes on.
-                        using (var sk = key.OpenSubKey(skName).OpenSubKey("InstallProperties"))
+                        using (var pk = key.OpenSubKey(skName))
+                        using (var sk = pk.OpenSubKey("InstallProperties"))
                         {
                             if (sk == null)
                                 continue;
@@ -118,7 +119,8 @@ namespace CheckSPPx64
                     foreach (var skName in key.GetSubKeyNames())
                     {
                         // Null here skips the key, as in CheckMSSearch.
-                        using (var sk = key.OpenSubKey(skName).OpenSubKey("InstallProperties"))
+                        using (var pk = key.OpenSubKey(skName))
+                        using (var sk = pk.OpenSubKey("InstallProperties"))
                         {
                             if (sk == null)
                                 continue;
