@@ -24,7 +24,8 @@ namespace PAM.Customization
 
         /// <summary>
         /// The null check and creation are not locked, so two threads on first access can each
-        /// build and load an instance; the last assignment wins.
+        /// build and load an instance; the last assignment wins. An instance is stored only once
+        /// loaded, so no thread is handed one still loading.
         /// </summary>
         public static CustomSettings Instance
         {
@@ -32,10 +33,11 @@ namespace PAM.Customization
             {
                 if (_instance == null)
                 {
-                    _instance = new CustomSettings();
+                    CustomSettings instance = new CustomSettings();
                     // LoadValues returns early on errors, so the instance is still stored and
                     // handed out with whatever fields were filled before the failure.
-                    _instance.LoadValues();
+                    instance.LoadValues();
+                    _instance = instance;
                 }
 
                 return _instance;
