@@ -67,9 +67,8 @@ namespace ConnectionProperty
             catch (System.Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(string.Format("GetPasswordByServerUtil - {0}", ex.Message));
+                throw;
             }
-
-            return string.Empty;
         }
 
         /// <summary>

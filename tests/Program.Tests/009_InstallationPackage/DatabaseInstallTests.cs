@@ -318,5 +318,35 @@ namespace Program.Tests.Installer
                     new[] { exchange.DatabaseServer, exchange.DatabaseName, exchange.DatabaseSchema, exchange.DatabaseVersion, exchange.DatabaseAccount, exchange.DatabasePassword });
             });
         }
+
+        // Job 3: a stored connection string (as the installer writes it into the product's config)
+        // is read back on the next start with each value whole, even one holding '='.
+        [Fact]
+        public void StoredConnectionStringKeepsEqualsSignInValues()
+        {
+            var auditing = new ComponentInformation(wizardProducts.Auditing);
+            auditing.GetInformationFromDatabaseConnectionStringCleanPassword("Data Source=dbhost;Initial Catalog=MAMAUDIT;User Id=archadmin; Password=Sec=ret1;");
+            Assert.Equal(new[] { "dbhost", "MAMAUDIT", "archadmin", "Sec=ret1" },
+                new[] { auditing.DatabaseServer, auditing.DatabaseName, auditing.DatabaseAccount, auditing.DatabasePassword });
+            Assert.Equal("Data Source=dbhost;Initial Catalog=MAMAUDIT;User Id=archadmin;Password=Sec=ret1;", auditing.DatabaseConnectionStringWithoutProvider);
+        }
+
+        // The text form of a password encrypted by the native helper holds the encrypted bytes
+        // whole (as UTF-16 units), so they decrypt back to the password as the byte form does.
+        // In a child process, which loads the helper from beside the installer.
+        [Fact]
+        public void ServerUtilPasswordTextDecryptsBack()
+        {
+            using (var installer = new InstallationPackageTests())
+                installer.InChild(nameof(ServerUtilPasswordTextDecryptsBackScenario), typeof(DatabaseInstallTests));
+        }
+
+        public static void ServerUtilPasswordTextDecryptsBackScenario()
+        {
+            string text = new ConnectionProperty.ConnectionMSSQL { Password = "ab\u20AC123" }.EncryptPasswordByServerUtil();
+            byte[] stored = text.SelectMany(c => new[] { (byte)c, (byte)(c >> 8) }).ToArray();
+            Assert.Equal(ComponentInformation.SetPasswordByServerUtilByteArray("ab\u20AC123"), stored);
+            Assert.Equal("ab\u20AC123", ComponentInformation.GetPasswordByServerUtil(stored));
+        }
     }
 }

@@ -39,9 +39,8 @@ namespace InstallationPackage.Common
           {
             if (pair.Length != 0)
             {
-              // Only the text before the first two '=' signs is used; in "Password=a=b" the value
-              // becomes "a" and the rest is lost.
-              string[] parts = pair.Split('=');
+              // The pair splits at its first '=' only, so in "Password=a=b" the value is "a=b".
+              string[] parts = pair.Split(new char[] { '=' }, 2);
               // A pair with no '=' yields one part and is skipped.
               if ((parts != null) && (parts.Length != 1))
               {
@@ -205,12 +204,17 @@ namespace InstallationPackage.Common
     }
 
     /// <summary>
-    /// This is the object hash, so two equal instances usually hash differently; the type is
-    /// unsuitable as a hash key by value.
+    /// Combines the entries in any order, keys ignoring case and values by their text, as the
+    /// equality operator compares them, so equal instances hash alike.
     /// </summary>
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      int hash = _table.Count;
+      foreach (DictionaryEntry entry in _table)
+      {
+        hash ^= StringComparer.InvariantCultureIgnoreCase.GetHashCode(entry.Key) ^ (entry.Value == null ? 0 : entry.Value.GetHashCode());
+      }
+      return hash;
     }
   }
 }

@@ -109,11 +109,12 @@ namespace InstallationPackage.Common.Wizard
                     ret = ComponentInformation.DecryptData(data, (uint)data.Length, ref output, ref bufferSize);
                     if (ret == 0)
                     {
-                        // The decrypted bytes overwrite the input array, and the string is then
-                        // read back as UTF-16 using the length reported by the native call.
-                        System.Runtime.InteropServices.Marshal.Copy(output, data, 0, data.Length);
+                        // The decrypted bytes, as many as the native call reports, are copied
+                        // out and read back as UTF-16.
+                        byte[] output_binary = new byte[bufferSize];
+                        System.Runtime.InteropServices.Marshal.Copy(output, output_binary, 0, output_binary.Length);
 
-                        string result = System.Text.Encoding.Unicode.GetString(data, 0, (int)bufferSize);
+                        string result = System.Text.Encoding.Unicode.GetString(output_binary, 0, (int)bufferSize);
                         return result;
                     }
                 }
@@ -133,8 +134,9 @@ namespace InstallationPackage.Common.Wizard
         }
 
         /// <summary>
-        /// Encrypts the UTF-16 bytes of the text and returns the result reinterpreted as a UTF-16
-        /// string; null input or a native failure yields an empty string.
+        /// Encrypts the UTF-16 bytes of the text and returns the result as a string whose UTF-16
+        /// units hold those bytes unchanged; null input or a native failure code yields an empty
+        /// string, and an exception is traced and thrown on.
         /// </summary>
         public static string SetPasswordByServerUtil(string text)
         {
@@ -151,13 +153,17 @@ namespace InstallationPackage.Common.Wizard
                     if (ret == 0)
                     {
                         System.Runtime.InteropServices.Marshal.Copy(output, output_binary, 0, output_binary.Length);
-                        string result = System.Text.Encoding.Unicode.GetString(output_binary, 0, (int)bufferSize);
+                        // Copied unit by unit, not decoded, so no byte is dropped or replaced.
+                        char[] result_chars = new char[(output_binary.Length + 1) / 2];
+                        Buffer.BlockCopy(output_binary, 0, result_chars, 0, output_binary.Length);
+                        string result = new string(result_chars);
                         return result;
                     }
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine(string.Format("GetPasswordByServerUtil - {0}", ex.Message));
+                    throw;
                 }
                 finally
                 {
