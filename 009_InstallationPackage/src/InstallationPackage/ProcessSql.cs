@@ -240,8 +240,9 @@ namespace InstallationPackage
                         DbSchemaPair.Add(dbName, schemaName);
                     }
                     //--------------- login
+                    // The installer's own account may have no login of its own (see CreateLogin).
                     Login normlogin = GetCorrectLogin(_srv.Logins, _userName);
-                    string usernameInDb = normlogin.GetDatabaseUser(dbName);
+                    string usernameInDb = normlogin == null ? null : normlogin.GetDatabaseUser(dbName);
                     if (string.IsNullOrEmpty(usernameInDb))
                     {
                         Logger.WriteLine(string.Format("EnsureDatabase >> database '{0}' has probably windows account as owner", dbName));
@@ -294,7 +295,7 @@ namespace InstallationPackage
                         user.AddToRole("db_owner");
                         user.Alter();
                     }
-                    DatabaseMapping dbmap = new DatabaseMapping(normlogin.Name, db.Name, normlogin.Name);
+                    DatabaseMapping dbmap = normlogin == null ? null : new DatabaseMapping(normlogin.Name, db.Name, normlogin.Name);
                     return true;
                 }
                 else
@@ -334,8 +335,8 @@ namespace InstallationPackage
                     login.Name = userName;
                     login.Parent = _srv;
                     login.DefaultDatabase = "Master";
-                    // For Windows authentication, no login is created when the account is the one
-                    // running the installer, but Enable is still called on the unsaved object.
+                    // For Windows authentication, no login is created (nor enabled) when the
+                    // account is the one running the installer.
                     if (_loginSecure)
                     {
                         string currentUserName = SystemInformation.UserDomainName + "\\" + SystemInformation.UserName;
@@ -343,14 +344,15 @@ namespace InstallationPackage
                         {
                             login.LoginType = LoginType.WindowsUser;
                             login.Create();
+                            login.Enable();
                         }
                     }
                     else
                     {
                         login.LoginType = LoginType.SqlLogin;
                         login.Create(_password);
+                        login.Enable();
                     }
-                    login.Enable();
                     Logger.WriteLine(string.Format("CreateLogin >> Database login '{0}' created", userName));
                 }
                 else
@@ -407,7 +409,8 @@ namespace InstallationPackage
                 {
                     if (result == null)
                     {
-                        string userLogin = userName.Substring(userName.IndexOf("\\"));
+                        // "DOMAIN\user" and "user" both look for "<server>\user".
+                        string userLogin = "\\" + CorrectSchema(userName);
                         result = logins[_serverName + userLogin];
                     }
                 }

@@ -784,9 +784,9 @@ namespace InstallationPackage.Common.Wizard
 
             foreach (DataGridViewRow row in dataGridViewDB.Rows)
             {
-                // Every component that is not installed is marked untested, so the loop below must
-                // test it again.
-                if (!ParentControl.InstalledComponents.ContainsKey((wizardProducts)row.Cells[3].Value))
+                // Every other component that is not installed is marked untested, so the loop below
+                // must test it again; the current row has just been tested above.
+                if (row != MissingDatabaseConfiguration && !ParentControl.InstalledComponents.ContainsKey((wizardProducts)row.Cells[3].Value))
                 {
                     row.Cells[2].Value = false;
                 }
@@ -836,8 +836,10 @@ namespace InstallationPackage.Common.Wizard
                 }
             }
             ArrayList dbInfo = new ArrayList();
-            int level = 0;
             foreach (DataGridViewRow row in dataGridViewDB.Rows) {
+                // Each database starts from 0, so one whose level cannot be read does not show the
+                // previous database's level.
+                int level = 0;
                 wizardProducts product = (wizardProducts)row.Cells[3].Value;
                 ComponentInformation component = ParentControl.RequiredComponents[product];
                 string databaseName = GetComponentDatabaseName(product, component);
@@ -1073,9 +1075,8 @@ namespace InstallationPackage.Common.Wizard
                     Tools.TraceOutput("CreateMissingDatabasesForMSSQL", ex.Message, ex.Source);
                 }
 
-                // true here means success. It turns false only when EnsureDatabase reports
-                // failure. An exception thrown inside EnsureDatabase leaves it true and is only
-                // traced.
+                // true here means success. It turns false when EnsureDatabase reports failure or
+                // throws; the exception's message is then the error message.
                 bool error = true;
 
                 //clear string when querying for database
@@ -1089,6 +1090,8 @@ namespace InstallationPackage.Common.Wizard
                 catch (Exception ex)
                 {
                     Trace.WriteLine(string.Format("EnsureDatabase - {0}", ex));
+                    errorMessage = ex.Message;
+                    error = false;
                 }
                 if (error)
                 {
