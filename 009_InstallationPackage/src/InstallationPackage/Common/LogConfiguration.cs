@@ -382,8 +382,8 @@ namespace InstallationPackage.Common
 			}
 			set
 			{
-				// Accepts 0 through 65534; 65535 is rejected by this check.
-				if (value < 0 || value >= 0xFFFF)
+				// Accepts 0 through 65535.
+				if (value < 0 || value > 0xFFFF)
 				{
 					throw new ArgumentOutOfRangeException("value", "The specified value is not a valid port number.");
 				}

@@ -14,7 +14,7 @@ namespace SYBEMEX.Installer
 
     public class InstallationInfo
     {
-        [NonSerialized]
+        [XmlIgnore]
         public bool NewCreated;
         protected string userName;
         protected bool installPAM4files;

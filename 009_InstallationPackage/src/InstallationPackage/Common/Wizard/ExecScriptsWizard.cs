@@ -443,12 +443,12 @@ namespace InstallationPackage.Common.Wizard
 
                 SetDefaultCursor();
                 // In silent mode a successful run closes the dialog through the button handler,
-                // which sets DialogResult to OK. A failure leaves the dialog open so the error
-                // link can be used.
+                // run on the UI thread, which sets DialogResult to OK. A failure leaves the dialog
+                // open so the error link can be used.
                 if (_silentRun)
                 {
                     if (success == true)
-                        roundedButtonCancelFinish_Click(null, null);
+                        BeginInvoke(new EventHandler(roundedButtonCancelFinish_Click), null, EventArgs.Empty);
                 }
 
             }
@@ -513,8 +513,8 @@ namespace InstallationPackage.Common.Wizard
                 }
                 else
                 {
-                    // With no line number, the section text is written raw and not HTML-encoded.
-                    log.WriteLine(script[section].Text);
+                    // With no line number, the whole section text is written, HTML-encoded.
+                    log.WriteLine(HttpUtility.HtmlEncode(script[section].Text));
                 }
                 log.WriteLine("</pre>\r\n<hr>");
                 Uri uri2 = new System.Uri(script.ScriptPath);
@@ -751,9 +751,9 @@ namespace InstallationPackage.Common.Wizard
         }
 
         /// <summary>
-        /// The declared default does not match the field's initial value of MiddleLeft.
+        /// The declared default is the field's initial value of MiddleLeft.
         /// </summary>
-        [DefaultValue(ContentAlignment.MiddleCenter)]
+        [DefaultValue(ContentAlignment.MiddleLeft)]
         [Category("Appearance")]
         public ContentAlignment TextAlign
         {
