@@ -266,8 +266,10 @@ namespace SetupPrerequisites
                     }
                 }
 
+                // ForceCheck counts the items again, license items included, before the checks
+                // run, so validation waits for their reports too.
                 if (force)
-                    RefreshDesign();
+                    ForceCheck();
             }
         }
 
@@ -277,7 +279,10 @@ namespace SetupPrerequisites
         private void DisposePlugins()
         {
             // Removes the controls from the panel before disposing them, so the panel no longer
-            // lays out disposed children.
+            // lays out disposed children. The spacer panels are disposed with them.
+            for (int s = panel.Controls.Count - 1; s >= 0; s--)
+                if (panel.Controls[s].GetType() == typeof(Panel))
+                    panel.Controls[s].Dispose();
             panel.Controls.Clear();
             foreach (PrerequisiteItem wItem in items)
             {
@@ -387,7 +392,10 @@ namespace SetupPrerequisites
 
             panel.Dock = DockStyle.Fill;
 
-            
+            // The spacer panels of the last layout are disposed, not only removed.
+            for (int s = panel.Controls.Count - 1; s >= 0; s--)
+                if (panel.Controls[s].GetType() == typeof(Panel))
+                    panel.Controls[s].Dispose();
             panel.Controls.Clear();
 
             // Each item is docked at the top and brought to the front, so the last item added

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 using global::InstallationPackage;
 using SetupPrerequisites;
@@ -291,6 +292,72 @@ namespace Program.Tests.Installer
             string ran = Path.Combine(Path.GetDirectoryName(tool), "ran.txt");
             for (int i = 0; i < 100 && !File.Exists(ran); i++) System.Threading.Thread.Sleep(100);
             Assert.True(File.Exists(ran), "the Details link started nothing");
+        }
+
+        // Rule: a check run again sees what was installed since. The VC++ row fails while its
+        // runtimes are missing; once they are installed, the next check of the same row passes.
+        [Fact]
+        public void PrerequisiteRecheckFindsInstalledRuntimes() { InChild(nameof(PrerequisiteRecheckFindsInstalledRuntimesScenario)); }
+
+        public static void PrerequisiteRecheckFindsInstalledRuntimesScenario()
+        {
+            MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
+            WithMainPage(page =>
+            {
+                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+                Press(wizard, "buttonNext");
+                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
+                ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
+                ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
+                Press(wizard, "buttonNext");
+                Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+                var redistributable = Rows(wizard).OfType<RedistributableChecker>().Single();
+                Assert.Equal(CheckStatus.Failed, redistributable.Status);
+
+                // The Files edition's runtimes, as their setups register them.
+                var runtimes = new Dictionary<string, string>
+                {
+                    { @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5FCE6D76-F5DC-37AB-B2B8-22AB8CEDB1D4}", null },
+                    { @"SOFTWARE\Microsoft\VisualStudio\10.0\VC\VCRedist\x64", "v10.0.40219.01" },
+                    { @"SOFTWARE\Microsoft\VisualStudio\10.0\VC\VCRedist\x86", "v10.0.40219.01" },
+                    { @"SOFTWARE\Microsoft\VisualStudio\12.0\VC\Runtimes\x64", "v12.0.21005.01" },
+                };
+                foreach (var runtime in runtimes)
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(runtime.Key))
+                        if (runtime.Value != null) key.SetValue("Version", runtime.Value);
+                ((PrerequisitesControl)Find(wizard, "prerequisitesControl")).ForceCheck();
+                Assert.Same(redistributable, Rows(wizard).OfType<RedistributableChecker>().Single());
+                Assert.Equal("Visual C++ Redistributable Package was detected.", redistributable.Text);
+                Assert.Equal(CheckStatus.Success, redistributable.Status);
+            });
+        }
+
+        // Rule: the prerequisites control, given another product list, reports its validation
+        // once every row of the new list has reported, the licence row included.
+        [Fact]
+        public void PrerequisitesReloadValidatesAfterEveryRow() { InChild(nameof(PrerequisitesReloadValidatesAfterEveryRowScenario)); }
+
+        public static void PrerequisitesReloadValidatesAfterEveryRowScenario()
+        {
+            using (var form = new Form())
+            {
+                var control = new PrerequisitesControl { Dock = DockStyle.Fill };
+                form.Controls.Add(control);
+                form.Show();
+                control.InitializePlugins(new List<wizardProducts> { wizardProducts.HSM }, "MSSQL");
+                control.ForceCheck();
+                for (int i = 0; i < 20; i++) Application.DoEvents();
+
+                var rows = new List<PrerequisiteItem>();
+                var allReported = new List<bool>();
+                control.PrerequisitesValidated += (s, e) => allReported.Add(rows.All(r => r.Text != ""));
+                control.InitializePlugins(new List<wizardProducts> { wizardProducts.FilesEdition }, "MSSQL");
+                for (var r = control.GetEnumerator(); r.MoveNext();) rows.Add((PrerequisiteItem)r.Current);
+                for (int i = 0; i < 20; i++) Application.DoEvents();
+                Assert.Contains(rows, r => r is LicenseChecker);
+                Assert.Equal(new[] { true }, allReported);
+            }
         }
     }
 }

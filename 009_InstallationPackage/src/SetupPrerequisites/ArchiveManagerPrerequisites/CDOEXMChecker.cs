@@ -25,12 +25,13 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
         {
             try
             {
-                var x = new System.DirectoryServices.DirectorySearcher();
+                using var x = new System.DirectoryServices.DirectorySearcher();
                 x.Filter = ("(objectClass=user)");
                 var y = x.FindOne();
                 // Treats any user found in the directory whose native object casts to CDOEXM
                 // IMailboxStore as proof that Exchange System Manager is present.
-                CDOEXM.IMailboxStore mbMailboxStore = (CDOEXM.IMailboxStore)(y.GetDirectoryEntry().NativeObject); 
+                using var entry = y.GetDirectoryEntry();
+                CDOEXM.IMailboxStore mbMailboxStore = (CDOEXM.IMailboxStore)(entry.NativeObject); 
                 var s = mbMailboxStore.HomeMDB;
                 return true;
             }

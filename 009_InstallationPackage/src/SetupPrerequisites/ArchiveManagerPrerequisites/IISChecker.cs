@@ -20,9 +20,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
         #endregion
         protected override void CheckPrerequisiteThread()
         {
-            // Status is set to Success before detection. Only the case where neither file nor
-            // registry key is found sets it back to Failed. An exception still leaves Success with
-            // empty text.
+            // Status is set to Success before detection. The case where neither file nor registry
+            // key is found sets it back to Failed, and so does an exception while reading them.
             if (this.Status == CheckStatus.Success) { Parent.Refresh(); return; }
 
             this.Status = CheckStatus.Success;
@@ -95,6 +94,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
             catch (Exception ex)
             {
                 Trace.WriteLine("Failed to initialize prerequisites." + ex);
+                Status = CheckStatus.Failed;
+                txt = "Failed to detect IIS version.";
             }
 
             SetTextCallback d = new SetTextCallback(SetText);

@@ -98,6 +98,11 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 Trace.WriteLine("IsOutlook32bit error: " + ex.Message);
                 return false;
             }
+            finally
+            {
+                if (outlookRegTree != null)
+                    outlookRegTree.Close();
+            }
         }
         protected override void CheckPrerequisiteThread()
         {

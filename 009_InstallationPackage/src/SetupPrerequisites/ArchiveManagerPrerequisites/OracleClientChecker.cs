@@ -28,7 +28,7 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 psi.RedirectStandardOutput = true;
                 psi.CreateNoWindow = true;
                 psi.UseShellExecute = false;
-                Process proc = Process.Start(psi);
+                using Process proc = Process.Start(psi);
 
                 var stream = proc.StandardOutput;                
                 proc.WaitForExit(200000);
@@ -39,6 +39,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                     TNSPingResult = lines.Replace("TNS Ping Utility", "");
                     return true;
                 }
+                // Still running after the wait: it is stopped, not left behind.
+                proc.Kill();
             }
             catch (Exception ex)
             {

@@ -61,9 +61,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 // keeps the missing list from being rebuilt.
                 if (this.Status == CheckStatus.Success) { Parent.Refresh(); return; }
 
-                // The blocks run one after another and only add to the lists. The missing list is
-                // never cleared, so a name found missing once stays missing even if a later check
-                // passes.
+                // The missing list is built afresh on each check, so a runtime installed since the
+                // last check no longer counts as missing. The blocks below only add to the lists.
+                this._missingCppPackageList.Clear();
                 if (_products.Contains(wizardProducts.HSM))
                 {
                     //VC++ 2005 SP1 x86
@@ -203,7 +203,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 {
                     this._installedCppPackageList.Add(packageName);
                 }
+                packageKey.Close();
             }
+            regBase.Close();
         }
 
         /// <summary>
@@ -255,7 +257,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                         }
                     }
                 }
+                packageKey.Close();
             }
+            regBase.Close();
         }
 
         /// <summary>
@@ -338,9 +342,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 buttonInstall.Enabled = false;
                 progressBarInstall.Visible = true;
                 progressBarInstall.Minimum = 1;
-                // One step is taken at start and one per package. The maximum is count + 2, so the
-                // bar stops one step short of full. With 3 packages, Maximum is 5 and the final
-                // Value is 5.
+                // One step is taken at start and one per package whose installer ends. The maximum
+                // is count + 2, so the bar stops one step short of full. With 3 packages, Maximum
+                // is 5 and the final Value is 5.
                 progressBarInstall.Maximum = this._missingCppPackageList.Count + 2;
                 progressBarInstall.Value = 1;
                 progressBarInstall.Step = 1;
@@ -409,18 +413,25 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                             break;
                     }
 
-                    // Only a message is shown for a missing file. Start then runs anyway and
-                    // throws, and the outer catch ends the whole install loop.
+                    // A missing setup file is reported and counted as failed, and the next
+                    // package is installed.
                     if (!File.Exists(_installer.StartInfo.FileName))
                     {
                         System.Windows.Forms.MessageBox.Show("Redistributable Package " + _installer.StartInfo.FileName + " setup file is missing from package.", "Redistributable Pacakage Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        errorList.Add(this._missingCppPackageList[i] + ", setup file missing\n");
+                        continue;
                     }
 
                     _installer.Start();
 
-                    // Waits up to 30 minutes (1,800,000 ms). ExitCode is read right after, which
-                    // throws if the installer is still running at the timeout.
-                    _installer.WaitForExit(1800000);
+                    // Waits up to 30 minutes (1,800,000 ms). An installer still running then is
+                    // counted as failed (its exit code cannot be read), and the next package is
+                    // installed.
+                    if (!_installer.WaitForExit(1800000))
+                    {
+                        errorList.Add(this._missingCppPackageList[i] + ", still running after 30 minutes\n");
+                        continue;
+                    }
                     progressBarInstall.PerformStep();
 
                     // Exit code 5100 is taken to mean a newer version of the same runtime is
@@ -479,9 +490,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                     labelInstallationSuccess.Text = "Installation Failed";
                     labelInstallationSuccess.Visible = true;
                     System.Windows.Forms.MessageBox.Show(endMsg, "Redistributable Pacakage Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    // ExitCode here belongs only to the last installer that ran, not to the one
-                    // that failed.
-                    System.Diagnostics.Trace.WriteLine("Failed to install Redistributable Pacakage. Error code: " + _installer.ExitCode.ToString());
+                    // The failures are traced as listed above: a missing or still running
+                    // installer has no exit code to read.
+                    System.Diagnostics.Trace.WriteLine("Failed to install Redistributable Pacakage. " + endMsg);
                 }
 
             }
