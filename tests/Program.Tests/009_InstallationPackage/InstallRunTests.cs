@@ -217,5 +217,24 @@ namespace Program.Tests.Installer
             }
             Assert.Equal(@"CORP\archiver", Written(Path.Combine(Application.StartupPath, "Resources")).UserName);
         }
+
+        // Rule: a script row of the install's script dialog that fails again after running shows
+        // one error link, carrying the new report.
+        [Fact]
+        public void ScriptRowFailsAgainAfterRunning() { Run(nameof(ScriptRowFailsAgainAfterRunningScenario)); }
+
+        public static void ScriptRowFailsAgainAfterRunningScenario()
+        {
+            using (var row = new global::InstallationPackage.Common.Wizard.ExecutionStatusRow())
+            {
+                foreach (string report in new[] { "first.html", "second.html" })
+                {
+                    row.SetStatus(global::InstallationPackage.Common.Wizard.ExecutionStatusRow.ScriptStatus.Running, null);
+                    row.SetStatus(global::InstallationPackage.Common.Wizard.ExecutionStatusRow.ScriptStatus.Failed, report);
+                }
+                var link = (LinkLabel)Find(row, "linkLabelError");
+                Assert.Equal("second.html", link.Links.Cast<LinkLabel.Link>().Single().LinkData);
+            }
+        }
     }
 }

@@ -47,8 +47,7 @@ namespace InstallationPackage.Common.Wizard
 					{
 						case ScriptStatus.Initial:
 							linkLabelError.Visible = false;
-							// Clearing links here lets a later Failed add a fresh link covering
-							// the whole text; a row only leaves Failed through Initial.
+							// Clearing links here drops the link of an earlier failure.
 							linkLabelError.Links.Clear();
 							stopWatch.Stop();
 							stopWatch.Visible = false;
@@ -72,7 +71,10 @@ namespace InstallationPackage.Common.Wizard
 							stopWatch.Visible = false;
 							linkLabelError.Visible = true;
 							// The link spans all of the label text and carries data as its
-							// LinkData, which the LinkClicked handler receives.
+							// LinkData, which the LinkClicked handler receives. The link of an
+							// earlier failure is cleared first (a row may fail again after
+							// Running without passing Initial), as two links may not overlap.
+							linkLabelError.Links.Clear();
 							linkLabelError.Links.Add(0, linkLabelError.Text.Length, data);
 							break;
 					}

@@ -18,6 +18,9 @@ namespace System.Windows.Forms
         private System.Drawing.Bitmap UpArrow = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.SmallArrowUp.GetHbitmap());
         private System.Drawing.Bitmap DownArrow = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.SmallArrowDown.GetHbitmap());
         private System.Drawing.Bitmap OK = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.OK.GetHbitmap());
+        private System.Drawing.Bitmap Warning = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.Warning.GetHbitmap());
+        private System.Drawing.Bitmap Error = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.error.GetHbitmap());
+        private System.Drawing.Bitmap Running = System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.Item_Status_Running.GetHbitmap());
 
         //Constructor
         public StatusReport()
@@ -159,6 +162,7 @@ namespace System.Windows.Forms
                 
                 linearBrush = new LinearGradientBrush(new Rectangle(0,yPos,itemWidth,30), Color.WhiteSmoke, Color.LightGray, LinearGradientMode.Vertical);
                 G.FillRectangle(linearBrush, 0, yPos, itemWidth, 29);
+                linearBrush.Dispose();
 
                 if (item.Expanded == true)
                 {
@@ -170,7 +174,7 @@ namespace System.Windows.Forms
                 }
         
                 
-                G.DrawString(item.Title, MyFont, new SolidBrush(Color.Black), 5, yPos +9 , StringFormat.GenericDefault);
+                G.DrawString(item.Title, MyFont, Brushes.Black, 5, yPos +9 , StringFormat.GenericDefault);
 
                 string infoText = string.Empty;
                 
@@ -181,26 +185,26 @@ namespace System.Windows.Forms
                         infoText = "Completed";
                         break;
                     case StatusReportItem.ResultStatus.Warning:
-                        G.DrawImage(System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.Warning.GetHbitmap()), itemWidth - 130, yPos + 7);
+                        G.DrawImage(Warning, itemWidth - 130, yPos + 7);
                         infoText = "Warning";
                         break;
                     case StatusReportItem.ResultStatus.Error:
-                        G.DrawImage(System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.error.GetHbitmap()), itemWidth - 130, yPos + 7);
+                        G.DrawImage(Error, itemWidth - 130, yPos + 7);
                         infoText = "Failed";
                         break;
                     case StatusReportItem.ResultStatus.Running:
-                        G.DrawImage(System.Drawing.Image.FromHbitmap(InstallationPackage.Properties.Resources.Item_Status_Running.GetHbitmap()), itemWidth - 130, yPos + 7);
+                        G.DrawImage(Running, itemWidth - 130, yPos + 7);
                         infoText = "Running";
                         break;
                 }
-                G.DrawString(infoText, MyFont2, new SolidBrush(Color.Black), itemWidth - 100, yPos +9 , StringFormat.GenericDefault);
+                G.DrawString(infoText, MyFont2, Brushes.Black, itemWidth - 100, yPos +9 , StringFormat.GenericDefault);
                 // Header rows are 29 px. An expanded row adds 10 px plus the measured comment
                 // height, e.g. a 26 px comment makes the row 65 px tall.
                 yPos =  yPos + 29;
                 if (item.Expanded == true)
                 {
                     SizeF commentSize = G.MeasureString(item.Comment, this.Font, itemWidth - 10, StringFormat.GenericDefault);
-                    G.DrawString(item.Comment, this.Font, new SolidBrush(Color.Black), new RectangleF(5, yPos + 5, commentSize.Width, commentSize.Height), StringFormat.GenericDefault);
+                    G.DrawString(item.Comment, this.Font, Brushes.Black, new RectangleF(5, yPos + 5, commentSize.Width, commentSize.Height), StringFormat.GenericDefault);
                     yPos = yPos + 10 + (int)commentSize.Height;
                 }
                 item.Height = yPos - oldPos;
@@ -208,6 +212,8 @@ namespace System.Windows.Forms
             // The total painted height drives the scroll range, so adding items or expanding rows
             // takes effect on the next paint.
             this.AutoScrollMinSize = new System.Drawing.Size(0,yPos);
+            MyFont.Dispose();
+            MyFont2.Dispose();
         }
 
         protected Point GetVirtualMouseLocation(MouseEventArgs e)
