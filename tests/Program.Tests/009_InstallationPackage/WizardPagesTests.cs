@@ -292,5 +292,37 @@ namespace Program.Tests.Installer
             for (int i = 0; i < 100 && !File.Exists(ran); i++) System.Threading.Thread.Sleep(100);
             Assert.True(File.Exists(ran), "the Details link started nothing");
         }
+
+        // Rule: opened with no password in memory, the Superuser page fills both password boxes
+        // with the password an earlier validation stored (ServicePass), not with its stored form.
+        [Fact]
+        public void SuperuserPageTakesTheStoredPassword() { InChild(nameof(SuperuserPageTakesTheStoredPasswordScenario)); }
+
+        public static void SuperuserPageTakesTheStoredPasswordScenario()
+        {
+            SetupFilesAndHsm();
+            // What an earlier validation saved, without the password bytes.
+            var saved = new InstallationInfo();
+            saved.SetPlainPassword("Secret-1");
+            saved.UserName = @"CORP\archiver";
+            saved.ChangeProductSetting("ServiceUser", @"CORP\archiver");
+            saved.ChangeProductSetting("ServicePass", Convert.ToBase64String(saved.Password));
+            saved.Password = new byte[0];
+            InstallationInfo.SerializeClass(Path.Combine(Application.StartupPath, "Resources", "installinfo.xml"), saved);
+            WithMainPage(page =>
+            {
+                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+                Press(wizard, "buttonNext");
+                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
+                ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
+                ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
+                Press(wizard, "buttonNext");
+                Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+                Assert.Equal(wizardPages.Superuser, DatabaseInstallTests.Advance(wizard));
+                Assert.Equal(new[] { @"CORP\archiver", "Secret-1", "Secret-1" },
+                    new[] { Find(wizard, "textBoxUser").Text, Find(wizard, "textBoxPassword").Text, Find(wizard, "textBoxPassword2").Text });
+            });
+        }
     }
 }

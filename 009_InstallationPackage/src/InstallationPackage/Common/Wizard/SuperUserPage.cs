@@ -56,11 +56,12 @@ namespace InstallationPackage.Common.Wizard
                     }
                 }
             }
-            // The password falls back to the stored ServicePass setting; both password boxes get
-            // the same value so that the match check in Validate passes.
+            // The password falls back to the stored ServicePass setting, the Base64 form of the
+            // encrypted password bytes that Validate stores; both password boxes get the same
+            // value so that the match check in Validate passes.
             if (string.IsNullOrEmpty(Pass))
             {
-                Pass = ParentControl.InstallationInfo.GetProductSetting("ServicePass");
+                Pass = InstallationInfo.DecryptString(Convert.FromBase64String(ParentControl.InstallationInfo.GetProductSetting("ServicePass")));
             }
             GetControlByName("textBoxUser").Text = UserFull;
             GetControlByName("textBoxPassword").Text = Pass;
@@ -186,7 +187,7 @@ namespace InstallationPackage.Common.Wizard
                     // attribute; FindOne returns the first match if there are several.
                     using (DirectorySearcher dirSearcher = new DirectorySearcher(rootEntry, "(&(objectCategory=user)(|(cn=" + filterName + ")(sAMAccountName=" + filterName + ")(userPrincipalName=" + filterName + ")(displayName=" + filterName + ")))"))
                     {
-                        dirSearcher.FindAll();
+                        dirSearcher.FindAll().Dispose();
                         SearchResult result = dirSearcher.FindOne();
                         if (result != null)
                         {
