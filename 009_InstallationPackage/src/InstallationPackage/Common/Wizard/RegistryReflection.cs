@@ -126,8 +126,8 @@ namespace InstallationPackage.Common.Wizard
         #endregion
 
 		/// <summary>
-		/// Returns null when the parent is null or its handle is zero. The key is created with the
-		/// 64-bit view flag.
+		/// Returns null when the parent is null, its handle is zero or the key cannot be created.
+		/// The key is created with the 64-bit view flag.
 		/// </summary>
 		public static RegistryKey _createSubKey(RegistryKey parentKey, string subKeyName)
 		{
@@ -146,13 +146,13 @@ namespace InstallationPackage.Common.Wizard
 			RegCreateKeyEx((int)hKey, subKeyName, 0, null, RegOption.NonVolatile, RegSAM.WOW64_64Key, sec_Attrib, out subKeyHandle, out hResult);
 
 			RegistryKey subKey = null;
-			if (subKeyHandle == 0) {
-				subKey = _pointerToRegistryKey((IntPtr)subKeyHandle, false, false);
-			}
-			else {
+			if (subKeyHandle != 0) {
 				// When RegCreateKeyEx hands back a handle, the key is reopened writable in the
-				// 64-bit view through _openSubKey rather than wrapping that handle.
-				subKey = _openSubKey(parentKey, subKeyName, true, RegWow64Options.KEY_WOW64_64KEY);
+				// 64-bit view through _openSubKey; the created handle is wrapped owning it, so
+				// disposing the wrapper closes it. No handle means failure, and null is returned.
+				using (_pointerToRegistryKey((IntPtr)subKeyHandle, false, true)) {
+					subKey = _openSubKey(parentKey, subKeyName, true, RegWow64Options.KEY_WOW64_64KEY);
+				}
 			}
 
 			return subKey;
@@ -204,9 +204,9 @@ namespace InstallationPackage.Common.Wizard
 
 			int subKeyHandle;
 			if (RegOpenKeyEx(hKey, subKeyName, 0, rights | (int)options, out subKeyHandle) == 0) {
-				// The wrapper is built with ownsHandle false, so disposing it does not close the
-				// native handle.
-				RegistryKey subKey = _pointerToRegistryKey((IntPtr)subKeyHandle, writable, false);
+				// The wrapper is built with ownsHandle true, so disposing it closes the native
+				// handle.
+				RegistryKey subKey = _pointerToRegistryKey((IntPtr)subKeyHandle, writable, true);
 				return subKey;
 			}
 			return null;
@@ -254,15 +254,15 @@ namespace InstallationPackage.Common.Wizard
 		}
 
 		/// <summary>
-		/// Searches HKLM writable, first in the 64-bit view and then in the 32-bit view. Returns
-		/// null when an exception is traced.
+		/// Searches the hive, first in the 64-bit view and then in the 32-bit view, opening the key
+		/// writable as asked. Returns null when an exception is traced.
 		/// </summary>
 		public static RegistryKey GetRegistry(RegistryHive hive, string registryKeyName, bool writable) //RegSAM accessRights
 		{
 			try {
-				RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(registryKeyName, true);
+				RegistryKey key = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64).OpenSubKey(registryKeyName, writable);
 				if(key == null)
-					key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(registryKeyName, true);
+					key = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32).OpenSubKey(registryKeyName, writable);
 				if(key == null)
 					key = _createSubKey(key, registryKeyName);
 
