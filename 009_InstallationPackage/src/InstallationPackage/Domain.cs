@@ -56,7 +56,7 @@ namespace InstallationPackage
                 // branch, so the hexadecimal form is used instead.
                 if ((sidBytes[2] != 0) || (sidBytes[3] != 0))
                 {
-                    string construct = string.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}",
+                    string construct = string.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}",
                         (short)sidBytes[2],
                         (short)sidBytes[3],
                         (short)sidBytes[4],
@@ -421,8 +421,9 @@ namespace InstallationPackage
 
         public User(string domain, string name)
         {
-            // The search is rooted at the given domain instead of the configured LDAP root.
-            string ldapRoot = string.Format("LDAP://{0}/RootDSE", domain);
+            // The search is rooted at the given domain's naming context instead of the
+            // configured LDAP root.
+            string ldapRoot = string.Format("LDAP://{0}", domain);
 
             try
             {
@@ -645,6 +646,7 @@ namespace InstallationPackage
 				{
 					return -2;
 				}
+				return -1;
 			}
 			catch(Exception ex)
 			{
@@ -670,10 +672,9 @@ namespace InstallationPackage
     public class SysInternals
     {
         /// <summary>
-        /// The key path is chosen by the bitness of the running process. A 64-bit process writes to
-        /// the Wow6432Node path.
+        /// The machine's DCOM defaults, which a process of either bitness reaches under this path.
         /// </summary>
-        public static readonly string OleRegistryBase = (IntPtr.Size == 8) ? @"SOFTWARE\Wow6432Node\Microsoft\Ole" : @"SOFTWARE\Microsoft\Ole";
+        public static readonly string OleRegistryBase = @"SOFTWARE\Microsoft\Ole";
         [DllImport("kernel32", EntryPoint = "LoadLibrary")]
         public static extern int LoadLibrary(string libraryName);
     
@@ -700,7 +701,7 @@ namespace InstallationPackage
 
         public static bool SetDCOMLaunch(string user)
         {
-            Microsoft.Win32.RegistryKey key;
+            Microsoft.Win32.RegistryKey key = null;
             byte[] bytes;
             Microsoft.Win32.Security.SecurityDescriptor securityDescriptor;
             Microsoft.Win32.Security.Dacl dacl;
@@ -792,13 +793,18 @@ namespace InstallationPackage
                 Logger.WriteLine("SetDCOMLaunch >> " + ex.ToString());
                 return false;
             }
+            finally
+            {
+                if (key != null)
+                    key.Close();
+            }
 
             return true;
         }
 
         public static bool SetDCOMAccess(string user)
         {
-            Microsoft.Win32.RegistryKey key;
+            Microsoft.Win32.RegistryKey key = null;
             byte[] bytes;
             Microsoft.Win32.Security.SecurityDescriptor securityDescriptor;
             Microsoft.Win32.Security.Dacl dacl;
@@ -884,6 +890,11 @@ namespace InstallationPackage
             {
                 Logger.WriteLine("SetDCOMAccess >> " + ex.ToString());
                 return false;
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
 
             return true;

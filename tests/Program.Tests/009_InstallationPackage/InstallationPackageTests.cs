@@ -386,5 +386,39 @@ namespace Program.Tests.Installer
             Assert.Equal("-- create table\r\nCREATE TABLE arch.T (ID INT)", list[0].Text);
             Assert.Equal("INSERT INTO arch.T VALUES (-1)", list[1].Text.Trim());
         }
+
+        // Rule: on a 32-bit Windows (no ProgramFiles(x86) variable) where the product's folders
+        // are not installed yet, the Common Files folder is the system's own.
+        [Fact]
+        public void CommonFilesWithoutProgramFilesX86() { InChild(nameof(CommonFilesWithoutProgramFilesX86Scenario)); }
+
+        public static void CommonFilesWithoutProgramFilesX86Scenario()
+        {
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", null);
+            string common = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            Assert.Equal(common, global::InstallationPackage.Common.SpecialTools.CommonFiles);
+            Assert.Equal(common, global::InstallationPackage.Common.SpecialTools.MultiTenantFolderPath);
+        }
+
+        // Rule: the install run's DCOM step grants the superuser and NETWORK SERVICE launch and
+        // access rights in the machine's DCOM defaults (HKLM SOFTWARE\Microsoft\Ole).
+        [Fact]
+        public void DcomRightsAreWrittenToTheOleKey() { InChild(nameof(DcomRightsAreWrittenToTheOleKeyScenario)); }
+
+        public static void DcomRightsAreWrittenToTheOleKeyScenario()
+        {
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Ole").Dispose();
+            Assert.True(SysInternals.SetDCOMAccess("LOCAL SERVICE"));
+            Assert.True(SysInternals.SetDCOMLaunch("LOCAL SERVICE"));
+            using (RegistryKey ole = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Ole"))
+            {
+                foreach (string value in new[] { "DefaultAccessPermission", "DefaultLaunchPermission" })
+                {
+                    var descriptor = new System.Security.AccessControl.RawSecurityDescriptor((byte[])ole.GetValue(value), 0);
+                    Assert.Equal(new[] { "S-1-5-10", "S-1-5-18", "S-1-5-19", "S-1-5-20" },
+                        descriptor.DiscretionaryAcl.Cast<System.Security.AccessControl.CommonAce>().Select(a => a.SecurityIdentifier.Value).ToArray());
+                }
+            }
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace InstallationPackage.Common
                             // so PF64 keeps any trailing backslash.
                             PF64.Remove(PF64.Length - 1);
                         }
-                        string PF32 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                        string PF32 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
                         string ComFile64 = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
 
@@ -434,19 +434,26 @@ namespace InstallationPackage.Common
             {
                 try
                 {
-                    System.DirectoryServices.DirectoryEntry domainEntry = new System.DirectoryServices.DirectoryEntry(String.Format("WinNT://{0}", domainName));
-                    if (string.Compare(domainEntry.SchemaClassName, "Domain", true) == 0)
-                        return true;
+                    using (System.DirectoryServices.DirectoryEntry domainEntry = new System.DirectoryServices.DirectoryEntry(String.Format("WinNT://{0}", domainName)))
+                    {
+                        if (string.Compare(domainEntry.SchemaClassName, "Domain", true) == 0)
+                            return true;
+                    }
                 }
                 catch { }
 
-                System.DirectoryServices.DirectoryEntry AD = new System.DirectoryServices.DirectoryEntry("WinNT:");
-                System.DirectoryServices.DirectoryEntries Entries = AD.Children;
-                foreach (System.DirectoryServices.DirectoryEntry entry in Entries)
+                using (System.DirectoryServices.DirectoryEntry AD = new System.DirectoryServices.DirectoryEntry("WinNT:"))
                 {
-                    if (string.Compare(entry.Name, domainName, true) == 0)
+                    System.DirectoryServices.DirectoryEntries Entries = AD.Children;
+                    foreach (System.DirectoryServices.DirectoryEntry entry in Entries)
                     {
-                        return true;
+                        using (entry)
+                        {
+                            if (string.Compare(entry.Name, domainName, true) == 0)
+                            {
+                                return true;
+                            }
+                        }
                     }
                 }
                 return false;
@@ -541,7 +548,8 @@ namespace InstallationPackage.Common
         /// <summary>
         /// Returns the Common Files folder that holds a PAM subfolder, trying the process's own
         /// Common Files, then the path with " (x86)" removed. If neither has PAM, it falls back to
-        /// Program Files (x86)\Common Files without checking it.
+        /// Program Files (x86)\Common Files without checking it; on 32-bit Windows, which has no
+        /// such folder, the Common Files path is kept.
         /// </summary>
         public static String CommonFiles
         {
@@ -561,10 +569,10 @@ namespace InstallationPackage.Common
                 if (directoryPath.Contains("(x86)"))
                     directoryPath = directoryPath.Replace(" (x86)", ""); 
                 directoryString = string.Format("{0}{1}", directoryPath, @"\PAM\");
-               if (!System.IO.Directory.Exists(directoryString))
+                // ProgramFiles(x86) is unset on 32-bit Windows, where the process's own Common
+                // Files folder is kept.
+               if (!System.IO.Directory.Exists(directoryString) && Environment.GetEnvironmentVariable("ProgramFiles(x86)") != null)
                 {
-                    // ProgramFiles(x86) is unset on 32-bit Windows, which makes Path.Combine
-                    // throw.
                     directoryPath = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles(x86)"), "Common Files");
                 }
                 
@@ -594,7 +602,7 @@ namespace InstallationPackage.Common
                 if (directoryPath.Contains("(x86)"))
                     directoryPath = directoryPath.Replace(" (x86)", "");
                 directoryString = string.Format("{0}{1}", directoryPath, @"\PAM\Web\MultiTenantWS\");
-                if (!System.IO.Directory.Exists(directoryString))
+                if (!System.IO.Directory.Exists(directoryString) && Environment.GetEnvironmentVariable("ProgramFiles(x86)") != null)
                 {
                     directoryPath = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles(x86)"), "Common Files");
                 }
