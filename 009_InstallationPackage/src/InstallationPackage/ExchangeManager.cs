@@ -123,50 +123,54 @@ namespace InstallationPackage
 
 			try
 			{
-				DirectorySearcher dirSearcher = new DirectorySearcher();
-				dirSearcher.SearchRoot = new DirectoryEntry(Tools.GetLdapConfiguration());
-				dirSearcher.Filter = "(objectClass=msExchExchangeServer)";
-				SearchResultCollection searchResults = dirSearcher.FindAll();
-				if (searchResults == null)
+				using (DirectorySearcher dirSearcher = new DirectorySearcher())
 				{
-					throw new Exception("Failed to find an Exchange Server");
-				}
-				foreach(SearchResult result1 in searchResults)
-				{
-					DirectoryEntry entry1 = result1.GetDirectoryEntry();
-					// Entries missing any of these three attributes are logged and skipped instead
-					// of failing the whole search.
-					if (entry1.Properties.Contains("cn") && 
-						entry1.Properties.Contains("legacyExchangeDN") &&
-						entry1.Properties.Contains("distinguishedName"))
+					dirSearcher.SearchRoot = new DirectoryEntry(Tools.GetLdapConfiguration());
+					dirSearcher.Filter = "(objectClass=msExchExchangeServer)";
+					using (SearchResultCollection searchResults = dirSearcher.FindAll())
 					{
-						Server server = new Server();
-						server.ADPath = entry1.Path;
-						server.name = entry1.Properties["cn"].Value.ToString();
-						server.exchangeDN = entry1.Properties["legacyExchangeDN"].Value.ToString();
-						server.DN = entry1.Properties["distinguishedName"].Value.ToString();
-						if (entry1.Properties.Contains("serialNumber"))
+						if (searchResults == null)
 						{
-							server.SerialNumber = entry1.Properties["serialNumber"].Value.ToString();	
+							throw new Exception("Failed to find an Exchange Server");
 						}
-						else
+						foreach(SearchResult result1 in searchResults)
 						{
-							server.SerialNumber = string.Empty;
+							DirectoryEntry entry1 = result1.GetDirectoryEntry();
+							// Entries missing any of these three attributes are logged and skipped instead
+							// of failing the whole search.
+							if (entry1.Properties.Contains("cn") && 
+								entry1.Properties.Contains("legacyExchangeDN") &&
+								entry1.Properties.Contains("distinguishedName"))
+							{
+								Server server = new Server();
+								server.ADPath = entry1.Path;
+								server.name = entry1.Properties["cn"].Value.ToString();
+								server.exchangeDN = entry1.Properties["legacyExchangeDN"].Value.ToString();
+								server.DN = entry1.Properties["distinguishedName"].Value.ToString();
+								if (entry1.Properties.Contains("serialNumber"))
+								{
+									server.SerialNumber = entry1.Properties["serialNumber"].Value.ToString();	
+								}
+								else
+								{
+									server.SerialNumber = string.Empty;
+								}
+								if (entry1.Properties.Contains("versionNumber"))
+								{
+									server.VersionNumber = entry1.Properties["versionNumber"].Value.ToString();	
+								}
+								else
+								{
+									server.VersionNumber = string.Empty;
+								}
+								Logger.WriteLine("GetServers >> Server: " + server.name + "; Exchange DN: " + server.exchangeDN + "; DN: " + server.DN);
+								result.Add(server);
+							}
+							else
+							{
+								Logger.WriteLine(string.Format("GetServers >> Directory entry '{0}' doesn't include one of the following property: cn, legacyExchangeDN or distinguishedName",entry1.Path));
+							}
 						}
-						if (entry1.Properties.Contains("versionNumber"))
-						{
-							server.VersionNumber = entry1.Properties["versionNumber"].Value.ToString();	
-						}
-						else
-						{
-							server.VersionNumber = string.Empty;
-						}
-						Logger.WriteLine("GetServers >> Server: " + server.name + "; Exchange DN: " + server.exchangeDN + "; DN: " + server.DN);
-						result.Add(server);
-					}
-					else
-					{
-						Logger.WriteLine(string.Format("GetServers >> Directory entry '{0}' doesn't include one of the following property: cn, legacyExchangeDN or distinguishedName",entry1.Path));
 					}
 				}
 			}
@@ -344,6 +348,10 @@ namespace InstallationPackage
 				Logger.WriteLine("CreateFormsLib >> Name: " + libName);
 				Logger.WriteLine("CreateFormsLib >> " + e.ToString());
 				return false;
+			}
+			finally
+			{
+				inst.Dispose();
 			}
 			return true;
 		}

@@ -22,16 +22,18 @@ namespace InstallationPackage
 
             // The store is bound through its distinguished name, so DN must be filled in before
             // this is called.
-            DirectoryEntry dsStore = new DirectoryEntry("LDAP://" + this.DN);
-            InstallationPackage.Logger.WriteLine("IsUser >> Store path: " + dsStore.Path);
-            // homeMDBBL lists the distinguished names of users homed on this store; the match is
-            // exact and case-sensitive.
-            foreach (string userInStore in dsStore.Properties["homeMDBBL"])
+            using (DirectoryEntry dsStore = new DirectoryEntry("LDAP://" + this.DN))
             {
-                if (userInStore == userDN)
+                InstallationPackage.Logger.WriteLine("IsUser >> Store path: " + dsStore.Path);
+                // homeMDBBL lists the distinguished names of users homed on this store; the match
+                // is exact and case-sensitive.
+                foreach (string userInStore in dsStore.Properties["homeMDBBL"])
                 {
-                    retVal = true;
-                    break;
+                    if (userInStore == userDN)
+                    {
+                        retVal = true;
+                        break;
+                    }
                 }
             }
 
@@ -102,24 +104,25 @@ namespace InstallationPackage
             ds.SearchRoot = new DirectoryEntry(Tools.GetLdapConfiguration());
             ds.Filter = String.Format("(&(objectClass=msExchPrivateMDB)(legacyExchangeDN={0}/*))", exchangeDN);
 
-            SearchResultCollection resultCol = ds.FindAll();
-
-            // Null is returned only when FindAll yields null; no matches gives an empty list.
-            if (resultCol == null)
+            using (SearchResultCollection resultCol = ds.FindAll())
             {
-                InstallationPackage.Logger.WriteLine(String.Format("GetMailboxStores >> Could not locate mailbox store(s) on server '{0}'", name));
-                return null;
-            }
+                // Null is returned only when FindAll yields null; no matches gives an empty list.
+                if (resultCol == null)
+                {
+                    InstallationPackage.Logger.WriteLine(String.Format("GetMailboxStores >> Could not locate mailbox store(s) on server '{0}'", name));
+                    return null;
+                }
 
-            foreach (SearchResult result in resultCol)
-            {
-                MailboxStore mbs = new MailboxStore();
-                mbs.name = result.GetDirectoryEntry().Properties["cn"].Value.ToString();
-                mbs.exchangeDN = result.GetDirectoryEntry().Properties["legacyExchangeDN"].Value.ToString();
-                mbs.DN = result.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
+                foreach (SearchResult result in resultCol)
+                {
+                    MailboxStore mbs = new MailboxStore();
+                    mbs.name = result.GetDirectoryEntry().Properties["cn"].Value.ToString();
+                    mbs.exchangeDN = result.GetDirectoryEntry().Properties["legacyExchangeDN"].Value.ToString();
+                    mbs.DN = result.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
 
-                mbss.Add(mbs);
-                InstallationPackage.Logger.WriteLine(String.Format("GetMailboxStores >> Mailbox store: {0}", mbs.name));
+                    mbss.Add(mbs);
+                    InstallationPackage.Logger.WriteLine(String.Format("GetMailboxStores >> Mailbox store: {0}", mbs.name));
+                }
             }
 
             InstallationPackage.Logger.WriteLine(String.Format("GetMailboxStores >> Mailbox stores count: " + mbss.Count));

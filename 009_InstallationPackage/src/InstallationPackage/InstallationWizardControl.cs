@@ -30,7 +30,10 @@ namespace InstallationPackage
                     controlToBeadded.SetupFilePath = aComponent.SetupPath;
                     // The icon is read from the file at SetupPath, so that file must exist when
                     // this runs.
-                    controlToBeadded.SetupIcon = System.Drawing.Icon.ExtractAssociatedIcon(aComponent.SetupPath).ToBitmap();
+                    using (System.Drawing.Icon setupIcon = System.Drawing.Icon.ExtractAssociatedIcon(aComponent.SetupPath))
+                    {
+                        controlToBeadded.SetupIcon = setupIcon.ToBitmap();
+                    }
 
                     // With top docking, each item added later appears above the earlier ones in
                     // the scrolling panel.

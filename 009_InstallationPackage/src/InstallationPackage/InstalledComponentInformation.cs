@@ -306,9 +306,12 @@ namespace InstallationPackage
                         return;
                     }
                 }
-                component.HSMServerName = this.ReturnObjectAsString(key.GetValue("HSMServer", ""));
-                // Defaults to retention category "1" when the value is absent.
-                component.DefaultRetentionCategory = this.ReturnObjectAsString(key.GetValue("DefaultRetentionCategory", "1"));
+                using (key)
+                {
+                    component.HSMServerName = this.ReturnObjectAsString(key.GetValue("HSMServer", ""));
+                    // Defaults to retention category "1" when the value is absent.
+                    component.DefaultRetentionCategory = this.ReturnObjectAsString(key.GetValue("DefaultRetentionCategory", "1"));
+                }
                 key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, RegistryReflection.PAM4exchangeRegistryBase, true);
                 if (key == null)
                 {
@@ -318,8 +321,11 @@ namespace InstallationPackage
                         return;
                     }
                 }
-                // Defaults to "localhost" when FULLTEXTSERVER is absent.
-                component.SearchServer = this.ReturnObjectAsString(key.GetValue("FULLTEXTSERVER", "localhost"));
+                using (key)
+                {
+                    // Defaults to "localhost" when FULLTEXTSERVER is absent.
+                    component.SearchServer = this.ReturnObjectAsString(key.GetValue("FULLTEXTSERVER", "localhost"));
+                }
             }
             catch (Exception exception)
             {

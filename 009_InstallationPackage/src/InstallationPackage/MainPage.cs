@@ -90,8 +90,16 @@ namespace InstallationPackage
                 // The order matters: installed components are read before the setup folders are
                 // scanned, and _installationInfo is only set once
                 // CollectInstalledComponentsInSystem succeeds, so the installation page receives
-                // null if that step failed.
-                CollectAdditionalSetupComponents();
+                // null if that step failed. A failure in the additional setups is only traced, so
+                // the two steps after it still run.
+                try
+                {
+                    CollectAdditionalSetupComponents();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(ex);
+                }
                 CollectInstalledComponentsInSystem();
                 CollectSetupComponent();
             }

@@ -94,7 +94,7 @@ namespace InstallationPackage
             catch(Exception ex)
             {
                 Trace.WriteLine("InstallationPackage: Startup error, " + ex);
-                MessageBox.Show(ex.Source, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         }
     }

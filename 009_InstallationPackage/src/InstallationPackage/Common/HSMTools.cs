@@ -365,15 +365,27 @@ namespace InstallationPackage.Common
         {
             try
             {
-                ServiceController hsmController = new ServiceController("PamHSMTSv");
-                if (hsmController != null)
+                using (ServiceController hsmController = new ServiceController("PamHSMTSv"))
                 {
-                    int timeoutCounter = 0;
-                    hsmController.Refresh();
-                    if (hsmController.Status == ServiceControllerStatus.Running)
+                    if (hsmController != null)
                     {
-                        hsmController.Stop();
-                        while ((hsmController.Status != ServiceControllerStatus.Stopped) && (timeoutCounter < 120))
+                        int timeoutCounter = 0;
+                        hsmController.Refresh();
+                        if (hsmController.Status == ServiceControllerStatus.Running)
+                        {
+                            hsmController.Stop();
+                            while ((hsmController.Status != ServiceControllerStatus.Stopped) && (timeoutCounter < 120))
+                            {
+                                timeoutCounter++;
+                                Thread.Sleep(500);
+                                hsmController.Refresh();
+                                Trace.WriteLine("HSM Service status = " + hsmController.Status);
+                            }
+                        }
+                        hsmController.Refresh();
+                        hsmController.Start();
+                        timeoutCounter = 0;
+                        while ((hsmController.Status != ServiceControllerStatus.Running) && (timeoutCounter < 120))
                         {
                             timeoutCounter++;
                             Thread.Sleep(500);
@@ -381,18 +393,9 @@ namespace InstallationPackage.Common
                             Trace.WriteLine("HSM Service status = " + hsmController.Status);
                         }
                     }
-                    hsmController.Refresh();
-                    hsmController.Start();
-                    timeoutCounter = 0;
-                    while ((hsmController.Status != ServiceControllerStatus.Running) && (timeoutCounter < 120))
-                    {
-                        timeoutCounter++;
-                        Thread.Sleep(500);
-                        hsmController.Refresh();
-                        Trace.WriteLine("HSM Service status = " + hsmController.Status);
-                    }
+                    // Success means the service reached Running within the wait.
+                    return hsmController.Status == ServiceControllerStatus.Running;
                 }
-                return true;
             }
             catch (Exception exc)
             {

@@ -880,6 +880,7 @@ namespace InstallationPackage.Common.Wizard
                     if (exchange.CurrentServer == null || (String.IsNullOrEmpty(exchange.HostName)))
                     {
                         Tools.TraceOutput("EnsureThatTheUserHasMailbox", "Pre-installation tasks initialization", "Failed to find a mailbox store.");
+                        return 1;
                     }
                     else
                     {
@@ -1279,10 +1280,9 @@ namespace InstallationPackage.Common.Wizard
                 {
                     ParentControl.Cursor = Cursors.WaitCursor;
 
-                    // StopServices is queued to the thread pool and is not awaited. The status
-                    // line just below reports "Finished" at once, and the setups that follow may
-                    // start while services are still stopping.
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(StopServices));
+                    // StopServices runs here, so every stop has been sent before the status line
+                    // just below reports "Finished" and the setups that follow start.
+                    StopServices(null);
 
                 }
                 catch (Exception ex)
@@ -1423,8 +1423,8 @@ namespace InstallationPackage.Common.Wizard
                     {
                         ParentControl.Cursor = Cursors.WaitCursor;
 
-                        // As with stopping, StartServices runs in the background. The
-                        // configuration tool may open before the services have started.
+                        // StartServices runs in the background. The configuration tool may
+                        // open before the services have started.
                         ThreadPool.QueueUserWorkItem(new WaitCallback(StartServices));
 
                     }
