@@ -149,6 +149,7 @@ namespace FormsPublisher
             }
             catch (Exception ex)
             {
+                this.OnEvent(Path.GetFileName(path) + " publishing failed\n");
                 System.Diagnostics.Trace.WriteLine("Error: " + ex.Message);
                 return false;
             }
@@ -182,6 +183,7 @@ namespace FormsPublisher
             }
             catch (Exception ex)
             {
+                this.OnEvent(Path.GetFileName(path) + " publishing failed\n");
                 System.Diagnostics.Trace.WriteLine("Error: " + ex.Message);
                 return false;
             }
@@ -215,6 +217,7 @@ namespace FormsPublisher
             }
             catch (Exception ex)
             {
+                this.OnEvent(Path.GetFileName(path) + " publishing failed\n");
                 System.Diagnostics.Trace.WriteLine("Error: " + ex.Message);
                 return false;
             }

@@ -111,6 +111,7 @@ namespace Program.Tests.FormsPublisher
             Assert.Equal(new[] { "IPM.Appointment.oft" }, Files(library));
             Assert.Contains("PamMessage.oft publishing failed\n", lines);
             Assert.Contains("PamMessage.Post.oft publishing failed\n", lines);
+            Assert.Contains("IPM.Task.oft publishing failed\n", lines);
             Assert.Contains("IPM.Appointment.oft published succesfully\n", lines);
         }
 

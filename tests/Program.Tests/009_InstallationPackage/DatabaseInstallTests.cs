@@ -25,6 +25,7 @@ namespace Program.Tests.Installer
     /// without a licence key the licence prerequisite fails, so the wizard is moved over those two
     /// pages as its Next does after a successful check, with what the Superuser check sets.
     /// </summary>
+    [Collection("DB009_SERVER")]
     public class DatabaseInstallTests
     {
         /// <summary>Runs the scenario in a child process with a SQL Server stand-in of its own.</summary>

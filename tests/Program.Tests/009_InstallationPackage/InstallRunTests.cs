@@ -20,6 +20,7 @@ namespace Program.Tests.Installer
     /// page's Validate sets on success set in its place. The database connection page takes Next
     /// with SQL authentication on the SQL Server stand-in (002's fixture, as DatabaseInstallTests).
     /// </summary>
+    [Collection("DB009_SERVER")]
     public class InstallRunTests : IClassFixture<Program.Tests.Part002.ArchiveDatabase>, IDisposable
     {
         readonly InstallationPackageTests host = new InstallationPackageTests();
