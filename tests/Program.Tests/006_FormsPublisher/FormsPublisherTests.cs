@@ -121,6 +121,7 @@ namespace Program.Tests.FormsPublisher
             string folder = Path.Combine(this.scratch, "forms");
             string library = Path.Combine(this.scratch, "library");
             string log = null, cancelText = null;
+            int windowThread = 0, changedOn = 0;
             string before = Environment.GetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS");
             Environment.SetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS", library);
             try
@@ -129,8 +130,10 @@ namespace Program.Tests.FormsPublisher
                 {
                     var ui = new Thread(() =>
                     {
+                        windowThread = Thread.CurrentThread.ManagedThreadId;
                         var form = new global::FormsPublisher.FormsPublisher();
                         Control Find(string name) => form.Controls.Find(name, true).Single();
+                        Find("w_bt_cancel").TextChanged += (s, e) => changedOn = Thread.CurrentThread.ManagedThreadId;
                         var deadline = DateTime.Now.AddSeconds(60);
                         var timer = new System.Windows.Forms.Timer { Interval = 200 };
                         timer.Tick += (s, e) =>
@@ -163,6 +166,8 @@ namespace Program.Tests.FormsPublisher
             }
 
             Assert.Equal("Close", cancelText);
+            // The worker thread that publishes must not touch the window's controls itself.
+            Assert.Equal(windowThread, changedOn);
             Assert.EndsWith("All forms done", log);
             foreach (string form in FormServer.Forms)
             {
@@ -171,54 +176,6 @@ namespace Program.Tests.FormsPublisher
             }
             Assert.Equal(FormFiles, Files(folder));
             Assert.Equal(FormFiles, Files(library));
-        }
-
-        [Fact]
-        public void WindowJob_CancelBecomesCloseOnTheWindowsOwnThread()
-        {
-            int windowThread = 0, changedOn = 0;
-            string before = Environment.GetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS");
-            Environment.SetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS", Path.Combine(this.scratch, "library"));
-            try
-            {
-                using (var server = new FormServer())
-                {
-                    var ui = new Thread(() =>
-                    {
-                        windowThread = Thread.CurrentThread.ManagedThreadId;
-                        var form = new global::FormsPublisher.FormsPublisher();
-                        Control Find(string name) => form.Controls.Find(name, true).Single();
-                        Find("w_bt_cancel").TextChanged += (s, e) => changedOn = Thread.CurrentThread.ManagedThreadId;
-                        var deadline = DateTime.Now.AddSeconds(60);
-                        var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                        timer.Tick += (s, e) =>
-                        {
-                            if (changedOn == 0 && DateTime.Now < deadline)
-                                return;
-                            timer.Stop();
-                            form.Close();
-                        };
-                        form.Shown += (s, e) =>
-                        {
-                            Find("w_tb_path").Text = Path.Combine(this.scratch, "forms");
-                            Find("w_tb_serverName").Text = server.Host;
-                            ((Button)Find("w_bt_install")).PerformClick();
-                            timer.Start();
-                        };
-                        Application.Run(form);
-                    });
-                    ui.SetApartmentState(ApartmentState.STA);
-                    ui.Start();
-                    Assert.True(ui.Join(90000), "the window did not close");
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("OUTLOOK_PERSONAL_FORMS", before);
-            }
-
-            // The worker thread that publishes must not touch the window's controls itself.
-            Assert.Equal(windowThread, changedOn);
         }
     }
 }

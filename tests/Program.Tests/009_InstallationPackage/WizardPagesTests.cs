@@ -67,6 +67,20 @@ namespace Program.Tests.Installer
             }
         }
 
+        /// <summary>The wizard on its Prerequisites page, express with the Files edition.</summary>
+        static InstallationWizard FilesPrerequisites(MainPage page)
+        {
+            var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
+            ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
+            Press(wizard, "buttonNext");
+            Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
+            ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
+            ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
+            Press(wizard, "buttonNext");
+            Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+            return wizard;
+        }
+
         /// <summary>Ticks or clears a component row's checkbox as a user's click does: an edit of the cell.</summary>
         static void Tick(InstallationWizard wizard, wizardProducts product, bool value)
         {
@@ -304,14 +318,7 @@ namespace Program.Tests.Installer
             MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
             WithMainPage(page =>
             {
-                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
-                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
-                Press(wizard, "buttonNext");
-                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
-                ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
-                ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
-                Press(wizard, "buttonNext");
-                Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+                var wizard = FilesPrerequisites(page);
                 var redistributable = Rows(wizard).OfType<RedistributableChecker>().Single();
                 Assert.Equal(CheckStatus.Failed, redistributable.Status);
 
@@ -378,14 +385,7 @@ namespace Program.Tests.Installer
             InstallationInfo.SerializeClass(Path.Combine(Application.StartupPath, "Resources", "installinfo.xml"), saved);
             WithMainPage(page =>
             {
-                var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
-                ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
-                Press(wizard, "buttonNext");
-                Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
-                ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
-                ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
-                Press(wizard, "buttonNext");
-                Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+                var wizard = FilesPrerequisites(page);
                 Assert.Equal(wizardPages.Superuser, DatabaseInstallTests.Advance(wizard));
                 Assert.Equal(new[] { @"CORP\archiver", "Secret-1", "Secret-1" },
                     new[] { Find(wizard, "textBoxUser").Text, Find(wizard, "textBoxPassword").Text, Find(wizard, "textBoxPassword2").Text });
