@@ -27,6 +27,8 @@ namespace Program.Tests.Installer
     {
         readonly string scratch = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"));
         internal static readonly List<string> dialogs = new List<string>();
+        /// <summary>A dialog the answerer leaves open for the script to work in.</summary>
+        internal static Predicate<Form> keepOpen = f => false;
 
         public InstallationPackageTests()
         {
@@ -68,8 +70,11 @@ namespace Program.Tests.Installer
                 Task<string> output = child.StandardOutput.ReadToEndAsync();
                 if (!child.WaitForExit(120000))
                 {
+                    // Mono writes the child's thread stacks to its output on SIGQUIT.
+                    Process.Start("kill", "-QUIT " + child.Id).WaitForExit();
+                    System.Threading.Thread.Sleep(3000);
                     child.Kill();
-                    Assert.True(false, scenario + " timed out");
+                    Assert.True(false, scenario + " timed out\n" + output.Result);
                 }
                 Assert.True(child.ExitCode == 0, output.Result);
             }
@@ -141,7 +146,7 @@ namespace Program.Tests.Installer
                             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                             {
                                 // The script dialog closes itself when its run succeeds.
-                                if (f == page || !f.Visible || f is ExecScriptsWizard) continue;
+                                if (f == page || !f.Visible || f is ExecScriptsWizard || keepOpen(f)) continue;
                                 // Mono's message box draws its text itself and keeps it in a private field.
                                 string text = f.Text + " " + string.Join(" ", f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                                     .Where(fi => fi.FieldType == typeof(string)).Select(fi => fi.GetValue(f)));

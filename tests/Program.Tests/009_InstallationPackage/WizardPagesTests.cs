@@ -231,9 +231,9 @@ namespace Program.Tests.Installer
                 Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
                 Assert.Contains(dialogs, d => d.Contains("A required prerequisite is missing"));
 
-                // The licence wizard's proxy button is pressed as soon as the wizard shows; should
-                // the dialog answerer close the wizard first, Validate is pressed again.
+                // The licence wizard stays open until its proxy button has been pressed.
                 bool proxyPressed = false;
+                keepOpen = f => !proxyPressed && f.Text.EndsWith("License wizard");
                 using (var timer = new Timer { Interval = 10 })
                 {
                     timer.Tick += (s, e) =>
@@ -245,11 +245,7 @@ namespace Program.Tests.Installer
                     };
                     timer.Start();
                     var licence = rows.OfType<LicenseChecker>().Single();
-                    for (int attempt = 0; attempt < 5 && !dialogs.Any(d => d.Contains("Proxy settings")); attempt++)
-                    {
-                        proxyPressed = false;
-                        ((Button)Find(licence, "buttonValidate")).PerformClick();
-                    }
+                    ((Button)Find(licence, "buttonValidate")).PerformClick();
                     Assert.Contains(dialogs, d => d.Contains("License wizard"));
                     Assert.Contains(dialogs, d => d.Contains("Proxy settings"));
                     Assert.Equal(CheckStatus.Failed, licence.Status);
