@@ -72,14 +72,7 @@ namespace Program.Tests.Installer
         /// <summary>From the start page to the database connection page of a new system with the given editions.</summary>
         static InstallationWizard ToDatabasePage(MainPage page, bool files, bool exchange)
         {
-            var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
-            ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
-            Press(wizard, "buttonNext");
-            Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
-            ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = files;
-            ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = exchange;
-            Press(wizard, "buttonNext");
-            Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
+            var wizard = WizardPagesTests.ToPrerequisitesPage(page, files, exchange);
             Assert.Equal(wizardPages.Superuser, Advance(wizard));
             // What SuperUserPage.Validate sets when the account is found.
             wizard.InstallationInfo.SetPlainPassword("Secret1");

@@ -67,15 +67,15 @@ namespace Program.Tests.Installer
             }
         }
 
-        /// <summary>The wizard on its Prerequisites page, express with the Files edition.</summary>
-        static InstallationWizard FilesPrerequisites(MainPage page)
+        /// <summary>The wizard on its Prerequisites page, express with the given editions.</summary>
+        internal static InstallationWizard ToPrerequisitesPage(MainPage page, bool files, bool exchange)
         {
             var wizard = (InstallationWizard)Navigate(page, "labelInstallation");
             ((CheckBox)Find(wizard, "checkBoxAcceptLicense")).Checked = true;
             Press(wizard, "buttonNext");
             Assert.Equal(wizardPages.Components, Press(wizard, "buttonNext"));
-            ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = true;
-            ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = false;
+            ((CheckBox)Find(wizard, "checkBoxFiles")).Checked = files;
+            ((CheckBox)Find(wizard, "checkBoxExchange")).Checked = exchange;
             Press(wizard, "buttonNext");
             Assert.Equal(wizardPages.Prerequisites, Press(wizard, "buttonNext"));
             return wizard;
@@ -314,7 +314,7 @@ namespace Program.Tests.Installer
             MakeExe(Path.Combine(Application.StartupPath, "Files", "setup.exe"), "Brabefen", "Files Edition", "Archive Manager Files Edition");
             WithMainPage(page =>
             {
-                var wizard = FilesPrerequisites(page);
+                var wizard = ToPrerequisitesPage(page, true, false);
                 var redistributable = Rows(wizard).OfType<RedistributableChecker>().Single();
                 Assert.Equal(CheckStatus.Failed, redistributable.Status);
 
@@ -381,7 +381,7 @@ namespace Program.Tests.Installer
             InstallationInfo.SerializeClass(Path.Combine(Application.StartupPath, "Resources", "installinfo.xml"), saved);
             WithMainPage(page =>
             {
-                var wizard = FilesPrerequisites(page);
+                var wizard = ToPrerequisitesPage(page, true, false);
                 Assert.Equal(wizardPages.Superuser, DatabaseInstallTests.Advance(wizard));
                 Assert.Equal(new[] { @"CORP\archiver", "Secret-1", "Secret-1" },
                     new[] { Find(wizard, "textBoxUser").Text, Find(wizard, "textBoxPassword").Text, Find(wizard, "textBoxPassword2").Text });
