@@ -117,10 +117,13 @@ namespace InstallationPackage.Common.Wizard
                     {
                         norneniaService.Refresh();
                         // Stop() is sent to any state other than Stopped, including a service that
-                        // is already StopPending. That case throws and is caught below.
+                        // is already StopPending. That case throws and is caught below. A stopping
+                        // service is waited for (at most 60 seconds), so its files are free before
+                        // the setups run; a timeout is traced like any other failure.
                         if (norneniaService.Status != ServiceControllerStatus.Stopped)
                         {
                             norneniaService.Stop();
+                            norneniaService.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(60));
                         }
                     }
                 }
@@ -1280,8 +1283,9 @@ namespace InstallationPackage.Common.Wizard
                 {
                     ParentControl.Cursor = Cursors.WaitCursor;
 
-                    // StopServices runs here, so every stop has been sent before the status line
-                    // just below reports "Finished" and the setups that follow start.
+                    // StopServices runs here, so every service has stopped (or its stop failed and
+                    // was traced) before the status line just below reports "Finished" and the
+                    // setups that follow start.
                     StopServices(null);
 
                 }
