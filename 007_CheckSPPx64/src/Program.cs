@@ -38,12 +38,12 @@ namespace CheckSPPx64
             {
                 // S-1-5-18 is the LocalSystem SID, so only per-machine Windows Installer products
                 // are scanned, not per-user ones.
-                const string uninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
+                const string productsKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
 
                
                 // OpenSubKey returns null when the path is missing; key.GetSubKeyNames then throws
                 // and the catch yields exit code 0.
-                using (var key = Registry.LocalMachine.OpenSubKey(uninstallKeyPath))
+                using (var key = Registry.LocalMachine.OpenSubKey(productsKeyPath))
                 {
                     foreach (var skName in key.GetSubKeyNames())
                     {
@@ -111,10 +111,10 @@ namespace CheckSPPx64
         {
             try
             {
-                const string uninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
+                const string productsKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
 
                 
-                using (var key = Registry.LocalMachine.OpenSubKey(uninstallKeyPath))
+                using (var key = Registry.LocalMachine.OpenSubKey(productsKeyPath))
                 {
                     foreach (var skName in key.GetSubKeyNames())
                     {
