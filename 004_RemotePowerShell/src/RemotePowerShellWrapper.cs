@@ -42,7 +42,7 @@ namespace RemotePowerShell
                 // the current Windows identity is used.
                 PSCredential credential = (userName != null || password != null) ? new PSCredential(userName, GetSecurePassword(password)) : null;
 
-                _connectionInfo = new WSManConnectionInfo(GetLiveConnnectionUri(serverName), GetSchemaUri(), credential);
+                _connectionInfo = new WSManConnectionInfo(GetLiveConnectionUri(serverName), GetSchemaUri(), credential);
 
                 _connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
             }
@@ -53,12 +53,11 @@ namespace RemotePowerShell
             /// </summary>
             private static WSManConnectionInfo _connectionInfo;
 
-            private Uri GetLiveConnnectionUri(string serverName)
+            private Uri GetLiveConnectionUri(string serverName)
             {
                 // Plain HTTP on the default port with the server name inserted as given, so a name
                 // holding a port or path changes the address.
-                Uri connectionUri = new Uri("http://" + serverName + "/PowerShell");
-                return connectionUri;
+                return new Uri("http://" + serverName + "/PowerShell");
             }
 
             private SecureString GetSecurePassword(string password)
