@@ -318,15 +318,12 @@ namespace PAM.Customization
         /// </summary>
         public string ReadSetting(XmlNode Settings, string AttributeName, string Node)
         {
-            string Value = "";
             try
             {
                 // Node is inserted between double quotes, so a key containing a double quote makes
                 // the XPath invalid and yields null.
                 XmlNode crNode = Settings.SelectSingleNode("//add[@key=\"" + Node + "\"]/@value");
-                Value = crNode.Value;
-
-                return Value;
+                return crNode.Value;
             }
             catch 
             { 

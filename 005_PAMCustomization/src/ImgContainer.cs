@@ -18,9 +18,7 @@ namespace PAM.Customization
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 // The stream is not disposed because GDI+ needs it open for the bitmap's lifetime.
                 Stream stream = assembly.GetManifestResourceStream(imgname);
-                Bitmap bmp = new Bitmap(stream);
-
-                return bmp;
+                return new Bitmap(stream);
             }
             catch (Exception ex)
             {
@@ -38,9 +36,7 @@ namespace PAM.Customization
                 Stream stream = assembly.GetManifestResourceStream(imgname);
                 // Returns null on failure just like getBitmap; a missing resource gives a null
                 // stream and the constructor throws.
-                Icon ico = new Icon(stream);
-
-                return ico;
+                return new Icon(stream);
             }
             catch (Exception ex)
             {
