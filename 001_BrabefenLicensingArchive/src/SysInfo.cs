@@ -147,11 +147,9 @@ namespace Brabefen.Licensing.Archive
 
         public OperatingSystemClass()
         {
-            var ci = new ComputerInfo();
-            ulong mem = ci.TotalPhysicalMemory;
             // Bytes divided by 1048576 (2^20); integer division truncates, so 8589934592 bytes
             // gives "8192 MB".
-            mem = new ComputerInfo().TotalPhysicalMemory / 1048576;
+            ulong mem = new ComputerInfo().TotalPhysicalMemory / 1048576;
             RAM = mem + " MB";
             OsVersion = OperSystem();
         }
