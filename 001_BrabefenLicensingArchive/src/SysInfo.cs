@@ -97,7 +97,7 @@ namespace Brabefen.Licensing.Archive
             for (var i = 0; i < allDrives.Length; i++)
             {
                 var format = "";
-                var tmp = "";
+                var size = "";
                 if (allDrives[i].DriveType == DriveType.Fixed)
                 {
 
@@ -113,14 +113,14 @@ namespace Brabefen.Licensing.Archive
                     }
                     try
                     {
-                        double l = allDrives[i].TotalSize;
+                        double totalBytes = allDrives[i].TotalSize;
                         // Bytes divided by 2^30, for example 536870912000 bytes becomes "500.00
                         // GB".
-                        tmp = (l / (Math.Pow(2, 30))).ToString("0.00") + " GB";
+                        size = (totalBytes / (Math.Pow(2, 30))).ToString("0.00") + " GB";
                     }
                     catch
                     {
-                        tmp = "-";
+                        size = "-";
                     }
 
                     // "C:\\" becomes the element name "C", wrapped in placeholder brackets.
@@ -128,7 +128,7 @@ namespace Brabefen.Licensing.Archive
 
                     // Each drive becomes a line shaped like <C>NTFS:500.00 GB</C> once the
                     // placeholders are replaced.
-                    data = data + Environment.NewLine + drive + format + ":" + tmp + drive.Replace(Wildcard.LEFT, Wildcard.LEFTEND);
+                    data = data + Environment.NewLine + drive + format + ":" + size + drive.Replace(Wildcard.LEFT, Wildcard.LEFTEND);
 
                 }
 
