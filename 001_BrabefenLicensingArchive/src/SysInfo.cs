@@ -202,22 +202,22 @@ namespace Brabefen.Licensing.Archive
 
             var environmentVar = Environment.GetEnvironmentVariables();
 
-            foreach (System.Collections.DictionaryEntry var in environmentVar)
+            foreach (System.Collections.DictionaryEntry entry in environmentVar)
             {
 
                 // Matching ignores case because the Windows environment variable names are not
                 // case sensitive; a missing variable leaves its field null.
-                if (var.Key.ToString().ToUpper() == "NUMBER_OF_PROCESSORS")
+                if (entry.Key.ToString().ToUpper() == "NUMBER_OF_PROCESSORS")
                 {
-                    NumberOfPocessors = var.Value + "";
+                    NumberOfPocessors = entry.Value + "";
                 }
-                if (var.Key.ToString().ToUpper() == "PROCESSOR_IDENTIFIER")
+                if (entry.Key.ToString().ToUpper() == "PROCESSOR_IDENTIFIER")
                 {
-                    ProcessorIdentifier = var.Value + "";
+                    ProcessorIdentifier = entry.Value + "";
                 }
-                if (var.Key.ToString().ToUpper() == "PROCESSOR_ARCHITECTURE")
+                if (entry.Key.ToString().ToUpper() == "PROCESSOR_ARCHITECTURE")
                 {
-                    ProcessorArchitecture = var.Value + "";
+                    ProcessorArchitecture = entry.Value + "";
                 }
 
             }
