@@ -175,11 +175,9 @@ namespace Brabefen.Licensing.Archive
             {
                 // Both branches open the same subkey. A null key makes GetValue throw, and the
                 // catch returns "-".
-                var winVersion = Registry.LocalMachine.OpenSubKey(Environment.Is64BitOperatingSystem == true ? "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
+                var currentVersionKey = Registry.LocalMachine.OpenSubKey(Environment.Is64BitOperatingSystem == true ? "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
 
-                var winVer = winVersion.GetValue("ProductName", "-") + "";
-
-                return winVer;
+                return currentVersionKey.GetValue("ProductName", "-") + "";
             }
             catch
             {
