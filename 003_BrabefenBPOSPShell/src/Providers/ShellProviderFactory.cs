@@ -1,5 +1,4 @@
 using System;
-using Brabefen.BPOS.PShell.Providers;
 
 namespace Brabefen.BPOS.PShell.Providers
 {
