@@ -89,8 +89,7 @@ namespace Brabefen.BPOS.PShell.Providers
                 {
                     // Rethrows the failure reason; the stack trace starts here, not where
                     // PowerShell failed.
-                    Exception ex = shell.InvocationStateInfo.Reason;
-                    throw ex;
+                    throw shell.InvocationStateInfo.Reason;
                 }
 
                 return shell.EndInvoke(async).ReadAll();
