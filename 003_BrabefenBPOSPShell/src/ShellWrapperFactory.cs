@@ -87,7 +87,7 @@ namespace Brabefen.BPOS.PShell
                 {
                     System.Management.Automation.Runspaces.Command cmd = new System.Management.Automation.Runspaces.Command("Get-PSSnapin");
                     cmd.Parameters.Add("registered");
-                    _snapIns = new System.Collections.Generic.List<System.Management.Automation.PSObject>(sw.PipelineInvoke(cmd, (CommandStateHandler)null) as System.Collections.Generic.ICollection<System.Management.Automation.PSObject>);
+                    _snapIns = new System.Collections.Generic.List<System.Management.Automation.PSObject>(sw.PipelineInvoke(cmd, null));
                 }
             }
             foreach (System.Management.Automation.PSObject snapin in _snapIns)
