@@ -72,11 +72,11 @@ namespace Brabefen.BPOS.PShell
             if (_snapIns != null)
             {
                 PSSnapInException psse;
-                foreach (PSSnapInTypes _snapIn in _snapIns)
+                foreach (PSSnapInTypes snapIn in _snapIns)
                 {
-                    if (ShellWrapperFactory.Instance.IsRegistered(_snapIn))
+                    if (ShellWrapperFactory.Instance.IsRegistered(snapIn))
                     {
-                        rc.AddPSSnapIn(GetSnapInName(_snapIn), out psse);
+                        rc.AddPSSnapIn(GetSnapInName(snapIn), out psse);
                         // A load warning is only traced: the snap-in is added all the same, so the
                         // runspace is still created.
                         if (psse != null)
