@@ -178,7 +178,7 @@ namespace Brabefen.BPOS.PShell
         /// The variable lives in the shared runspace and is visible to every later script or
         /// command.
         /// </summary>
-        public void SetVariable(string valName, object varValue)
+        public void SetVariable(string varName, object varValue)
         {
             if (r == null)
             {
@@ -186,7 +186,7 @@ namespace Brabefen.BPOS.PShell
             }
 
 
-            r.SessionStateProxy.SetVariable(valName, varValue);
+            r.SessionStateProxy.SetVariable(varName, varValue);
         }
         #endregion
 
