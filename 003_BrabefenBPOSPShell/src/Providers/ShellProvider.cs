@@ -20,12 +20,12 @@ namespace Brabefen.BPOS.PShell.Providers
         /// </summary>
         private IList<object> ConvertErrorsToObjects(PipelineReader<object> Errors)
         {
-            IList<object> strErrors = new List<object>();
+            IList<object> errorObjects = new List<object>();
             foreach (object oError in Errors.ReadToEnd())
             {
-                strErrors.Add(oError);
+                errorObjects.Add(oError);
             }
-            return strErrors;
+            return errorObjects;
         }
         /// <summary>
         /// Flattens each error to its ToString text; an empty error stream gives an empty list,

@@ -18,12 +18,12 @@ namespace Brabefen.BPOS.PShell.Providers
         /// </summary>
         private IList<object> ConvertErrorsToObjects(PSDataCollection<ErrorRecord> errors)
         {
-            IList<object> strErrors = new List<object>();
+            IList<object> errorObjects = new List<object>();
             foreach (object oError in errors)
             {
-                strErrors.Add(oError);
+                errorObjects.Add(oError);
             }
-            return strErrors;
+            return errorObjects;
         }
         private IList<string> ConvertErrors(PSDataCollection<ErrorRecord> errors)
         {
