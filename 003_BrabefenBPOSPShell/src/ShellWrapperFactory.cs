@@ -52,7 +52,7 @@ namespace Brabefen.BPOS.PShell
         /// comma) plus ".dll" is tried in each cached add-in folder in enum order, and the first
         /// existing file is loaded. Returning null lets the runtime report the failure.
         /// </summary>
-        private System.Reflection.Assembly AssemblyResolver(object p, System.ResolveEventArgs args)
+        private System.Reflection.Assembly AssemblyResolver(object sender, System.ResolveEventArgs args)
         {
             if (args.Name.Contains("Microsoft"))
             {
