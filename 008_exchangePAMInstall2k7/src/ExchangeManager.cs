@@ -563,7 +563,7 @@ namespace exchangePAMInstall2k7
                 // su is only set when the returned collection is an IList; if it is not, or
                 // Get-Mailbox returned nothing, this dereference or the il[0] above throws before
                 // any rights are changed.
-                string suName = ((PSPropertyInfo)su.Properties["Name"]).Value.ToString();
+                string suName = su.Properties["Name"].Value.ToString();
 
                 cmds.Clear();
 
@@ -621,7 +621,7 @@ namespace exchangePAMInstall2k7
                         // One Add-ADPermission per client access server grants impersonation on
                         // that server object; only servers whose IsClientAccessServer is true are
                         // touched.
-                        getADPermission.Parameters.Add("Identity", ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value);
+                        getADPermission.Parameters.Add("Identity", obj.Properties["DistinguishedName"].Value);
                         getADPermission.Parameters.Add("User", userGuid);
 
                         cmds.Add(getADPermission);
@@ -630,7 +630,7 @@ namespace exchangePAMInstall2k7
                         // do not stop the grant that follows.
                         wrapper.PipelineInvoke(cmds, out errors, null);
 
-                        Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ADPermission -Identity " + ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value.ToString() +
+                        Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ADPermission -Identity " + obj.Properties["DistinguishedName"].Value.ToString() +
                                 " -User " + userGuid);
 
                         if (errors.Count > 0)
@@ -646,12 +646,12 @@ namespace exchangePAMInstall2k7
                         cmds.Clear();
 
                         Command command3 = new Command("Add-ADPermission");
-                        command3.Parameters.Add("Identity", ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value);
+                        command3.Parameters.Add("Identity", obj.Properties["DistinguishedName"].Value);
                         command3.Parameters.Add("User", userGuid);
                         command3.Parameters.Add("ExtendedRights", "ms-Exch-EPI-Impersonation");
 
                         cmds.Add(command3);
-                        Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -Identity " + ((PSPropertyInfo)obj.Properties["DistinguishedName"]).Value.ToString() +
+                        Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -Identity " + obj.Properties["DistinguishedName"].Value.ToString() +
                                 " -User " + userGuid + " -ExtendedRights ms-Exch-EPI-Impersonation");
 
                         wrapper.PipelineInvoke(cmds, out errors, null);
@@ -676,7 +676,7 @@ namespace exchangePAMInstall2k7
                 Command getExchangeAdministrator = new Command("Get-ExchangeAdministrator");
                 // The Identity value comes from the mailbox returned by Get-Mailbox, so both role
                 // checks refer to the same object as the later Add-ExchangeAdministrator.
-                getExchangeAdministrator.Parameters.Add("Identity", ((PSPropertyInfo)su.Properties["Identity"]).Value);
+                getExchangeAdministrator.Parameters.Add("Identity", su.Properties["Identity"].Value);
                 cmds.Add(getExchangeAdministrator);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'ViewOnlyAdmin' }");
@@ -701,7 +701,7 @@ namespace exchangePAMInstall2k7
                         PSPropertyInfo result = obj.Properties["Role"];
                         // Roles are compared case-insensitively, so an existing ViewOnlyAdmin
                         // entry in any case prevents a duplicate add.
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Role"]).Value.ToString(), "ViewOnlyAdmin", true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Role"].Value.ToString(), "ViewOnlyAdmin", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2007 >> The superuser is already in the 'ViewOnlyAdmin' group.");
                             roleIsNotAdded = false;
@@ -715,7 +715,7 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
 
                     Command command = new Command("Add-ExchangeAdministrator");
-                    command.Parameters.Add("Identity", ((PSPropertyInfo)su.Properties["Identity"]).Value);
+                    command.Parameters.Add("Identity", su.Properties["Identity"].Value);
                     command.Parameters.Add("Role", "ViewOnlyAdmin");
                     cmds.Add(command);
 
@@ -734,7 +734,7 @@ namespace exchangePAMInstall2k7
                 cmds.Clear();
 
                 Command getExchangeAdministrator2 = new Command("Get-ExchangeAdministrator");
-                getExchangeAdministrator2.Parameters.Add("Identity", ((PSPropertyInfo)su.Properties["Identity"]).Value);
+                getExchangeAdministrator2.Parameters.Add("Identity", su.Properties["Identity"].Value);
                 cmds.Add(getExchangeAdministrator2);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'PublicFolderAdmin' }");
@@ -755,7 +755,7 @@ namespace exchangePAMInstall2k7
                     foreach (PSObject obj in rs1)
                     {
                         PSPropertyInfo result = obj.Properties["Role"];
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Role"]).Value.ToString(), "PublicFolderAdmin", true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Role"].Value.ToString(), "PublicFolderAdmin", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2007 >> The superuser is already in the 'PublicFolderAdmin' group.");
                             roleIsNotAdded2 = false;
@@ -769,7 +769,7 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
 
                     Command command = new Command("Add-ExchangeAdministrator");
-                    command.Parameters.Add("Identity", ((PSPropertyInfo)su.Properties["Identity"]).Value);
+                    command.Parameters.Add("Identity", su.Properties["Identity"].Value);
                     command.Parameters.Add("Role", "PublicFolderAdmin");
                     cmds.Add(command);
 
@@ -834,7 +834,7 @@ namespace exchangePAMInstall2k7
                 // su is null when PipelineInvoke returns something that is not an IList, or il[0]
                 // throws on an empty list; either way this line faults before any permission is
                 // granted.
-                string suName = ((PSPropertyInfo)su.Properties["Name"]).Value.ToString();
+                string suName = su.Properties["Name"].Value.ToString();
 
                 cmds.Clear();
 
@@ -904,7 +904,7 @@ namespace exchangePAMInstall2k7
                         // The match is by assignment name only and is case-insensitive, so an
                         // existing assignment with this name is treated as done even if it targets
                         // another user.
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), "Impersonation-SYBEMEX4Exchange", true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "Impersonation-SYBEMEX4Exchange", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The role 'Impersonation-SYBEMEX4Exchange' already exists.");
                             roleIsNotAdded = false;
@@ -966,7 +966,7 @@ namespace exchangePAMInstall2k7
                         // Membership is detected by comparing the mailbox Name case-insensitively
                         // with each member Name; a different object with the same display name
                         // counts as already added.
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), suName, true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), suName, true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The superuser is already in the 'View-Only Organization Management' group.");
                             roleIsNotAdded2 = false;
@@ -980,7 +980,7 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
                     //------------------------Add ViewOnly Role Member---------------
                     Command command = new Command("Add-RoleGroupMember");
-                    Object groupIdentity = (Object)"View-Only Organization Management";
+                    Object groupIdentity = "View-Only Organization Management";
                     command.Parameters.Add("Member", su);
                     command.Parameters.Add("Identity", groupIdentity);
                     // BypassSecurityGroupManagerCheck is a switch, so it is added with no value;
@@ -1028,7 +1028,7 @@ namespace exchangePAMInstall2k7
                     foreach (PSObject obj in rs1)
                     {
                         PSPropertyInfo result = obj.Properties["Name"];
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), suName, true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), suName, true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The superuser is already in the 'Public Folder Management' group.");
                             roleIsNotAdded3 = false;
@@ -1042,7 +1042,7 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
 
                     Command command = new Command("Add-RoleGroupMember");
-                    Object groupIdentity = (Object)"Public Folder Management";
+                    Object groupIdentity = "Public Folder Management";
                     command.Parameters.Add("Member", su);
                     command.Parameters.Add("Identity", groupIdentity);
                     command.Parameters.Add("BypassSecurityGroupManagerCheck");
@@ -1089,7 +1089,7 @@ namespace exchangePAMInstall2k7
                     foreach (PSObject obj in rs2)
                     {
                         PSPropertyInfo result = obj.Properties["Name"];
-                        if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), "SYBEMEX4Exchange", true) == 0)
+                        if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The throttling policy 'SYBEMEX4Exchange' already exists.");
                             roleIsNotAdded4 = false;
@@ -1202,7 +1202,7 @@ namespace exchangePAMInstall2k7
                         PSPropertyInfo var = obj.Properties["Name"];
                         if (var != null)
                         {
-                            result.Add(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString());
+                            result.Add(obj.Properties["Name"].Value.ToString());
                         }
                     }
 
@@ -1263,7 +1263,7 @@ namespace exchangePAMInstall2k7
 				// Get-Mailbox succeeded with no error, but an empty result would make rets[0]
 				// throw; the Name read here becomes the identity passed to every later grant, role
 				// and policy command.
-				string userIdentity = ((PSPropertyInfo)rets[0].Properties["Name"]).Value.ToString();
+				string userIdentity = rets[0].Properties["Name"].Value.ToString();
 
 				cmds.Clear();
 
@@ -1360,7 +1360,7 @@ namespace exchangePAMInstall2k7
 					foreach (PSObject obj in results)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
-						if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), "Impersonation-SYBEMEX4Exchange", true) == 0)
+						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "Impersonation-SYBEMEX4Exchange", true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The role 'Impersonation-SYBEMEX4Exchange' already exists.");
 							roleIsNotAdded = false;
@@ -1422,7 +1422,7 @@ namespace exchangePAMInstall2k7
 						PSPropertyInfo result = obj.Properties["Name"];
 						// Membership is matched by Name, compared case-insensitively with the name
 						// taken from Get-Mailbox.
-						if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), userIdentity, true) == 0)
+						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), userIdentity, true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The superuser is already in the 'View-Only Organization Management' group.");
 							roleIsNotAdded2 = false;
@@ -1436,7 +1436,7 @@ namespace exchangePAMInstall2k7
 					cmds.Clear();
 					//------------------------Add ViewOnly Role Member---------------
 					Command command = new Command("Add-RoleGroupMember");
-					Object groupIdentity = (Object)"View-Only Organization Management";
+					Object groupIdentity = "View-Only Organization Management";
 					command.Parameters.Add("Member", userIdentity);
 					command.Parameters.Add("Identity", groupIdentity);
 					// Switch parameter with no value; it lets the member be added even when the
@@ -1484,7 +1484,7 @@ namespace exchangePAMInstall2k7
 					foreach (PSObject obj in rs1)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
-						if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), userIdentity, true) == 0)
+						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), userIdentity, true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The superuser is already in the 'Public Folder Management' group.");
 							roleIsNotAdded3 = false;
@@ -1498,7 +1498,7 @@ namespace exchangePAMInstall2k7
 					cmds.Clear();
 
 					Command command = new Command("Add-RoleGroupMember");
-					Object groupIdentity = (Object)"Public Folder Management";
+					Object groupIdentity = "Public Folder Management";
 					command.Parameters.Add("Member", userIdentity);
 					command.Parameters.Add("Identity", groupIdentity);
 					command.Parameters.Add("BypassSecurityGroupManagerCheck");
@@ -1545,7 +1545,7 @@ namespace exchangePAMInstall2k7
 					foreach (PSObject obj in rs2)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
-						if (result != null && String.Compare(((PSPropertyInfo)obj.Properties["Name"]).Value.ToString(), "SYBEMEX4Exchange", true) == 0)
+						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The throttling policy 'SYBEMEX4Exchange' already exists.");
 							roleIsNotAdded4 = false;
