@@ -980,9 +980,8 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
                     //------------------------Add ViewOnly Role Member---------------
                     Command command = new Command("Add-RoleGroupMember");
-                    Object groupIdentity = "View-Only Organization Management";
                     command.Parameters.Add("Member", su);
-                    command.Parameters.Add("Identity", groupIdentity);
+                    command.Parameters.Add("Identity", "View-Only Organization Management");
                     // BypassSecurityGroupManagerCheck is a switch, so it is added with no value;
                     // it lets the caller add members without being a manager of the role group.
                     command.Parameters.Add("BypassSecurityGroupManagerCheck");
@@ -1042,9 +1041,8 @@ namespace exchangePAMInstall2k7
                     cmds.Clear();
 
                     Command command = new Command("Add-RoleGroupMember");
-                    Object groupIdentity = "Public Folder Management";
                     command.Parameters.Add("Member", su);
-                    command.Parameters.Add("Identity", groupIdentity);
+                    command.Parameters.Add("Identity", "Public Folder Management");
                     command.Parameters.Add("BypassSecurityGroupManagerCheck");
                     cmds.Add(command);
 
@@ -1436,9 +1434,8 @@ namespace exchangePAMInstall2k7
 					cmds.Clear();
 					//------------------------Add ViewOnly Role Member---------------
 					Command command = new Command("Add-RoleGroupMember");
-					Object groupIdentity = "View-Only Organization Management";
 					command.Parameters.Add("Member", userIdentity);
-					command.Parameters.Add("Identity", groupIdentity);
+					command.Parameters.Add("Identity", "View-Only Organization Management");
 					// Switch parameter with no value; it lets the member be added even when the
 					// caller does not manage this role group.
 					command.Parameters.Add("BypassSecurityGroupManagerCheck");
@@ -1498,9 +1495,8 @@ namespace exchangePAMInstall2k7
 					cmds.Clear();
 
 					Command command = new Command("Add-RoleGroupMember");
-					Object groupIdentity = "Public Folder Management";
 					command.Parameters.Add("Member", userIdentity);
-					command.Parameters.Add("Identity", groupIdentity);
+					command.Parameters.Add("Identity", "Public Folder Management");
 					command.Parameters.Add("BypassSecurityGroupManagerCheck");
 					cmds.Add(command);
 
