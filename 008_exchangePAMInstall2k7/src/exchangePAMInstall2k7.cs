@@ -314,9 +314,7 @@ namespace exchangePAMInstall2k7
                     // use installation path
                     path = ReadInstallationPath();
 
-                    string assemName2 = args.Name;
-
-                    path = Path.Combine(path, assemName2.Split(',')[0] + ".dll");
+                    path = Path.Combine(path, assemName.Split(',')[0] + ".dll");
                     Trace.WriteLine("Path 2 >> " + path);
                 }
 
