@@ -292,10 +292,10 @@ namespace exchangePAMInstall2k7
         {
             const string registryServerSetupKey = "SOFTWARE\\Microsoft\\Exchange\\Setup";
             RegistryKey key = Registry.LocalMachine.OpenSubKey(registryServerSetupKey);
-            string str = (string)key.GetValue("MsiInstallPath", "");
-            str = str + "\\bin";
-            Trace.WriteLine("Path 1.5 >> " + str);
-            return str;
+            string installPath = (string)key.GetValue("MsiInstallPath", "");
+            installPath = installPath + "\\bin";
+            Trace.WriteLine("Path 1.5 >> " + installPath);
+            return installPath;
         }
         private static Assembly AssemblyResolver(object p, ResolveEventArgs args)
         {
