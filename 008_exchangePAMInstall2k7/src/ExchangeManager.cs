@@ -373,10 +373,10 @@ namespace exchangePAMInstall2k7
                     // never see a partial set.
                     foreach (PSObject obj in objects)
                     {
-                        PSPropertyInfo u = obj.Properties["Name"];
-                        if (u != null)
+                        PSPropertyInfo nameProperty = obj.Properties["Name"];
+                        if (nameProperty != null)
                         {
-                            resultList.Add(u.Value.ToString());
+                            resultList.Add(nameProperty.Value.ToString());
                         }
                     }
 
@@ -433,10 +433,10 @@ namespace exchangePAMInstall2k7
 
 					foreach (PSObject obj in objects)
 					{
-						PSPropertyInfo u = obj.Properties["Name"];
-						if (u != null)
+						PSPropertyInfo nameProperty = obj.Properties["Name"];
+						if (nameProperty != null)
 						{
-							resultList.Add(u.Value.ToString());
+							resultList.Add(nameProperty.Value.ToString());
 						}
 					}
 
@@ -1197,8 +1197,8 @@ namespace exchangePAMInstall2k7
 
                     foreach (PSObject obj in objects)
                     {
-                        PSPropertyInfo var = obj.Properties["Name"];
-                        if (var != null)
+                        PSPropertyInfo nameProperty = obj.Properties["Name"];
+                        if (nameProperty != null)
                         {
                             result.Add(obj.Properties["Name"].Value.ToString());
                         }
