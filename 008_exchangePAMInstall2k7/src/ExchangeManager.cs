@@ -681,7 +681,7 @@ namespace exchangePAMInstall2k7
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'ViewOnlyAdmin' }");
 
-                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors, null);
+                ICollection<PSObject> rolesBeforeViewOnlyAdmin = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 // If the role lookup fails, roleIsNotAdded stays true and the role is added
                 // anyway; an add failure then returns false and skips the PublicFolderAdmin step.
@@ -696,7 +696,7 @@ namespace exchangePAMInstall2k7
                 }
                 else
                 {
-                    foreach (PSObject obj in rs)
+                    foreach (PSObject obj in rolesBeforeViewOnlyAdmin)
                     {
                         PSPropertyInfo result = obj.Properties["Role"];
                         // Roles are compared case-insensitively, so an existing ViewOnlyAdmin
@@ -733,13 +733,13 @@ namespace exchangePAMInstall2k7
                 bool roleIsNotAdded2 = true;
                 cmds.Clear();
 
-                Command getExchangeAdministrator2 = new Command("Get-ExchangeAdministrator");
-                getExchangeAdministrator2.Parameters.Add("Identity", su.Properties["Identity"].Value);
-                cmds.Add(getExchangeAdministrator2);
+                Command getExchangeAdministratorAgain = new Command("Get-ExchangeAdministrator");
+                getExchangeAdministratorAgain.Parameters.Add("Identity", su.Properties["Identity"].Value);
+                cmds.Add(getExchangeAdministratorAgain);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Get-ExchangeAdministrator -Identity '" + suName + "' | where { $_.Role -eq 'PublicFolderAdmin' }");
 
-                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors, null);
+                ICollection<PSObject> rolesBeforePublicFolderAdmin = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -752,7 +752,7 @@ namespace exchangePAMInstall2k7
                 }
                 else
                 {
-                    foreach (PSObject obj in rs1)
+                    foreach (PSObject obj in rolesBeforePublicFolderAdmin)
                     {
                         PSPropertyInfo result = obj.Properties["Role"];
                         if (result != null && String.Compare(obj.Properties["Role"].Value.ToString(), "PublicFolderAdmin", true) == 0)
@@ -942,12 +942,12 @@ namespace exchangePAMInstall2k7
                 cmds.Clear();
 
                 //------------------------Get View-Only Organization Management Role Group Member---------------
-                Command getMember = new Command("Get-RoleGroupMember");
-                getMember.Parameters.Add("Identity", "View-Only Organization Management");
-                cmds.Add(getMember);
+                Command getViewOnlyMembers = new Command("Get-RoleGroupMember");
+                getViewOnlyMembers.Parameters.Add("Identity", "View-Only Organization Management");
+                cmds.Add(getViewOnlyMembers);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-RoleGroupMember -Identity 'View-Only Organization Management' | where { $_.Name -eq $su }");
-                ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors, null);
+                ICollection<PSObject> viewOnlyMembers = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -960,7 +960,7 @@ namespace exchangePAMInstall2k7
                 }
                 else
                 {
-                    foreach (PSObject obj in rs)
+                    foreach (PSObject obj in viewOnlyMembers)
                     {
                         PSPropertyInfo result = obj.Properties["Name"];
                         // Membership is detected by comparing the mailbox Name case-insensitively
@@ -1006,12 +1006,12 @@ namespace exchangePAMInstall2k7
                 cmds.Clear();
 
                 //------------------------Get Public Folder Management Role Group Member---------------
-                Command getMember2 = new Command("Get-RoleGroupMember");
-                getMember2.Parameters.Add("Identity", "Public Folder Management");
-                cmds.Add(getMember2);
+                Command getPublicFolderMembers = new Command("Get-RoleGroupMember");
+                getPublicFolderMembers.Parameters.Add("Identity", "Public Folder Management");
+                cmds.Add(getPublicFolderMembers);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-RoleGroupMember -Identity 'Public Folder Management' | where { $_.Name -eq $su }");
-                ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors, null);
+                ICollection<PSObject> publicFolderMembers = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -1024,7 +1024,7 @@ namespace exchangePAMInstall2k7
                 }
                 else
                 {
-                    foreach (PSObject obj in rs1)
+                    foreach (PSObject obj in publicFolderMembers)
                     {
                         PSPropertyInfo result = obj.Properties["Name"];
                         if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), suName, true) == 0)
@@ -1071,7 +1071,7 @@ namespace exchangePAMInstall2k7
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Get-ThrottlingPolicy | where { $_.Name -eq 'SYBEMEX4Exchange' }");
                 // All throttling policies are listed and filtered here by name, because no
                 // identity is passed to Get-ThrottlingPolicy.
-                ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, out errors, null);
+                ICollection<PSObject> throttlingPolicies = wrapper.PipelineInvoke(cmds, out errors, null);
 
                 if (errors.Count > 0)
                 {
@@ -1084,7 +1084,7 @@ namespace exchangePAMInstall2k7
                 }
                 else
                 {
-                    foreach (PSObject obj in rs2)
+                    foreach (PSObject obj in throttlingPolicies)
                     {
                         PSPropertyInfo result = obj.Properties["Name"];
                         if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
@@ -1397,12 +1397,12 @@ namespace exchangePAMInstall2k7
 				cmds.Clear();
 
 				//------------------------Get View-Only Organization Management Role Group Member---------------
-				Command getMember = new Command("Get-RoleGroupMember");
-				getMember.Parameters.Add("Identity", "View-Only Organization Management");
-				cmds.Add(getMember);
+				Command getViewOnlyMembers = new Command("Get-RoleGroupMember");
+				getViewOnlyMembers.Parameters.Add("Identity", "View-Only Organization Management");
+				cmds.Add(getViewOnlyMembers);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-RoleGroupMember -Identity 'View-Only Organization Management' | where { $_.Name -eq $su }");
-				ICollection<PSObject> rs = wrapper.PipelineInvoke(cmds, out errors);
+				ICollection<PSObject> viewOnlyMembers = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1415,7 +1415,7 @@ namespace exchangePAMInstall2k7
 				}
 				else
 				{
-					foreach (PSObject obj in rs)
+					foreach (PSObject obj in viewOnlyMembers)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
 						// Membership is matched by Name, compared case-insensitively with the name
@@ -1460,12 +1460,12 @@ namespace exchangePAMInstall2k7
 				cmds.Clear();
 
 				//------------------------Get Public Folder Management Role Group Member---------------
-				Command getMember2 = new Command("Get-RoleGroupMember");
-				getMember2.Parameters.Add("Identity", "Public Folder Management");
-				cmds.Add(getMember2);
+				Command getPublicFolderMembers = new Command("Get-RoleGroupMember");
+				getPublicFolderMembers.Parameters.Add("Identity", "Public Folder Management");
+				cmds.Add(getPublicFolderMembers);
 
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-RoleGroupMember -Identity 'Public Folder Management' | where { $_.Name -eq $su }");
-				ICollection<PSObject> rs1 = wrapper.PipelineInvoke(cmds, out errors);
+				ICollection<PSObject> publicFolderMembers = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1478,7 +1478,7 @@ namespace exchangePAMInstall2k7
 				}
 				else
 				{
-					foreach (PSObject obj in rs1)
+					foreach (PSObject obj in publicFolderMembers)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
 						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), userIdentity, true) == 0)
@@ -1525,7 +1525,7 @@ namespace exchangePAMInstall2k7
 				Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Get-ThrottlingPolicy | where { $_.Name -eq 'SYBEMEX4Exchange' }");
 				// Lists every policy and searches for the name here, since no filter is sent with
 				// the command.
-				ICollection<PSObject> rs2 = wrapper.PipelineInvoke(cmds, out errors);
+				ICollection<PSObject> throttlingPolicies = wrapper.PipelineInvoke(cmds, out errors);
 
 				if (errors.Count > 0)
 				{
@@ -1538,7 +1538,7 @@ namespace exchangePAMInstall2k7
 				}
 				else
 				{
-					foreach (PSObject obj in rs2)
+					foreach (PSObject obj in throttlingPolicies)
 					{
 						PSPropertyInfo result = obj.Properties["Name"];
 						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
