@@ -579,12 +579,12 @@ namespace exchangePAMInstall2k7
                 rights.Add("Receive-As");
                 rights.Add("ms-Exch-EPI-May-Impersonate");
                 rights.Add("ms-Exch-Store-Admin");
-                Command command2 = new Command("Add-ADPermission");
-                command2.Parameters.Add("User", userGuid);
-                command2.Parameters.Add("ExtendedRights", rights);
-                command2.Parameters.Add("InheritanceType", "All");
+                Command addDatabasePermission = new Command("Add-ADPermission");
+                addDatabasePermission.Parameters.Add("User", userGuid);
+                addDatabasePermission.Parameters.Add("ExtendedRights", rights);
+                addDatabasePermission.Parameters.Add("InheritanceType", "All");
 
-                cmds.Add(command2);
+                cmds.Add(addDatabasePermission);
 
                 Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -User " + userGuid + " -ExtendedRights 'Receive-As', 'ms-Exch-Store-Admin', 'ms-Exch-EPI-May-Impersonate' -InheritanceType 'All'");
                 wrapper.PipelineInvoke(cmds, out errors, null);
@@ -645,12 +645,12 @@ namespace exchangePAMInstall2k7
 
                         cmds.Clear();
 
-                        Command command3 = new Command("Add-ADPermission");
-                        command3.Parameters.Add("Identity", obj.Properties["DistinguishedName"].Value);
-                        command3.Parameters.Add("User", userGuid);
-                        command3.Parameters.Add("ExtendedRights", "ms-Exch-EPI-Impersonation");
+                        Command addImpersonationPermission = new Command("Add-ADPermission");
+                        addImpersonationPermission.Parameters.Add("Identity", obj.Properties["DistinguishedName"].Value);
+                        addImpersonationPermission.Parameters.Add("User", userGuid);
+                        addImpersonationPermission.Parameters.Add("ExtendedRights", "ms-Exch-EPI-Impersonation");
 
-                        cmds.Add(command3);
+                        cmds.Add(addImpersonationPermission);
                         Trace.WriteLine("SetSuperUserRights2007 >> Running cmdlet Add-ADPermission -Identity " + obj.Properties["DistinguishedName"].Value.ToString() +
                                 " -User " + userGuid + " -ExtendedRights ms-Exch-EPI-Impersonation");
 
@@ -845,17 +845,17 @@ namespace exchangePAMInstall2k7
 
                 // The database objects from Get-MailboxDatabase are piped into this command in the
                 // same pipeline, so the grant applies to each database the shell returns.
-                Command command2 = new Command("Add-ADPermission");
+                Command addDatabasePermission = new Command("Add-ADPermission");
                 Collection<string> rights = new Collection<string>();
                 rights.Add("Receive-As");
                 rights.Add("ms-Exch-Store-Admin");
 
                 //------------------------Grant Mailbox database permission---------------
-                command2.Parameters.Add("User", su);
-                command2.Parameters.Add("AccessRights", "ExtendedRight");
-                command2.Parameters.Add("ExtendedRights", rights);
-                command2.Parameters.Add("InheritanceType", "All");
-                cmds.Add(command2);
+                addDatabasePermission.Parameters.Add("User", su);
+                addDatabasePermission.Parameters.Add("AccessRights", "ExtendedRight");
+                addDatabasePermission.Parameters.Add("ExtendedRights", rights);
+                addDatabasePermission.Parameters.Add("InheritanceType", "All");
+                cmds.Add(addDatabasePermission);
 
                 Trace.WriteLine("SetSuperUserRights2010 >> Running cmdlet Add-ADPermission -User " + su.ToString() + " -AccessRights 'ExtendedRight' -ExtendedRights 'Receive-As'," + "'ms-Exch-Store-Admin' -InheritanceType 'All'");
                 wrapper.PipelineInvoke(cmds, out errors, null);
@@ -1272,15 +1272,15 @@ namespace exchangePAMInstall2k7
 
 				// Piped after Get-MailboxDatabase in the same pipeline, so Receive-As and
 				// store-admin rights go to every mailbox database.
-				Command command2 = new Command("Add-ADPermission");
+				Command addDatabasePermission = new Command("Add-ADPermission");
 				Collection<string> rights = new Collection<string>(new[] {"Receive-As", "ms-Exch-Store-Admin"});
 
 					//------------------------Grant Mailbox database permission---------------
-					command2.Parameters.Add("User", userIdentity);
-					command2.Parameters.Add("AccessRights", "ExtendedRight");
-					command2.Parameters.Add("ExtendedRights", rights);
-					command2.Parameters.Add("InheritanceType", "All");
-					cmds.Add(command2);
+					addDatabasePermission.Parameters.Add("User", userIdentity);
+					addDatabasePermission.Parameters.Add("AccessRights", "ExtendedRight");
+					addDatabasePermission.Parameters.Add("ExtendedRights", rights);
+					addDatabasePermission.Parameters.Add("InheritanceType", "All");
+					cmds.Add(addDatabasePermission);
 
 					Trace.WriteLine("SetSuperUserRights2013 >> Running cmdlet Add-ADPermission -User " + userIdentity 
 						+ " -AccessRights 'ExtendedRight' -ExtendedRights 'Receive-As'," + "'ms-Exch-Store-Admin'" + 
