@@ -730,7 +730,7 @@ namespace exchangePAMInstall2k7
                     }
                 }
 
-                bool roleIsNotAdded2 = true;
+                bool publicFolderRoleIsNotAdded = true;
                 cmds.Clear();
 
                 Command getExchangeAdministratorAgain = new Command("Get-ExchangeAdministrator");
@@ -758,13 +758,13 @@ namespace exchangePAMInstall2k7
                         if (result != null && String.Compare(obj.Properties["Role"].Value.ToString(), "PublicFolderAdmin", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2007 >> The superuser is already in the 'PublicFolderAdmin' group.");
-                            roleIsNotAdded2 = false;
+                            publicFolderRoleIsNotAdded = false;
                             break;
                         }
                     }
                 }
 
-                if (roleIsNotAdded2)
+                if (publicFolderRoleIsNotAdded)
                 {
                     cmds.Clear();
 
@@ -938,7 +938,7 @@ namespace exchangePAMInstall2k7
                     }
                 }
 
-                bool roleIsNotAdded2 = true;
+                bool viewOnlyMemberIsNotAdded = true;
                 cmds.Clear();
 
                 //------------------------Get View-Only Organization Management Role Group Member---------------
@@ -969,13 +969,13 @@ namespace exchangePAMInstall2k7
                         if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), suName, true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The superuser is already in the 'View-Only Organization Management' group.");
-                            roleIsNotAdded2 = false;
+                            viewOnlyMemberIsNotAdded = false;
                             break;
                         }
                     }
                 }
 
-                if (roleIsNotAdded2)
+                if (viewOnlyMemberIsNotAdded)
                 {
                     cmds.Clear();
                     //------------------------Add ViewOnly Role Member---------------
@@ -1002,7 +1002,7 @@ namespace exchangePAMInstall2k7
                     }
                 }
 
-                bool roleIsNotAdded3 = true;
+                bool publicFolderMemberIsNotAdded = true;
                 cmds.Clear();
 
                 //------------------------Get Public Folder Management Role Group Member---------------
@@ -1030,13 +1030,13 @@ namespace exchangePAMInstall2k7
                         if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), suName, true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The superuser is already in the 'Public Folder Management' group.");
-                            roleIsNotAdded3 = false;
+                            publicFolderMemberIsNotAdded = false;
                             break;
                         }
                     }
                 }
 
-                if (roleIsNotAdded3)
+                if (publicFolderMemberIsNotAdded)
                 {
                     cmds.Clear();
 
@@ -1061,7 +1061,7 @@ namespace exchangePAMInstall2k7
                     }
                 }
 
-                bool roleIsNotAdded4 = true;
+                bool policyIsNotCreated = true;
                 cmds.Clear();
 
                 //------------------------Get MaxThrottlingPolicy---------------
@@ -1090,13 +1090,13 @@ namespace exchangePAMInstall2k7
                         if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
                         {
                             Trace.WriteLine("SetSuperUserRights2010 >> The throttling policy 'SYBEMEX4Exchange' already exists.");
-                            roleIsNotAdded4 = false;
+                            policyIsNotCreated = false;
                             break;
                         }
                     }
                 }
 
-                if (roleIsNotAdded4)
+                if (policyIsNotCreated)
                 {
                     cmds.Clear();
                     //------------------------Create MaxThrottlingPolicy---------------
@@ -1393,7 +1393,7 @@ namespace exchangePAMInstall2k7
 					}
 				}
 
-				bool roleIsNotAdded2 = true;
+				bool viewOnlyMemberIsNotAdded = true;
 				cmds.Clear();
 
 				//------------------------Get View-Only Organization Management Role Group Member---------------
@@ -1423,13 +1423,13 @@ namespace exchangePAMInstall2k7
 						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), userIdentity, true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The superuser is already in the 'View-Only Organization Management' group.");
-							roleIsNotAdded2 = false;
+							viewOnlyMemberIsNotAdded = false;
 							break;
 						}
 					}
 				}
 
-				if (roleIsNotAdded2)
+				if (viewOnlyMemberIsNotAdded)
 				{
 					cmds.Clear();
 					//------------------------Add ViewOnly Role Member---------------
@@ -1456,7 +1456,7 @@ namespace exchangePAMInstall2k7
 					}
 				}
 
-				bool roleIsNotAdded3 = true;
+				bool publicFolderMemberIsNotAdded = true;
 				cmds.Clear();
 
 				//------------------------Get Public Folder Management Role Group Member---------------
@@ -1484,13 +1484,13 @@ namespace exchangePAMInstall2k7
 						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), userIdentity, true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The superuser is already in the 'Public Folder Management' group.");
-							roleIsNotAdded3 = false;
+							publicFolderMemberIsNotAdded = false;
 							break;
 						}
 					}
 				}
 
-				if (roleIsNotAdded3)
+				if (publicFolderMemberIsNotAdded)
 				{
 					cmds.Clear();
 
@@ -1515,7 +1515,7 @@ namespace exchangePAMInstall2k7
 					}
 				}
 
-				bool roleIsNotAdded4 = true;
+				bool policyIsNotCreated = true;
 				cmds.Clear();
 
 				//------------------------Get MaxThrottlingPolicy---------------
@@ -1544,13 +1544,13 @@ namespace exchangePAMInstall2k7
 						if (result != null && String.Compare(obj.Properties["Name"].Value.ToString(), "SYBEMEX4Exchange", true) == 0)
 						{
 							Trace.WriteLine("SetSuperUserRights2013 >> The throttling policy 'SYBEMEX4Exchange' already exists.");
-							roleIsNotAdded4 = false;
+							policyIsNotCreated = false;
 							break;
 						}
 					}
 				}
 
-				if (roleIsNotAdded4)
+				if (policyIsNotCreated)
 				{
 					cmds.Clear();
 
