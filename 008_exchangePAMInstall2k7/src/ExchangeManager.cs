@@ -547,10 +547,10 @@ namespace exchangePAMInstall2k7
                 PSObject su = null;
 
                 ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, out errors, null);
-                IList il = rets as IList;
-                if (il != null)
+                IList mailboxList = rets as IList;
+                if (mailboxList != null)
                 {
-                    su = il[0] as PSObject;
+                    su = mailboxList[0] as PSObject;
                 }
 
 
@@ -561,7 +561,7 @@ namespace exchangePAMInstall2k7
                 }
 
                 // su is only set when the returned collection is an IList; if it is not, or
-                // Get-Mailbox returned nothing, this dereference or the il[0] above throws before
+                // Get-Mailbox returned nothing, this dereference or the mailboxList[0] above throws before
                 // any rights are changed.
                 string suName = su.Properties["Name"].Value.ToString();
 
@@ -811,11 +811,11 @@ namespace exchangePAMInstall2k7
                 PSObject su = null;
 
                 ICollection<PSObject> rets = wrapper.PipelineInvoke(cmds, out errors, null);
-                IList il = rets as IList;
+                IList mailboxList = rets as IList;
 
-                if (il != null)
+                if (mailboxList != null)
                 {
-                    su = il[0] as PSObject;
+                    su = mailboxList[0] as PSObject;
                 }
 
 
@@ -831,7 +831,7 @@ namespace exchangePAMInstall2k7
 
                     return false;
                 }
-                // su is null when PipelineInvoke returns something that is not an IList, or il[0]
+                // su is null when PipelineInvoke returns something that is not an IList, or mailboxList[0]
                 // throws on an empty list; either way this line faults before any permission is
                 // granted.
                 string suName = su.Properties["Name"].Value.ToString();
