@@ -45,11 +45,11 @@ namespace FormsPublisher
 		/// downloaded forms.
 		/// </summary>
 		/// <param name="ServiceUrl">the url of forms of pam server</param>
-		/// <param name="FormsPaht">location where to save downloaded forms</param>
-		public FormsDownloader(string ServiceUrl, string FormsPaht)
+		/// <param name="FormsPath">location where to save downloaded forms</param>
+		public FormsDownloader(string ServiceUrl, string FormsPath)
 		{
 			this._url = ServiceUrl;
-			this._formsPath = FormsPaht;
+			this._formsPath = FormsPath;
 
 			this.InitializeFormsList();
 		}
