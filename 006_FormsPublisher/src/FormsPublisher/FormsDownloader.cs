@@ -226,8 +226,7 @@ namespace FormsPublisher
             if (string.IsNullOrEmpty(url))
                 return "";
 
-            var url_cache = url.Substring(0, url.LastIndexOf('/'));
-            return url_cache;
+            return url.Substring(0, url.LastIndexOf('/'));
         }
 	}
 
