@@ -28,11 +28,9 @@ namespace FormsPublisher
 
 		private static void PublishSilently()
 		{
-			var file_path = Program.tempFormsPath;
-
             ProceederList sList = new ProceederList();
-			sList.Add(new FormsDownloader(url, file_path));
-			sList.Add(new Publisher(file_path));
+			sList.Add(new FormsDownloader(url, tempFormsPath));
+			sList.Add(new Publisher(tempFormsPath));
             sList.Publish();
 
 			System.Diagnostics.Trace.WriteLine("FormsPublisher >> Forms publishing has been finished.");
