@@ -406,7 +406,7 @@ namespace InstallationPackage.Common.Wizard
                             _currentCommand.ExecuteNonQuery();
                             IncrementProgressBar();
                         }
-                        this.InteractUpdateStatusRow(i, ExecutionStatusRow.ScriptStatus.Succedded, null);
+                        this.InteractUpdateStatusRow(i, ExecutionStatusRow.ScriptStatus.Succeeded, null);
                     }
                     catch (Exception e)
                     {

@@ -8,14 +8,14 @@ namespace InstallationPackage.Common.Wizard
 	public partial class ExecutionStatusRow : UserControl
 	{
 		/// <summary>
-		/// Values index imageSet: Initial uses image 0, Running 1, Succedded 2 and Failed 3, so
+		/// Values index imageSet: Initial uses image 0, Running 1, Succeeded 2 and Failed 3, so
 		/// adding or reordering members needs the image list changed to match.
 		/// </summary>
 		public enum ScriptStatus
 		{
 			Initial,			
 			Running,
-			Succedded,
+			Succeeded,
 			Failed,
 		}
 
@@ -60,7 +60,7 @@ namespace InstallationPackage.Common.Wizard
 							stopWatch.Start();
 							break;
 
-						case ScriptStatus.Succedded:
+						case ScriptStatus.Succeeded:
 							pictureBoxStatus.Image = imageSet[2];
 							stopWatch.Stop();
 							break;
