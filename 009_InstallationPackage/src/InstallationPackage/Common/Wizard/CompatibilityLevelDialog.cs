@@ -10,7 +10,7 @@ namespace InstallationPackage.Common.Wizard
     /// </summary>
     public class CompatibilityLevelDialog : Form
     {
-        public ArrayList _myRows;
+        public ArrayList DatabaseRows;
         private ListView listViewDatabases;
 
         public CompatibilityLevelDialog()
@@ -71,10 +71,10 @@ namespace InstallationPackage.Common.Wizard
         {
             base.OnLoad(e);
             listViewDatabases.Items.Clear();
-            if (_myRows != null)
+            if (DatabaseRows != null)
             {
                 // The fifth value, the connection string, is not shown.
-                foreach (string[] row in _myRows)
+                foreach (string[] row in DatabaseRows)
                 {
                     listViewDatabases.Items.Add(new ListViewItem(new string[] { row[0], row[1], row[2], row[3] }));
                 }

@@ -854,7 +854,7 @@ namespace InstallationPackage.Common.Wizard
             if (dbInfo.Count > 0)
             {
                 CompatibilityLevelDialog compatibilityDialog = new CompatibilityLevelDialog();
-                compatibilityDialog._myRows=dbInfo;
+                compatibilityDialog.DatabaseRows=dbInfo;
                 // The levels are changed only if the dialog returns Yes. Because of short-circuit
                 // evaluation, any other answer returns false without touching a database.
                 return compatibilityDialog.ShowDialog() == DialogResult.Yes && CompatibilityLevelChange(dbInfo);
