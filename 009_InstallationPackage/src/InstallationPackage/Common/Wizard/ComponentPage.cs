@@ -29,8 +29,8 @@ namespace InstallationPackage.Common.Wizard
         /// </summary>
         public override bool Validate(bool displayError)
         {
-            var checkboxExchange = GetControlByName("checkBoxFiles") as CheckBox;
-            var checkBoxFiles = GetControlByName("checkBoxExchange") as CheckBox;
+            var filesCheckBox = GetControlByName("checkBoxFiles") as CheckBox;
+            var exchangeCheckBox = GetControlByName("checkBoxExchange") as CheckBox;
 
             if (ParentControl.RequiredComponents != null)
             {
@@ -61,8 +61,8 @@ namespace InstallationPackage.Common.Wizard
                 {
                     foreach (wizardProducts product in ParentControl.SetupComponents.Keys)
                     {
-                        if ((product == wizardProducts.FilesEdition && checkboxExchange.Checked)
-                            || (product == wizardProducts.ExchangeEdition && checkBoxFiles.Checked)
+                        if ((product == wizardProducts.FilesEdition && filesCheckBox.Checked)
+                            || (product == wizardProducts.ExchangeEdition && exchangeCheckBox.Checked)
                             || product == wizardProducts.Search
                             || product == wizardProducts.DataBase
                             || product == wizardProducts.ArchiveWeb)
@@ -89,7 +89,7 @@ namespace InstallationPackage.Common.Wizard
 
             ManageMainSetupComponentsForPrerequisiteCheck();
 
-            bool addme = false;
+            bool folderValid = false;
 
             if (displayError)
             {
@@ -97,7 +97,7 @@ namespace InstallationPackage.Common.Wizard
                 // required; with none selected the path is left untouched.
                 if (ParentControl.RequiredComponents.Count > 0)
                 {
-                    addme = CheckFolderPath(GetControlByName("textBoxBaseFolder").Text, displayError);
+                    folderValid = CheckFolderPath(GetControlByName("textBoxBaseFolder").Text, displayError);
                     ParentControl.InstallationInfo.BasePath = GetControlByName("textBoxBaseFolder").Text;
                     // The path is pushed into the product settings as well, so later pages read
                     // the same value under the "Path" key.
@@ -108,18 +108,18 @@ namespace InstallationPackage.Common.Wizard
                     MessageBox.Show("Please, select some component for installation.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
 
-                if (ParentControl.isBaseInstallation && !checkboxExchange.Checked && !checkBoxFiles.Checked)
+                if (ParentControl.isBaseInstallation && !filesCheckBox.Checked && !exchangeCheckBox.Checked)
                 {
                     MessageBox.Show("Please, select minimaly one component for installation.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
             }
 
             // All three must hold: something required, a valid folder, and for a base installation
-            // at least one of the two edition checkboxes. When displayError is false addme stays
-            // false, so the result is always false then.
+            // at least one of the two edition checkboxes. When displayError is false folderValid
+            // stays false, so the result is always false then.
             return (ParentControl.RequiredComponents.Count != 0)
-                   && (addme != false)
-                   && (!ParentControl.isBaseInstallation || (checkBoxFiles.Checked || checkboxExchange.Checked));
+                   && (folderValid != false)
+                   && (!ParentControl.isBaseInstallation || (exchangeCheckBox.Checked || filesCheckBox.Checked));
         }
 
         /// <summary>
@@ -182,20 +182,20 @@ namespace InstallationPackage.Common.Wizard
 
             // The base folder is the parent of an existing edition's install path, Files edition
             // taking precedence over Exchange; e.g. C:\Prog\Arch\Files gives C:\Prog\Arch.
-            string basePathEvolve = ParentControl.InstallationInfo.BasePath;
+            string basePath = ParentControl.InstallationInfo.BasePath;
             if (ParentControl.InstalledComponents.ContainsKey(wizardProducts.FilesEdition))
             {
                 System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(ParentControl.InstalledComponents[wizardProducts.FilesEdition].InstallPath);
-                basePathEvolve = di.Parent.FullName;
+                basePath = di.Parent.FullName;
 
             }
             else if (ParentControl.InstalledComponents.ContainsKey(wizardProducts.ExchangeEdition))
             {
                 System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(ParentControl.InstalledComponents[wizardProducts.ExchangeEdition].InstallPath);
-                basePathEvolve = di.Parent.FullName;
+                basePath = di.Parent.FullName;
             }
 
-            GetControlByName("textBoxBaseFolder").Text = basePathEvolve;
+            GetControlByName("textBoxBaseFolder").Text = basePath;
 
             if (view.RowCount > 0)
             {
@@ -266,11 +266,11 @@ namespace InstallationPackage.Common.Wizard
 
         public override void FolderBrowserDialog(Button sender)
         {
-            using (var openFile = new FolderBrowserDialog())
+            using (var folderDialog = new FolderBrowserDialog())
             {
-                if (openFile.ShowDialog() == DialogResult.OK)
+                if (folderDialog.ShowDialog() == DialogResult.OK)
                 {
-                    GetControlByName("textBoxBaseFolder").Text = openFile.SelectedPath;
+                    GetControlByName("textBoxBaseFolder").Text = folderDialog.SelectedPath;
                 }
             }
         }
