@@ -255,7 +255,7 @@ namespace InstallationPackage.Common.Wizard
         {
             if (control.Name != "checkBoxAcceptLicense")
             {
-                var test = this.Validate(false);
+                this.Validate(false);
                 var acceptLicenseCheckBox = GetControlByName("checkBoxAcceptLicense");
                 if (acceptLicenseCheckBox != null)
                 {
