@@ -76,7 +76,7 @@ namespace InstallationPackage.Common.Wizard
             (SQLServerGrid.Columns.GetLastColumn(DataGridViewElementStates.None, DataGridViewElementStates.None) ?? SQLServerGrid.Columns[SQLServerGrid.Columns.Count - 1]).Visible = false;
             Control PropertyGridControl = GetControlByName("propertyGridDB");
             bool validConnection = true;
-            ArrayList commonSQLwaProducts = new ArrayList();
+            ArrayList productsForSharedConnection = new ArrayList();
 
             // Each row's columns are 0 = product name, 1 = database type, 2 = connection tested
             // (bool) and 3 = wizardProducts key. Every handler on this page indexes cells by these
@@ -160,9 +160,9 @@ namespace InstallationPackage.Common.Wizard
                         // This collects components that are not installed, plus installed ones
                         // whose test failed, with no duplicates. Only components that are not
                         // installed get added, so an installed component is never listed here.
-                        if (!ParentControl.InstalledComponents.Keys.Contains(product) && !commonSQLwaProducts.Contains(product))
+                        if (!ParentControl.InstalledComponents.Keys.Contains(product) && !productsForSharedConnection.Contains(product))
                         {
-                            commonSQLwaProducts.Add(product);
+                            productsForSharedConnection.Add(product);
                         }
                         PropertyGridControl.Enabled = true;
                     }
@@ -176,7 +176,7 @@ namespace InstallationPackage.Common.Wizard
             // when the object type does not match the component's database type.
             if (ParentControl.SqlServerObject != null)
             {
-                foreach (wizardProducts component in commonSQLwaProducts)
+                foreach (wizardProducts component in productsForSharedConnection)
                 {
                     SaveSQLObjectIntoComponent(ParentControl.SqlServerObject, ParentControl.RequiredComponents[component], false);
                 }
@@ -215,7 +215,7 @@ namespace InstallationPackage.Common.Wizard
         /// This returns true only for FullEdition and FilesEdition, and false for every other
         /// product.
         /// </summary>
-        private bool IsPamServerUtilCrytoRequired(wizardProducts product)
+        private bool IsPamServerUtilCryptoRequired(wizardProducts product)
         {
             if (product == wizardProducts.FullEdition || product == wizardProducts.FilesEdition)
             {
@@ -260,7 +260,7 @@ namespace InstallationPackage.Common.Wizard
                             ConnectionProperty.ConnectionOracle connection = new ConnectionProperty.ConnectionOracle();
                             // Oracle always uses the fixed "Oracle client" authentication string.
                             // propertyGridDB_PropertyValueChanged compares against the same text.
-                            connection.Authentication = SetSQLAuthentication();
+                            connection.Authentication = SetOracleAuthentication();
                             if (!String.IsNullOrEmpty(component.DatabaseServer))
                             {
                                 connection.OracleNetName = component.DatabaseServer;
@@ -360,7 +360,7 @@ namespace InstallationPackage.Common.Wizard
             return "Integrated Windows Authentication";
         }
 
-        private string SetSQLAuthentication()
+        private string SetOracleAuthentication()
         {
             return "Oracle client";
         }
@@ -764,7 +764,7 @@ namespace InstallationPackage.Common.Wizard
                 return false;
             }
 
-            DataGridViewRow MissingDatabaseConfiguration = null;
+            DataGridViewRow validatedRow = null;
 
             ParentControl.Invoke(new MethodInvoker(delegate()
             {
@@ -773,32 +773,32 @@ namespace InstallationPackage.Common.Wizard
                 SaveSettingsForCurrentProduct(dataGridViewDB.CurrentRow, false);
                 if (ValidateDatabaseInformationForComponent(dataGridViewDB.CurrentRow, true))
                 {
-                    MissingDatabaseConfiguration = dataGridViewDB.CurrentRow;
-                    MissingDatabaseConfiguration.Cells[2].Value = true;
+                    validatedRow = dataGridViewDB.CurrentRow;
+                    validatedRow.Cells[2].Value = true;
                 }
             }));
             // A null here means the current row failed its test. That failure has already produced
             // its own message.
-            if (MissingDatabaseConfiguration == null)
+            if (validatedRow == null)
                 return false;
 
             foreach (DataGridViewRow row in dataGridViewDB.Rows)
             {
                 // Every other component that is not installed is marked untested, so the loop below
                 // must test it again; the current row has just been tested above.
-                if (row != MissingDatabaseConfiguration && !ParentControl.InstalledComponents.ContainsKey((wizardProducts)row.Cells[3].Value))
+                if (row != validatedRow && !ParentControl.InstalledComponents.ContainsKey((wizardProducts)row.Cells[3].Value))
                 {
                     row.Cells[2].Value = false;
                 }
             }
 
-            if (MissingDatabaseConfiguration != null && dataGridViewDB.Rows.Count > 1)
+            if (validatedRow != null && dataGridViewDB.Rows.Count > 1)
             {
                 DataGridViewRow row = dataGridViewDB.Rows.Cast<DataGridViewRow>()
                     .Where(r =>
                       Convert.ToBoolean(r.Cells[2].Value).Equals(false) &&
-                      Convert.ToString(r.Cells[1].Value).Equals(MissingDatabaseConfiguration.Cells[1].Value) &&
-                        !(r.Cells[0].Value == MissingDatabaseConfiguration.Cells[0].Value)).FirstOrDefault();
+                      Convert.ToString(r.Cells[1].Value).Equals(validatedRow.Cells[1].Value) &&
+                        !(r.Cells[0].Value == validatedRow.Cells[0].Value)).FirstOrDefault();
             }
 
             bool valid = true;
@@ -1077,23 +1077,23 @@ namespace InstallationPackage.Common.Wizard
 
                 // true here means success. It turns false when EnsureDatabase reports failure or
                 // throws; the exception's message is then the error message.
-                bool error = true;
+                bool databaseEnsured = true;
 
                 //clear string when querying for database
                 try
                 {
                     if (!pamDatabaseSql.EnsureDatabase(ClearDatabase(component.DatabaseName), ref errorMessage))
                     {
-                        error = false;
+                        databaseEnsured = false;
                     }
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine(string.Format("EnsureDatabase - {0}", ex));
                     errorMessage = ex.Message;
-                    error = false;
+                    databaseEnsured = false;
                 }
-                if (error)
+                if (databaseEnsured)
                 {
                     return true;
                 }
