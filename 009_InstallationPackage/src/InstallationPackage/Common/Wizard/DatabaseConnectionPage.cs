@@ -202,8 +202,7 @@ namespace InstallationPackage.Common.Wizard
             // For any type other than MSSQL, including Azure and Oracle, the server name is
             // returned in place of the database name. An empty MSSQL name falls back to the name
             // stored in InstallationInfo for the product.
-            string databaseType = "";
-            databaseType = SpecialTools.GetDatabaseType(component.DatabaseProvider);
+            string databaseType = SpecialTools.GetDatabaseType(component.DatabaseProvider);
             if (databaseType != "MSSQL")
             {
                 return component.DatabaseServer;
@@ -503,21 +502,21 @@ namespace InstallationPackage.Common.Wizard
         {
             CompatibilityLevelTest test = CompatibilityLevelTest.OK;
             string databaseType = SpecialTools.GetDatabaseType(component.DatabaseProvider);
-            PamDBConnection _connection = null;
+            PamDBConnection connection = null;
             if (databaseType == "MSSQL")
             {
                 try
                 {
-                    _connection = new PamDBConnection(Conversions.ToDatabaseType(DatabaseServerType.Mssql));
-                    _connection.ConnectionString = component.DatabaseConnectionStringWithoutProvider;
-                    Pam.Data.PamDBCommand _command = new Pam.Data.PamDBCommand(_connection, true);
-                    _command.CommandType = CommandType.Text;
+                    connection = new PamDBConnection(Conversions.ToDatabaseType(DatabaseServerType.Mssql));
+                    connection.ConnectionString = component.DatabaseConnectionStringWithoutProvider;
+                    Pam.Data.PamDBCommand command = new Pam.Data.PamDBCommand(connection, true);
+                    command.CommandType = CommandType.Text;
                     // Apostrophes in the name are doubled so the literal stays well-formed. For
                     // example, O'Brien becomes O''Brien. The comparison ignores case on both
                     // sides.
-                    _command.CommandText = string.Format("SELECT compatibility_level FROM sys.databases WHERE LOWER(Name) = LOWER('{0}')", (component.DatabaseName ?? string.Empty).Replace("'", "''"));
-                    _connection.Open();
-                    object value = _command.ExecuteScalar();
+                    command.CommandText = string.Format("SELECT compatibility_level FROM sys.databases WHERE LOWER(Name) = LOWER('{0}')", (component.DatabaseName ?? string.Empty).Replace("'", "''"));
+                    connection.Open();
+                    object value = command.ExecuteScalar();
                     // Convert.ToInt16 throws on a missing row or on DBNull, so a database that is
                     // not found ends up as Exception, not BadLevel.
                     level = Convert.ToInt16(value);
@@ -533,7 +532,7 @@ namespace InstallationPackage.Common.Wizard
                 }
                 finally
                 {
-                    _connection.Close();
+                    connection.Close();
                 }
             }
             return test;
@@ -548,20 +547,19 @@ namespace InstallationPackage.Common.Wizard
         private bool CompatibilityLevelChange(ArrayList databasesInfo)
         {
             bool overallResult = true;
-            PamDBConnection _connection = null;
-            _connection = new PamDBConnection(Conversions.ToDatabaseType(DatabaseServerType.Mssql));
+            PamDBConnection connection = new PamDBConnection(Conversions.ToDatabaseType(DatabaseServerType.Mssql));
             for (int index = 0; index < databasesInfo.Count; index++)
             {
                 try
                 {
-                    _connection.ConnectionString = ((string[])databasesInfo[index])[4];
-                    Pam.Data.PamDBCommand _command = new Pam.Data.PamDBCommand(_connection, true);
-                    _command.CommandType = CommandType.Text;
+                    connection.ConnectionString = ((string[])databasesInfo[index])[4];
+                    Pam.Data.PamDBCommand command = new Pam.Data.PamDBCommand(connection, true);
+                    command.CommandType = CommandType.Text;
                     // Closing brackets are doubled so the name stays inside the [ ] quoting. For
                     // example, a]b becomes [a]]b].
-                    _command.CommandText = string.Format("ALTER DATABASE [{0}] SET COMPATIBILITY_LEVEL = 100", (((string[])databasesInfo[index])[2] ?? string.Empty).Replace("]", "]]"));
-                    _connection.Open();
-                    _command.ExecuteNonQuery();
+                    command.CommandText = string.Format("ALTER DATABASE [{0}] SET COMPATIBILITY_LEVEL = 100", (((string[])databasesInfo[index])[2] ?? string.Empty).Replace("]", "]]"));
+                    connection.Open();
+                    command.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -571,7 +569,7 @@ namespace InstallationPackage.Common.Wizard
                 }
                 finally
                 {
-                    _connection.Close();
+                    connection.Close();
                 }
             }
             return overallResult;
