@@ -197,9 +197,9 @@ namespace InstallationPackage.Common.Wizard
 				KEY_EXECUTE		// KEY_READ& (~SYNCHRONIZE)	
 				KEY_ALL_ACCESS	// STANDARD_RIGHTS_ALL| KEY_QUERY_VALUE| KEY_SET_VALUE| KEY_CREATE_SUB_KEY| KEY_ENUMERATE_SUB_KEYS| KEY_NOTIFY| KEY_CREATE_LINK &(~SYNCHRONIZE)
 			*/
-			int rights = 131097;
+			int rights = (int)RegistryRights.ReadKey;
 			if (writable) {
-				rights = 131078;
+				rights = (int)RegistryRights.WriteKey;
 			}
 
 			int subKeyHandle;
