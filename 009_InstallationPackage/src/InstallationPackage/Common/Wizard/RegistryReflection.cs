@@ -206,8 +206,7 @@ namespace InstallationPackage.Common.Wizard
 			if (RegOpenKeyEx(hKey, subKeyName, 0, rights | (int)options, out subKeyHandle) == 0) {
 				// The wrapper is built with ownsHandle true, so disposing it closes the native
 				// handle.
-				RegistryKey subKey = _pointerToRegistryKey((IntPtr)subKeyHandle, writable, true);
-				return subKey;
+				return _pointerToRegistryKey((IntPtr)subKeyHandle, writable, true);
 			}
 			return null;
 		}
@@ -222,9 +221,7 @@ namespace InstallationPackage.Common.Wizard
 
 			FieldInfo handleFieldInfo = objType.GetField("hkey", BindingFlags.Instance | BindingFlags.NonPublic);
 			System.Runtime.InteropServices.SafeHandle safeHandle = (System.Runtime.InteropServices.SafeHandle)handleFieldInfo.GetValue(registryKey);
-			IntPtr handle = safeHandle.DangerousGetHandle();
-
-			return handle;
+			return safeHandle.DangerousGetHandle();
 		}
 
 		/// <summary>
@@ -244,8 +241,7 @@ namespace InstallationPackage.Common.Wizard
 				Type objType = typeof(RegistryKey);
 				Type[] argTypes2 = new Type[] { safeRegistryHandleType, typeof(bool) };
 				ConstructorInfo registryKeyConstructor = objType.GetConstructor(privateConstructors, null, argTypes2, null);
-				RegistryKey result = (RegistryKey)registryKeyConstructor.Invoke(new object[] { safeHandle1, writable });
-				return result;
+				return (RegistryKey)registryKeyConstructor.Invoke(new object[] { safeHandle1, writable });
 			}
 			catch (Exception ex) {
 				Trace.WriteLine(ex);
@@ -300,8 +296,7 @@ namespace InstallationPackage.Common.Wizard
         /// </summary>
         public static RegistryKey ReadRegistryKeyValue64(RegistryHive hive, string RegistryBase)
         {
-            RegistryKey rk64 = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64).OpenSubKey(RegistryBase, true);
-            return rk64;
+            return RegistryKey.OpenBaseKey(hive, RegistryView.Registry64).OpenSubKey(RegistryBase, true);
         }
 	}
 }
