@@ -1593,8 +1593,8 @@ namespace InstallationPackage.Common.Wizard
                                     {
                                         new ProcedureParameter("SID", ParameterType.VARCHAR, 184, System.Data.ParameterDirection.Input, SpecialTools.CurrentUserSID),
                                         new ProcedureParameter("USERNAME", ParameterType.NVARCHAR, 256, System.Data.ParameterDirection.Input, SpecialTools.CurrentUserDomainName),
-                                        new ProcedureParameter("ISGROUP", ParameterType.BOOLEAN,0, System.Data.ParameterDirection.Input, (bool)false),
-                                        new ProcedureParameter("ALLOW_MASK", ParameterType.LONGINT, 0, System.Data.ParameterDirection.Input, (Int64)Int64.MaxValue),
+                                        new ProcedureParameter("ISGROUP", ParameterType.BOOLEAN,0, System.Data.ParameterDirection.Input, false),
+                                        new ProcedureParameter("ALLOW_MASK", ParameterType.LONGINT, 0, System.Data.ParameterDirection.Input, Int64.MaxValue),
                                         new ProcedureParameter("DENY_MASK", ParameterType.LONGINT, 0, System.Data.ParameterDirection.Input, 0)
                                     };
                                 // On Oracle the procedure lives in the EXCHANGEPAM package. On SQL

@@ -18,7 +18,7 @@ namespace InstallationPackage.Common.Wizard
         public SuperUserPage(System.Windows.Forms.WizardTabPage ParentControlContainer)
             : base(ParentControlContainer)
         {
-            Trace.WriteLine(string.Format("TabPage was initialized {0}", (object)ParentControlContainer.PamInstallationPage));
+            Trace.WriteLine(string.Format("TabPage was initialized {0}", ParentControlContainer.PamInstallationPage));
         }
         #endregion
 
