@@ -1300,7 +1300,7 @@ namespace InstallationPackage.Common.Wizard
                 statusReport.UpdateReport(StatusReportItem.ResultStatus.Success, "Stopping running services", "Finished");
                 // Reading Handle forces the window handle to be created, so the Invoke calls below
                 // have a handle to marshal onto.
-                var handleTser = ParentControl.Handle;
+                var handle = ParentControl.Handle;
                 ParentControl.Invoke(new MethodInvoker(() =>
                 {
                     SetDCOMRights();
@@ -1589,7 +1589,7 @@ namespace InstallationPackage.Common.Wizard
                             if (scriptresult)
                             {
                                 SetDatabaseVersion(component, "EXCHANGEPAM", ".EXCHANGEPAM");
-                                ProcedureParameter[] ppp = new ProcedureParameter[] 
+                                ProcedureParameter[] accessParameters = new ProcedureParameter[] 
                                     {
                                         new ProcedureParameter("SID", ParameterType.VARCHAR, 184, System.Data.ParameterDirection.Input, SpecialTools.CurrentUserSID),
                                         new ProcedureParameter("USERNAME", ParameterType.NVARCHAR, 256, System.Data.ParameterDirection.Input, SpecialTools.CurrentUserDomainName),
@@ -1600,9 +1600,9 @@ namespace InstallationPackage.Common.Wizard
                                 // On Oracle the procedure lives in the EXCHANGEPAM package. On SQL
                                 // Server it is a standalone procedure.
                                 if (SpecialTools.GetDatabaseType(component.DatabaseProvider) == "ORACLE")
-                                    ExecuteProcedure(component, "EXCHANGEPAM.ADDACCESSPERM", ppp);
+                                    ExecuteProcedure(component, "EXCHANGEPAM.ADDACCESSPERM", accessParameters);
                                 else
-                                    ExecuteProcedure(component, "SP_EXPAM_ADDACCESSPERM", ppp);
+                                    ExecuteProcedure(component, "SP_EXPAM_ADDACCESSPERM", accessParameters);
                             }
                             else
                             {
@@ -1722,29 +1722,29 @@ namespace InstallationPackage.Common.Wizard
 
             try
             {
-                HSMTools hsmHSMTools = new HSMTools();
+                HSMTools hsmTools = new HSMTools();
 
-                hsmHSMTools.EnsureDatabaseObjects();
+                hsmTools.EnsureDatabaseObjects();
                 // HSM is restarted between each step so that it picks up the new objects. A failed
                 // restart is only traced.
-                if (hsmHSMTools.RestartHSM() == false)
+                if (hsmTools.RestartHSM() == false)
                 {
                     Tools.TraceOutput("CreateNewStore", "RestartHSM", "It was not possible to restart the HSM service.");
                 }
 
-                int store = hsmHSMTools.CreateNewStore(ParentControl.InstallationInfo.HsmStoreName, ParentControl.InstallationInfo.HsmStorePath);
+                int store = hsmTools.CreateNewStore(ParentControl.InstallationInfo.HsmStoreName, ParentControl.InstallationInfo.HsmStorePath);
                 if (store < 0)
                 {
                     Tools.TraceOutput("CreateNewStore", "HSM installation", "It was not possible to create the HSM store.");
                     retVal = false;
                 }
 
-                if (hsmHSMTools.RestartHSM() == false)
+                if (hsmTools.RestartHSM() == false)
                 {
                     Tools.TraceOutput("CreateNewStore", "HSM installation", "It was not possible to restart the HSM service.");
                 }
 
-                int schema = hsmHSMTools.CreateNewSchema(ParentControl.InstallationInfo.HsmStoreName, ParentControl.InstallationInfo.HsmSchemaName);
+                int schema = hsmTools.CreateNewSchema(ParentControl.InstallationInfo.HsmStoreName, ParentControl.InstallationInfo.HsmSchemaName);
 
                 // -2 is taken as a success result, as well as any value that is zero or more.
                 if (schema < 0 && schema != -2)
@@ -1753,7 +1753,7 @@ namespace InstallationPackage.Common.Wizard
                     retVal = false;
                 }
 
-                if (hsmHSMTools.RestartHSM() == false)
+                if (hsmTools.RestartHSM() == false)
                 {
                     Tools.TraceOutput("CreateNewSchema", "HSM installation", "It was not possible to restart the HSM service.");
                 }
