@@ -77,13 +77,13 @@ namespace InstallationPackage.Common.Wizard
             {
                 // The key is opened read-only; a missing key gives null and leads to an empty
                 // result.
-                using (Microsoft.Win32.RegistryKey environment = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(ServiceHivePath, false))
+                using (Microsoft.Win32.RegistryKey serviceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(ServiceHivePath, false))
                 {
-                    if (environment != null)
+                    if (serviceKey != null)
                     {
                         // ObjectName is the account a service runs as; if the value is missing,
                         // ToString throws, which the catch turns into an empty result.
-                        string sValue = environment.GetValue("ObjectName").ToString();
+                        string sValue = serviceKey.GetValue("ObjectName").ToString();
                         if (!string.IsNullOrEmpty(sValue))
                         {
                             return sValue;
@@ -122,13 +122,13 @@ namespace InstallationPackage.Common.Wizard
             }
 
             //Validation of data 
-            string[] up = UserFull.Split('\\');
-            if (up.Length != 2)
+            string[] userParts = UserFull.Split('\\');
+            if (userParts.Length != 2)
             {
                 MessageBox.Show("Invalid format of superuser name.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            else if (!SpecialTools.IsUsernameValid(up[1]) || !SpecialTools.IsUsernameValid(up[0]))
+            else if (!SpecialTools.IsUsernameValid(userParts[1]) || !SpecialTools.IsUsernameValid(userParts[0]))
             {
                 MessageBox.Show("Invalid format of superuser name. The superuser name cannot contain any of the following characters:\n.   '   `   !   @   %   ^   &   *   (   )   -   +   =   [   ]   {   }   |   ,   ;   :   \"   <   >   /   ?", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
