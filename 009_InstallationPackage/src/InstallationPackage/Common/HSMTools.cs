@@ -22,7 +22,7 @@ namespace InstallationPackage.Common
             try
             {
                 pamServReg = new PamServRegClass();
-                return ((IPamServReg)pamServReg).MediaStoreSimpleReadEx(storeName).RootPath;
+                return pamServReg.MediaStoreSimpleReadEx(storeName).RootPath;
             }
             catch (Exception exc)
             {
@@ -45,7 +45,7 @@ namespace InstallationPackage.Common
             try
             {
                 pamServReg = new PamServRegClass();
-                List<string> list = new List<string>(((IPamServReg)pamServReg).ListOfMediaStores as IEnumerable<string>);
+                List<string> list = new List<string>(pamServReg.ListOfMediaStores as IEnumerable<string>);
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
                     if (string.Compare(list[i], "HSMCACHE", true) == 0)
@@ -76,7 +76,7 @@ namespace InstallationPackage.Common
             try
             {
                 pamServReg = new PamServRegClass();
-                foreach (string str in ((IPamServReg)pamServReg).ListOfMediaStores as IEnumerable<string>)
+                foreach (string str in pamServReg.ListOfMediaStores as IEnumerable<string>)
                 {
                     if (string.Compare(str, storeName, true) == 0)
                     {
@@ -164,7 +164,7 @@ namespace InstallationPackage.Common
                     structure.RootPath = rootPath;
                     structure.waitForArchiveFlag = 0;
 
-                    ((IPamServReg)pamServReg).MediaStoreSimpleCreateEx(name, ref structure);
+                    pamServReg.MediaStoreSimpleCreateEx(name, ref structure);
                     RestartHSM();
                     storeID = this.GetStoreID(name);
                 }
