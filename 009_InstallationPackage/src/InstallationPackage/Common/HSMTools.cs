@@ -196,24 +196,24 @@ namespace InstallationPackage.Common
                 }
                 pamHSMAdmin.ReadValues();
                 HSM_SCHEME_ENTRY6[] list = pamHSMAdmin.ListSchemes6() as HSM_SCHEME_ENTRY6[];
-                HSM_STORE_ENTRY[] entryArray2 = pamHSMAdmin.ListStores() as HSM_STORE_ENTRY[];
+                HSM_STORE_ENTRY[] stores = pamHSMAdmin.ListStores() as HSM_STORE_ENTRY[];
                 HSM_STORE_ENTRY entry = new HSM_STORE_ENTRY();
                 entry.StoreID = -1;
-                if (((entryArray2 == null) || (entryArray2.Length == 0)) || ((list == null) || (list.Length == 0)))
+                if (((stores == null) || (stores.Length == 0)) || ((list == null) || (list.Length == 0)))
                 {
                     return null;
                 }
                 if (!string.IsNullOrEmpty(storeName))
                 {
-                    for (int j = 0; j < entryArray2.Length; j++)
+                    for (int j = 0; j < stores.Length; j++)
                     {
-                        HSM_STORE_ENTRY entry2 = entryArray2[j];
-                        if (string.Compare(entry2.bsStoreName, storeName, true) == 0)
+                        HSM_STORE_ENTRY store = stores[j];
+                        if (string.Compare(store.bsStoreName, storeName, true) == 0)
                         {
-                            entry = entry2;
+                            entry = store;
                             break;
                         }
-                        if ((entry.StoreID == -1) && (j == entryArray2.Length - 1))
+                        if ((entry.StoreID == -1) && (j == stores.Length - 1))
                         {
                             return null;
                         }
@@ -221,30 +221,30 @@ namespace InstallationPackage.Common
                 }
                 if (string.IsNullOrEmpty(filter))
                 {
-                    List<HSM_SCHEME_ENTRY6> list2 = new List<HSM_SCHEME_ENTRY6>(list);
+                    List<HSM_SCHEME_ENTRY6> storeSchemes = new List<HSM_SCHEME_ENTRY6>(list);
                     if (entry.StoreID != -1)
                     {
                         for (int k = list.Length - 1; k >= 0; k--)
                         {
-                            HSM_SCHEME_ENTRY6 hsm_scheme_entry2 = list[k];
-                            if (hsm_scheme_entry2.FrontInStore != entry.StoreID)
+                            HSM_SCHEME_ENTRY6 scheme = list[k];
+                            if (scheme.FrontInStore != entry.StoreID)
                             {
-                                list2.RemoveAt(k);
+                                storeSchemes.RemoveAt(k);
                             }
                         }
                     }
-                    return list2.ToArray();
+                    return storeSchemes.ToArray();
                 }
-                foreach (HSM_SCHEME_ENTRY6 hsm_scheme_entry3 in list)
+                foreach (HSM_SCHEME_ENTRY6 scheme in list)
                 {
-                    Trace.WriteLine("GetSchemes >> ListSchemes6 >> " + hsm_scheme_entry3.bsSchemeName);
-                    if (string.Compare(hsm_scheme_entry3.bsSchemeName, filter) == 0)
+                    Trace.WriteLine("GetSchemes >> ListSchemes6 >> " + scheme.bsSchemeName);
+                    if (string.Compare(scheme.bsSchemeName, filter) == 0)
                     {
-                        if ((entry.StoreID != -1) && (hsm_scheme_entry3.FrontInStore != entry.StoreID))
+                        if ((entry.StoreID != -1) && (scheme.FrontInStore != entry.StoreID))
                         {
                             continue;
                         }
-                        return new HSM_SCHEME_ENTRY6[] { hsm_scheme_entry3 };
+                        return new HSM_SCHEME_ENTRY6[] { scheme };
                     }
                 }
                 return null;
@@ -279,12 +279,12 @@ namespace InstallationPackage.Common
                 {
                     return list;
                 }
-                foreach (HSM_SCHEME_ENTRY6 hsm_scheme_entry in list)
+                foreach (HSM_SCHEME_ENTRY6 scheme in list)
                 {
-                    Trace.WriteLine("GetSchemes >> ListSchemes6 >> " + hsm_scheme_entry.bsSchemeName);
-                    if (string.Compare(hsm_scheme_entry.bsSchemeName, filter) == 0)
+                    Trace.WriteLine("GetSchemes >> ListSchemes6 >> " + scheme.bsSchemeName);
+                    if (string.Compare(scheme.bsSchemeName, filter) == 0)
                     {
-                        return new HSM_SCHEME_ENTRY6[] { hsm_scheme_entry };
+                        return new HSM_SCHEME_ENTRY6[] { scheme };
                     }
                 }
                 return null;
@@ -322,13 +322,13 @@ namespace InstallationPackage.Common
                 pamHSMAdmin.ReadValues();
                 Trace.WriteLine("CreateNewSchema >> step 3");
                 HSM_SCHEME_ENTRY6[] entryArray = pamHSMAdmin.ListSchemes6() as HSM_SCHEME_ENTRY6[];
-                foreach (HSM_SCHEME_ENTRY6 hsm_scheme_entry in entryArray)
+                foreach (HSM_SCHEME_ENTRY6 scheme in entryArray)
                 {
-                    Trace.WriteLine("CreateNewSchema >> ListSchemes6 >> " + hsm_scheme_entry.bsSchemeName);
-                    if (string.Compare(hsm_scheme_entry.bsSchemeName, schemaName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+                    Trace.WriteLine("CreateNewSchema >> ListSchemes6 >> " + scheme.bsSchemeName);
+                    if (string.Compare(scheme.bsSchemeName, schemaName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
                     {
-                        Trace.WriteLine("CreateNewSchema >> ListSchemes6 >> schema already exists, ID: " + hsm_scheme_entry.SchemeID);
-                        returnValue = hsm_scheme_entry.SchemeID;
+                        Trace.WriteLine("CreateNewSchema >> ListSchemes6 >> schema already exists, ID: " + scheme.SchemeID);
+                        returnValue = scheme.SchemeID;
                         return returnValue;
                     }
                 }
