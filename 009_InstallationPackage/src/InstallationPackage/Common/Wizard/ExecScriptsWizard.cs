@@ -495,7 +495,6 @@ namespace InstallationPackage.Common.Wizard
                 // lineNumber - 1 in zero-based terms. The file line is found by adding the
                 // section's Line offset, e.g. section Line 40 plus error line 3 gives file line
                 // 43.
-                int tmp = script[section].Line;
                 if (lineNumber >= 0)
                 {
                     // The text is split on '\n' only, and any trailing '\r' is trimmed per line,
