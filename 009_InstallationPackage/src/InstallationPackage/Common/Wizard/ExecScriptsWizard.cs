@@ -516,8 +516,8 @@ namespace InstallationPackage.Common.Wizard
                     log.WriteLine(HttpUtility.HtmlEncode(script[section].Text));
                 }
                 log.WriteLine("</pre>\r\n<hr>");
-                Uri uri2 = new System.Uri(script.ScriptPath);
-                log.Write("in file <a href=\"" + uri2.AbsoluteUri + "\" target=\"blank\">\"" + script.ScriptPath + "\"</a>");
+                Uri uri = new System.Uri(script.ScriptPath);
+                log.Write("in file <a href=\"" + uri.AbsoluteUri + "\" target=\"blank\">\"" + script.ScriptPath + "\"</a>");
                 // Line 0 or below prints no location. A parsed error at line 0 is still
                 // highlighted nowhere, because index -1 never matches.
                 log.WriteLine(lineNumber > 0 ? " at line " + (lineNumber + script[section].Line).ToString() : string.Empty);
@@ -541,10 +541,10 @@ namespace InstallationPackage.Common.Wizard
 
                 // LinkData holds the path to the HTML report. Opening it through the shell hands
                 // it to the default browser.
-                ProcessStartInfo pifo = new ProcessStartInfo((string)e.Link.LinkData);
-                pifo.UseShellExecute = true;
+                ProcessStartInfo startInfo = new ProcessStartInfo((string)e.Link.LinkData);
+                startInfo.UseShellExecute = true;
                 Process p = new Process();
-                p.StartInfo = pifo;
+                p.StartInfo = startInfo;
                 p.Start();
                 e.Link.Visited = true;
             }
