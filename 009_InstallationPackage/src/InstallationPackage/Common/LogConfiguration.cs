@@ -175,18 +175,18 @@ namespace InstallationPackage.Common
 				}
 				string tableOwner = cmdText.Substring(0, pos);
 				int pos2 = cmdText.IndexOf('.', pos + 1);
-				string proceduceName = null;
+				string procedureName = null;
 				string package = null;
 				if (pos2 > 0)
 				{
 					// With three parts, "OWN.PKG.Proc" splits into package "PKG" and procedure
 					// "Proc".
-					proceduceName = cmdText.Substring(pos2 + 1);
+					procedureName = cmdText.Substring(pos2 + 1);
 					package = cmdText.Substring(pos + 1, pos2 - pos - 1);
 				}
 				else
 				{
-					proceduceName = cmdText.Substring(pos + 1);
+					procedureName = cmdText.Substring(pos + 1);
 				}
 				// A null or empty value drops the package segment, turning "OWN.PKG.Proc" into
 				// "OWN.Proc"; a non-empty value on "OWN.Proc" yields "OWN.value.Proc".
@@ -200,7 +200,7 @@ namespace InstallationPackage.Common
 						cmdTextNew.Append(value);
 						cmdTextNew.Append(".");
 					}
-					cmdTextNew.Append(proceduceName);
+					cmdTextNew.Append(procedureName);
 					cmdTextAttr.Value = cmdTextNew.ToString();
 					_configChanged = true;
 				}
@@ -374,7 +374,7 @@ namespace InstallationPackage.Common
 			}
 		}
 
-		public int CommuncationPort
+		public int CommunicationPort
 		{
 			get
 			{
