@@ -640,21 +640,21 @@ namespace InstallationPackage.Common
         /// </summary>
         public static bool InstallationLocationForInstalledComponent(SYBEMEX.Installer.wizardProducts product, ref string InstallLocation)
         {
-            var catUNIDictionary = Tools.MSIInstallerIdentifier;
+            var installerKeys = Tools.MSIInstallerIdentifier;
 
-            if (catUNIDictionary.ContainsKey(product))
+            if (installerKeys.ContainsKey(product))
             {
 
                 try
                 {
-                    using (var registryProduct = Wizard.RegistryReflection.ReadRegistryKeyValue(RegistryHive.LocalMachine, catUNIDictionary[product]))
+                    using (var registryProduct = Wizard.RegistryReflection.ReadRegistryKeyValue(RegistryHive.LocalMachine, installerKeys[product]))
                     {
                         if (registryProduct != null)
                         {
-                            var PPath = registryProduct.GetValue("InstallLocation");
-                            if (PPath != null)
+                            var location = registryProduct.GetValue("InstallLocation");
+                            if (location != null)
                             {
-                                InstallLocation = PPath.ToString();
+                                InstallLocation = location.ToString();
                                 return true;
                             }
 
