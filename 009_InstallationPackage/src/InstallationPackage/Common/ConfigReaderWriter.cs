@@ -203,10 +203,10 @@ namespace InstallationPackage.Common
                         scope.DatabaseSchema = childNode.Attributes["dbschema"].Value;
                         scope.ConnectionString = childNode.Attributes["connectionstring"].Value;
                         scope.Password = childNode.Attributes["dbpassword"].Value;
-                        XmlAttribute _timeout = childNode.Attributes["timeout"];
+                        XmlAttribute timeoutAttribute = childNode.Attributes["timeout"];
                         // timeout is the only optional attribute and defaults to 30 when absent; a
                         // value that is not a number throws a FormatException.
-                        scope.Timeout = _timeout != null ? int.Parse(_timeout.Value) : 30;
+                        scope.Timeout = timeoutAttribute != null ? int.Parse(timeoutAttribute.Value) : 30;
 
                         scopes.Add(scope);
                     }
@@ -272,10 +272,10 @@ namespace InstallationPackage.Common
                 scopeNode.Attributes["dbpassword"].Value = scope.Password;
                 // Older entries may have no timeout attribute, so it is added when missing rather
                 // than assigned directly.
-                XmlAttribute _timeout = scopeNode.Attributes["timeout"];
-                if (_timeout == null)
-                    _timeout = scopeNode.Attributes.Append(_configXml.CreateAttribute("timeout"));
-                _timeout.Value = scope.Timeout.ToString();
+                XmlAttribute timeoutAttribute = scopeNode.Attributes["timeout"];
+                if (timeoutAttribute == null)
+                    timeoutAttribute = scopeNode.Attributes.Append(_configXml.CreateAttribute("timeout"));
+                timeoutAttribute.Value = scope.Timeout.ToString();
             }
         }
 
