@@ -307,9 +307,7 @@ namespace InstallationPackage.Common.Wizard
         protected virtual ComponentInformation CloneClass()
         {
             // Use MemberwiseClone to create the new object
-            ComponentInformation MyClone = (ComponentInformation)this.MemberwiseClone();
-
-            return MyClone;
+            return (ComponentInformation)this.MemberwiseClone();
         }
 
         Object ICloneable.Clone()
