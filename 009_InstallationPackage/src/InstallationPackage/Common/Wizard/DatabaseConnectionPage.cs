@@ -896,7 +896,7 @@ namespace InstallationPackage.Common.Wizard
         /// This reports whether the product's create flag is set. Products without a flag return
         /// false.
         /// </summary>
-        private bool IsDatabaseAlive(wizardProducts product)
+        private bool IsCreateDatabaseSet(wizardProducts product)
         {
             switch (product)
             {
