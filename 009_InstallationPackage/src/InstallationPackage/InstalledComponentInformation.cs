@@ -39,20 +39,20 @@ namespace InstallationPackage
                         using (key)
                         {
                             ComponentInformation information = new ComponentInformation(product);
-                            object obj2 = key.GetValue("DisplayVersion");
-                            if (obj2 != null)
+                            object value = key.GetValue("DisplayVersion");
+                            if (value != null)
                             {
-                                information.Version = obj2.ToString();
+                                information.Version = value.ToString();
                             }
-                            obj2 = key.GetValue("InstallLocation");
-                            if (obj2 != null)
+                            value = key.GetValue("InstallLocation");
+                            if (value != null)
                             {
-                                information.InstallPath = obj2.ToString();
+                                information.InstallPath = value.ToString();
                             }
-                            obj2 = key.GetValue("DisplayName");
-                            if (obj2 != null)
+                            value = key.GetValue("DisplayName");
+                            if (value != null)
                             {
-                                information.ProductName = obj2.ToString();
+                                information.ProductName = value.ToString();
                             }
                             this.GetDatabaseInfromationForComponent(product, ref information);
                             // Dictionary.Add throws if the product is already present. The outer
@@ -288,11 +288,10 @@ namespace InstallationPackage
                 // "false".
                 if (string.IsNullOrEmpty(component.DatabaseIntegratedSecurity) || (component.DatabaseIntegratedSecurity.ToLower() == "false"))
                 {
-                    object obj2;
-                    obj2 = key.GetValue("PamDBPassword", null);
-                    if (obj2 != null)
+                    object password = key.GetValue("PamDBPassword", null);
+                    if (password != null)
                     {
-                        component.DatabasePassword = component.GetPassword(obj2.ToString());
+                        component.DatabasePassword = component.GetPassword(password.ToString());
                     }
                 }
                 // The HSM and base keys are optional. If either is missing the method returns
@@ -351,13 +350,12 @@ namespace InstallationPackage
                 component.HSMServerName = this.ReturnObjectAsString(key.GetValue("HSMServer", Environment.MachineName));
                 if (string.IsNullOrEmpty(component.DatabaseIntegratedSecurity) || (component.DatabaseIntegratedSecurity.ToLower() == "false"))
                 {
-                    object obj2;
-                    // Because a default of "" is passed, obj2 is never null here, so GetPassword
+                    // Because a default of "" is passed, password is never null here, so GetPassword
                     // may receive an empty string.
-                    obj2 = key.GetValue("dbpassword", "");
-                    if (obj2 != null)
+                    object password = key.GetValue("dbpassword", "");
+                    if (password != null)
                     {
-                        component.DatabasePassword = component.GetPassword(obj2.ToString());
+                        component.DatabasePassword = component.GetPassword(password.ToString());
                     }
                 }
             }
@@ -384,13 +382,12 @@ namespace InstallationPackage
                 component.HSMServerName = Environment.MachineName;
                 if (!component.IsIntegratedWindowsAuthentication())
                 {
-                    object obj2;
-                    obj2 = key.GetValue("DBUserPass", "");
-                    if (obj2 != null)
+                    object password = key.GetValue("DBUserPass", "");
+                    if (password != null)
                     {
                         // HSM passwords are decoded through a different routine than the other
                         // editions use.
-                        component.DatabasePassword = ComponentInformation.GetPasswordByServerUtil(obj2);
+                        component.DatabasePassword = ComponentInformation.GetPasswordByServerUtil(password);
                     }
                 }
                 Tools.TraceOutput("UpdateComponentInformationForHSM", "finished", "");
