@@ -54,7 +54,7 @@ namespace InstallationPackage
                             {
                                 information.ProductName = value.ToString();
                             }
-                            this.GetDatabaseInfromationForComponent(product, ref information);
+                            this.GetDatabaseInformationForComponent(product, ref information);
                             // Dictionary.Add throws if the product is already present. The outer
                             // catch then swallows that, so callers must not ask about the same
                             // product twice.
@@ -75,7 +75,7 @@ namespace InstallationPackage
                                     Tools.TraceOutput("IsComponentInstalled", "Multitenant clone", "");
                                     information.wizardProduct = wizardProducts.Users;
                                     information.ProductName = "Users";
-                                    this.GetDatabaseInfromationForComponent(information.wizardProduct, ref information);
+                                    this.GetDatabaseInformationForComponent(information.wizardProduct, ref information);
                                     if (information != null)
                                     {
                                         installedComponents.Add(wizardProducts.Users, information);
@@ -114,7 +114,7 @@ namespace InstallationPackage
                                 // name leaves the folder, which the auditing config lookup needs.
                                 information2.InstallPath = information2.InstallPath.Replace(str, "");
                             }
-                            this.GetDatabaseInfromationForComponent(product, ref information2);
+                            this.GetDatabaseInformationForComponent(product, ref information2);
                             installedComponents.Add(product, information2);
                         }
                     }
@@ -132,7 +132,7 @@ namespace InstallationPackage
         /// current one is absent. Failures are only traced, so the component keeps whatever values
         /// it already had.
         /// </summary>
-        private void GetDatabaseInfromationForComponent(wizardProducts product, ref ComponentInformation component)
+        private void GetDatabaseInformationForComponent(wizardProducts product, ref ComponentInformation component)
         {
             try
             {
@@ -204,7 +204,7 @@ namespace InstallationPackage
             }
             catch (Exception exception)
             {
-                Tools.TraceOutput("GetDatabaseInfromationForComponent", "Failed to read registry values.", exception);
+                Tools.TraceOutput("GetDatabaseInformationForComponent", "Failed to read registry values.", exception);
             }
         }
 

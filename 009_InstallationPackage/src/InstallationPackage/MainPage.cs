@@ -145,7 +145,7 @@ namespace InstallationPackage
                     // skipped.
                     if (setupInformation.CompanyName == null || setupInformation.ProductDescription == null || setupInformation.ProductName == null)
                     {
-                        CollectMSISetupInfromation(setupFile, ref setupInformation);
+                        CollectMSISetupInformation(setupFile, ref setupInformation);
                         if (setupInformation.CompanyName == null || setupInformation.ProductDescription == null || setupInformation.ProductName == null)
                         {
                             continue;
@@ -169,7 +169,7 @@ namespace InstallationPackage
         /// </summary>
         /// <param name="file"></param>
         /// <param name="fvi"></param>
-        private void CollectMSISetupInfromation(string file, ref FileVersionSetupInformation fvi)
+        private void CollectMSISetupInformation(string file, ref FileVersionSetupInformation fvi)
         {
             FileInfo fileInfo = new FileInfo(file);
             // The comparison is case-sensitive, so a file ending in ".MSI" is not opened and stays
@@ -208,7 +208,7 @@ namespace InstallationPackage
             }
             catch(Exception e)
             {
-                Tools.TraceOutput("CollectMSISetupInfromation", e.Message, e);
+                Tools.TraceOutput("CollectMSISetupInformation", e.Message, e);
             }
         }
 
@@ -247,7 +247,7 @@ namespace InstallationPackage
                     };
                     if (setupInformation.CompanyName == null || setupInformation.ProductDescription == null || setupInformation.ProductName == null)
                     {
-                        CollectMSISetupInfromation(setupFile, ref setupInformation);
+                        CollectMSISetupInformation(setupFile, ref setupInformation);
                         if (setupInformation.CompanyName == null || setupInformation.ProductDescription == null || setupInformation.ProductName == null)
                         {
                             continue;
