@@ -24,8 +24,7 @@ namespace InstallationPackage
         /// </summary>
         public bool IsComponentInstalled(wizardProducts product, ref Dictionary<wizardProducts, ComponentInformation> installedComponents)
         {
-            string str;
-            ComponentInformation information2;
+            ComponentInformation auditingInformation;
             if (!Tools.MSIInstallerIdentifier.ContainsKey(product))
             {
                 return false;
@@ -90,32 +89,31 @@ namespace InstallationPackage
                     // be queried after them.
                     if (product == wizardProducts.Auditing)
                     {
-                        information2 = null;
+                        auditingInformation = null;
                         if (installedComponents.ContainsKey(wizardProducts.FilesEdition))
                         {
-                            information2 = installedComponents[wizardProducts.FilesEdition].Clone();
+                            auditingInformation = installedComponents[wizardProducts.FilesEdition].Clone();
                         }
                         else if (installedComponents.ContainsKey(wizardProducts.ExchangeEdition))
                         {
-                            information2 = installedComponents[wizardProducts.ExchangeEdition].Clone();
+                            auditingInformation = installedComponents[wizardProducts.ExchangeEdition].Clone();
                         }
-                        if (information2 != null)
+                        if (auditingInformation != null)
                         {
-                            information2.wizardProduct = product;
+                            auditingInformation.wizardProduct = product;
                             // DatabaseName is cleared so the edition's database is not reported
                             // for Auditing when the auditing config has no connection string.
-                            information2.DatabaseName = string.Empty;
-                            information2.ProductName = "Auditing";
-                            information2.InstallPath = SvcUtility.GetServiceExePath("PAM Auditing Service");
-                            if (!string.IsNullOrEmpty(information2.InstallPath))
+                            auditingInformation.DatabaseName = string.Empty;
+                            auditingInformation.ProductName = "Auditing";
+                            auditingInformation.InstallPath = SvcUtility.GetServiceExePath("PAM Auditing Service");
+                            if (!string.IsNullOrEmpty(auditingInformation.InstallPath))
                             {
-                                str = @"\PAMAuditingSv.exe";
                                 // The service path points at the executable. Stripping the file
                                 // name leaves the folder, which the auditing config lookup needs.
-                                information2.InstallPath = information2.InstallPath.Replace(str, "");
+                                auditingInformation.InstallPath = auditingInformation.InstallPath.Replace(@"\PAMAuditingSv.exe", "");
                             }
-                            this.GetDatabaseInformationForComponent(product, ref information2);
-                            installedComponents.Add(product, information2);
+                            this.GetDatabaseInformationForComponent(product, ref auditingInformation);
+                            installedComponents.Add(product, auditingInformation);
                         }
                     }
                 }
@@ -136,37 +134,37 @@ namespace InstallationPackage
         {
             try
             {
-                string str;
+                string registryPath;
                 if (product == wizardProducts.ExchangeEdition)
                 {
-                    str = RegistryReflection.PAM4exchangeRegistryDatabase;
+                    registryPath = RegistryReflection.PAM4exchangeRegistryDatabase;
                 }
                 else if (product == wizardProducts.HSM)
                 {
-                    str = RegistryReflection.PAMHSMRegistryBase;
+                    registryPath = RegistryReflection.PAMHSMRegistryBase;
                 }
                 else
                 {
-                    str = RegistryReflection.PAM4filesRegistryBase;
+                    registryPath = RegistryReflection.PAM4filesRegistryBase;
                 }
                 // Every product except Exchange and HSM starts from the Files registry base,
                 // including Auditing, IMAP, Search and Users. Their updaters ignore the key, so a
                 // null key here is harmless for them.
-                RegistryKey key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, str, true);
+                RegistryKey key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, registryPath, true);
                 if ((key == null) && (product == wizardProducts.FilesEdition))
                 {
-                    str = RegistryReflection.SYBEMEX4filesRegistryBase;
-                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, str, true);
+                    registryPath = RegistryReflection.SYBEMEX4filesRegistryBase;
+                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, registryPath, true);
                 }
                 if ((key == null) && (product == wizardProducts.HSM))
                 {
-                    str = RegistryReflection.BrabefenHSMRegistryBase;
-                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, str, true);
+                    registryPath = RegistryReflection.BrabefenHSMRegistryBase;
+                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, registryPath, true);
                 }
                 if ((key == null) && (product == wizardProducts.ExchangeEdition))
                 {
-                    str = RegistryReflection.BrabefenExchangeRegistryDatabase;
-                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, str, true);
+                    registryPath = RegistryReflection.BrabefenExchangeRegistryDatabase;
+                    key = RegistryReflection.GetRegistry(RegistryHive.LocalMachine, registryPath, true);
                 }
                 // Disposing a null key in using is allowed. For Files, Exchange or HSM a null key
                 // makes GetValue throw inside the updater's own catch.
@@ -214,14 +212,13 @@ namespace InstallationPackage
         /// </summary>
         private string GetProviderByDatabaseType(string DatabaseType)
         {
-            string str;
-            if ((str = DatabaseType) != null)
+            if (DatabaseType != null)
             {
-                if (str == "ORACLE")
+                if (DatabaseType == "ORACLE")
                 {
                     return "OraOLEDB.Oracle";
                 }
-                if (str == "AZURE")
+                if (DatabaseType == "AZURE")
                 {
                     return "SQLNCLI11";
                 }
@@ -275,12 +272,11 @@ namespace InstallationPackage
         {
             try
             {
-                string expression;
                 Tools.TraceOutput("UpdateComponentInformationForExchangeEdition", "starting", "");
-                expression = this.ReturnObjectAsString(key.GetValue("PamDBConnectionString", ""));
-                if (!string.IsNullOrEmpty(expression))
+                string connectionString = this.ReturnObjectAsString(key.GetValue("PamDBConnectionString", ""));
+                if (!string.IsNullOrEmpty(connectionString))
                 {
-                    component.GetInformationFromDatabaseConnectionString(expression);
+                    component.GetInformationFromDatabaseConnectionString(connectionString);
                 }
                 component.DatabaseSchema = this.ReturnObjectAsString(key.GetValue("PamDBSchema", ""));
                 component.DatabaseVersion = this.ReturnObjectAsString(key.GetValue("PamDBVersion", ""));
@@ -336,12 +332,11 @@ namespace InstallationPackage
         {
             try
             {
-                string expression;
                 Tools.TraceOutput("UpdateComponentInformationForFilesEdition", "starting", "");
-                expression = this.ReturnObjectAsString(key.GetValue("dbconnectionstringADO", ""));
-                if (!string.IsNullOrEmpty(expression))
+                string connectionString = this.ReturnObjectAsString(key.GetValue("dbconnectionstringADO", ""));
+                if (!string.IsNullOrEmpty(connectionString))
                 {
-                    component.GetInformationFromDatabaseConnectionString(expression);
+                    component.GetInformationFromDatabaseConnectionString(connectionString);
                 }
                 component.DatabaseAccount = this.ReturnObjectAsString(key.GetValue("dbuser", ""));
                 component.DatabaseSchema = this.ReturnObjectAsString(key.GetValue("dbschema", ""));
@@ -369,12 +364,11 @@ namespace InstallationPackage
         {
             try
             {
-                string expression;
                 Tools.TraceOutput("UpdateComponentInformationForHSM", "starting", "");
-                expression = this.ReturnObjectAsString(key.GetValue("DBConnectionString", ""));
-                if (!string.IsNullOrEmpty(expression))
+                string connectionString = this.ReturnObjectAsString(key.GetValue("DBConnectionString", ""));
+                if (!string.IsNullOrEmpty(connectionString))
                 {
-                    component.GetInformationFromDatabaseConnectionString(expression);
+                    component.GetInformationFromDatabaseConnectionString(connectionString);
                 }
                 component.DatabaseAccount = this.ReturnObjectAsString(key.GetValue("DBUser", ""));
                 component.DatabaseSchema = this.ReturnObjectAsString(key.GetValue("DBSchema", ""));
@@ -479,7 +473,7 @@ namespace InstallationPackage
         {
             try
             {
-                string str;
+                string databaseType;
                 Tools.TraceOutput("UpdateComponentInformationForUniversalAccess", "starting", "");
                 string path = Path.Combine(component.InstallPath, "IMAPServerArchiveManager.exe.config");
                 if (!File.Exists(path))
@@ -512,11 +506,11 @@ namespace InstallationPackage
                     // The provider stays "sqloledb" unless the type is exactly "ORACLE" after
                     // uppercasing.
                     component.DatabaseProvider = "sqloledb";
-                    if ((str = node.Value.ToUpper()) != null)
+                    if ((databaseType = node.Value.ToUpper()) != null)
                     {
-                        if ((!(str == "AZURE") && !(str == "MSSQL")) && !(str == "SQLSERVER"))
+                        if ((!(databaseType == "AZURE") && !(databaseType == "MSSQL")) && !(databaseType == "SQLSERVER"))
                         {
-                            if (str == "ORACLE")
+                            if (databaseType == "ORACLE")
                             {
                                 component.DatabaseProvider = "OraOLEDB.Oracle";
                             }
