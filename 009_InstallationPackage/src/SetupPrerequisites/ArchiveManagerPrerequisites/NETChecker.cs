@@ -49,11 +49,11 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
 					}
 					else
 					{
-						object onj = net35RegistryKey.GetValue("SP");
+						object servicePack = net35RegistryKey.GetValue("SP");
 						// A key with no SP value keeps Success and the "detected" message.
-						if (onj != null)
+						if (servicePack != null)
 						{
-							if (Convert.ToString(onj) != "1")
+							if (Convert.ToString(servicePack) != "1")
 							{
 								messageText = ".NET Framework 3.5 SP1 was not detected. Please, install this required version of .NET.";
 								Status = CheckStatus.Failed;
