@@ -547,25 +547,25 @@ namespace SYBEMEX.Installer
             }
         }
 
-        internal static string DecryptString(byte[] enryptedText)
+        internal static string DecryptString(byte[] encryptedText)
         {
             try
             {
-                if (enryptedText.Length == 0)
+                if (encryptedText.Length == 0)
                     return string.Empty;
 
                 SymmetricAlgorithm provider = DES.Create();
-                MemoryStream stream = new MemoryStream(enryptedText);
-                CryptoStream stream2 = new CryptoStream(stream, provider.CreateDecryptor(secretKey, initVector), CryptoStreamMode.Read);
-                byte[] buffer = new byte[enryptedText.Length];
-                stream2.Read(buffer, 0, enryptedText.Length);
-                stream2.Close();
+                MemoryStream stream = new MemoryStream(encryptedText);
+                CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateDecryptor(secretKey, initVector), CryptoStreamMode.Read);
+                byte[] buffer = new byte[encryptedText.Length];
+                cryptoStream.Read(buffer, 0, encryptedText.Length);
+                cryptoStream.Close();
                 stream.Close();
                 return new UnicodeEncoding().GetString(buffer).TrimEnd(new char[1]);
             }
             catch (Exception exc)
             {
-                Tools.TraceOutput("DecryptString", enryptedText, exc.Message);
+                Tools.TraceOutput("DecryptString", encryptedText, exc.Message);
             }
             return string.Empty;
         }
@@ -579,9 +579,9 @@ namespace SYBEMEX.Installer
                 byte[] buffer = null;
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    CryptoStream stream2 = new CryptoStream(stream, provider.CreateEncryptor(secretKey, initVector), CryptoStreamMode.Write);
-                    stream2.Write(bytes, 0, bytes.Length);
-                    stream2.Close();
+                    CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateEncryptor(secretKey, initVector), CryptoStreamMode.Write);
+                    cryptoStream.Write(bytes, 0, bytes.Length);
+                    cryptoStream.Close();
                     buffer = stream.ToArray();
                     stream.Close();
                 }
