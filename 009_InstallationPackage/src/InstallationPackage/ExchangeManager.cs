@@ -388,7 +388,7 @@ namespace InstallationPackage
 			// Version 5 selects the 2013 command type and passes the server name as an extra
 			// parameter. All other versions pass only the name. The same split is used by the
 			// other EMS wrappers here.
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				_command.CommandType = EMSCommandType.CreateOFL2013;
 			}
@@ -397,7 +397,7 @@ namespace InstallationPackage
 				_command.CommandType = EMSCommandType.CreateOFL;
 			}
 			shellSerialize.Command = _command;
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				shellSerialize.Command.Parameters = new object[] { name, serverName };
 			}
@@ -530,7 +530,7 @@ namespace InstallationPackage
 		{
 			ShellSerializer shellSerialize = new ShellSerializer();
 			EMSCommand _command = new EMSCommand();
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				_command.CommandType = EMSCommandType.GrantOFL2013;								
 			}
@@ -539,7 +539,7 @@ namespace InstallationPackage
 				_command.CommandType = EMSCommandType.GrantOFL;
 			}
 			shellSerialize.Command = _command;
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				shellSerialize.Command.Parameters = new object[] { libName, userName, domainName,serverName };
 			}
@@ -682,14 +682,14 @@ namespace InstallationPackage
 			{
 				ShellSerializer shellSerialize = new ShellSerializer();
 				EMSCommand _command = new EMSCommand();
-				if(CurrentServer.Version == 5)
+				if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 				{
 					_command.CommandType = EMSCommandType.GetOFL2013;
 				}
 				else
 					_command.CommandType = EMSCommandType.GetOFL;
 				shellSerialize.Command = _command;
-				if(CurrentServer.Version == 5)
+				if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 				{
 					shellSerialize.Command.Parameters = new object[] { serverName };
 				}
@@ -778,7 +778,7 @@ namespace InstallationPackage
 		{
 			ShellSerializer shellSerialize = new ShellSerializer();
 			EMSCommand _command = new EMSCommand();
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				_command.CommandType = EMSCommandType.CreateMailbox2013;
 			}
@@ -787,7 +787,7 @@ namespace InstallationPackage
 				_command.CommandType = EMSCommandType.CreateMailbox;
 			}
 			shellSerialize.Command = _command;
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				shellSerialize.Command.Parameters = new object[] { userGuid, storeDN, serverName };
 			}
@@ -817,20 +817,20 @@ namespace InstallationPackage
 			ShellSerializer shellSerialize = new ShellSerializer();
 			EMSCommand _command = new EMSCommand();
 			// Versions other than 3, 4 and 5 leave the command type at its default value.
-			if(CurrentServer.Version == 3)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2007)
 			{
 				_command.CommandType = EMSCommandType.SetSuperUserRights2007;
 			}
-			else if(CurrentServer.Version == 4)
+			else if(CurrentServer.Version == (int)eExchServerVersion.exch2010)
 			{
 				_command.CommandType = EMSCommandType.SetSuperUserRights2010;
 			}
-			else if(CurrentServer.Version == 5)
+			else if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				_command.CommandType = EMSCommandType.SetSuperUserRights2013; 
 			}
 			shellSerialize.Command = _command;
-			if(CurrentServer.Version == 5)
+			if(CurrentServer.Version == (int)eExchServerVersion.exch2013)
 			{
 				shellSerialize.Command.Parameters = new object[] { user.SAMAccountName, user.Guid, serverName };
 			}
