@@ -133,31 +133,31 @@ namespace InstallationPackage
 						{
 							throw new Exception("Failed to find an Exchange Server");
 						}
-						foreach(SearchResult result1 in searchResults)
+						foreach(SearchResult searchResult in searchResults)
 						{
-							DirectoryEntry entry1 = result1.GetDirectoryEntry();
+							DirectoryEntry serverEntry = searchResult.GetDirectoryEntry();
 							// Entries missing any of these three attributes are logged and skipped instead
 							// of failing the whole search.
-							if (entry1.Properties.Contains("cn") && 
-								entry1.Properties.Contains("legacyExchangeDN") &&
-								entry1.Properties.Contains("distinguishedName"))
+							if (serverEntry.Properties.Contains("cn") && 
+								serverEntry.Properties.Contains("legacyExchangeDN") &&
+								serverEntry.Properties.Contains("distinguishedName"))
 							{
 								Server server = new Server();
-								server.ADPath = entry1.Path;
-								server.name = entry1.Properties["cn"].Value.ToString();
-								server.exchangeDN = entry1.Properties["legacyExchangeDN"].Value.ToString();
-								server.DN = entry1.Properties["distinguishedName"].Value.ToString();
-								if (entry1.Properties.Contains("serialNumber"))
+								server.ADPath = serverEntry.Path;
+								server.name = serverEntry.Properties["cn"].Value.ToString();
+								server.exchangeDN = serverEntry.Properties["legacyExchangeDN"].Value.ToString();
+								server.DN = serverEntry.Properties["distinguishedName"].Value.ToString();
+								if (serverEntry.Properties.Contains("serialNumber"))
 								{
-									server.SerialNumber = entry1.Properties["serialNumber"].Value.ToString();	
+									server.SerialNumber = serverEntry.Properties["serialNumber"].Value.ToString();	
 								}
 								else
 								{
 									server.SerialNumber = string.Empty;
 								}
-								if (entry1.Properties.Contains("versionNumber"))
+								if (serverEntry.Properties.Contains("versionNumber"))
 								{
-									server.VersionNumber = entry1.Properties["versionNumber"].Value.ToString();	
+									server.VersionNumber = serverEntry.Properties["versionNumber"].Value.ToString();	
 								}
 								else
 								{
@@ -168,7 +168,7 @@ namespace InstallationPackage
 							}
 							else
 							{
-								Logger.WriteLine(string.Format("GetServers >> Directory entry '{0}' doesn't include one of the following property: cn, legacyExchangeDN or distinguishedName",entry1.Path));
+								Logger.WriteLine(string.Format("GetServers >> Directory entry '{0}' doesn't include one of the following property: cn, legacyExchangeDN or distinguishedName",serverEntry.Path));
 							}
 						}
 					}
