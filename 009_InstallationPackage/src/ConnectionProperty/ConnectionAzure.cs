@@ -6,7 +6,7 @@ namespace ConnectionProperty
     /// </summary>
     public class ConnectionAzure : ConnectionBase, IValidateProperties
     {
-        string TableOwnerDefault = "dbo";
+        string tableOwner = "dbo";
 
         public ConnectionAzure() : base()
         {
@@ -28,11 +28,11 @@ namespace ConnectionProperty
         {
             get
             {
-                return TableOwnerDefault;
+                return tableOwner;
             }
             set
             {
-                TableOwnerDefault = value;
+                tableOwner = value;
             }
         }
 

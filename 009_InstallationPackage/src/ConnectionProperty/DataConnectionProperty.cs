@@ -138,7 +138,7 @@ namespace ConnectionProperty
 
         string authType = "Integrated Windows Authentication";
         string providerType = "sqloledb";
-        string TableOwnerDefault = "dbo";
+        string tableOwner = "dbo";
         System.Collections.ArrayList providersList = new System.Collections.ArrayList() {   "sqloledb", 
                                                                                              "SQLNCLI",
                                                                                              "SQLNCLI10",
@@ -188,11 +188,11 @@ namespace ConnectionProperty
         {
             get
             {
-                return TableOwnerDefault;
+                return tableOwner;
             }
             set
             {
-                TableOwnerDefault = value;
+                tableOwner = value;
             }
         }
 
@@ -318,7 +318,7 @@ namespace ConnectionProperty
     {
         #region Fields
 
-        string TableOwnerDefault = "";
+        string tableOwner = "";
         System.Collections.ArrayList providersList = new System.Collections.ArrayList() { "ORAOLEDB.ORACLE", "MSDAORA" };
         string providerType = "OraOLEDB.Oracle";
         string authType = "Oracle client";
@@ -343,11 +343,11 @@ namespace ConnectionProperty
         {
             get
             {
-                return TableOwnerDefault;
+                return tableOwner;
             }
             set
             {
-                TableOwnerDefault = value;
+                tableOwner = value;
             }
         }
 
