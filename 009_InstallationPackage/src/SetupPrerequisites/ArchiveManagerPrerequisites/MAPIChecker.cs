@@ -151,8 +151,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
 
             // The message is always shown, after a failure too. It is passed through Invoke so
             // SetText runs on the control's thread.
-            SetTextCallback SetTextInstance2 = new SetTextCallback(SetText);
-            Invoke(SetTextInstance2, messageText);
+            SetTextCallback setTextCallback = new SetTextCallback(SetText);
+            Invoke(setTextCallback, messageText);
         }        
 
         private delegate bool BoolDelegate();

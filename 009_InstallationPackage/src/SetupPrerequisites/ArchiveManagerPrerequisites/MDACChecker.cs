@@ -82,8 +82,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                    + Environment.NewLine + "We recommend installing MDAC 2.8.";
                 Status = CheckStatus.Failed;
             }
-            SetTextCallback SetTextInstance2 = new SetTextCallback(SetText);
-            Invoke(SetTextInstance2, messageText);
+            SetTextCallback setTextCallback = new SetTextCallback(SetText);
+            Invoke(setTextCallback, messageText);
         }
 
         private delegate string StringDelegate();

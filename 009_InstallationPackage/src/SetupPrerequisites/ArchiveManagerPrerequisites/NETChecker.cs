@@ -69,8 +69,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
 			}
 
 
-			SetTextCallback SetTextInstance2 = new SetTextCallback(SetText);
-			Invoke(SetTextInstance2, messageText);
+			SetTextCallback setTextCallback = new SetTextCallback(SetText);
+			Invoke(setTextCallback, messageText);
 		}
 		/// <summary>
 		/// Clean up any resources being used.

@@ -84,8 +84,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 Status = CheckStatus.Failed;
             }
 
-            SetTextCallback SetTextInstance2 = new SetTextCallback(SetText);
-            Invoke(SetTextInstance2, messageText);
+            SetTextCallback setTextCallback = new SetTextCallback(SetText);
+            Invoke(setTextCallback, messageText);
         }
 
         private delegate bool BoolDelegate();
