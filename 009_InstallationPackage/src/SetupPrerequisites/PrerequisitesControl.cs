@@ -156,31 +156,31 @@ namespace SetupPrerequisites
             // entries 0 to 9, so at most ten items fit.
             int i = 0;
             {
-                List<Type> controlsInPrerequesties = new List<Type>();
-                controlsInPrerequesties.Add(typeof(NETChecker));
+                List<Type> prerequisiteTypes = new List<Type>();
+                prerequisiteTypes.Add(typeof(NETChecker));
 
 
 
                 if (licensingPlugins.Contains(wizardProducts.FilesEdition) || licensingPlugins.Contains(wizardProducts.ExchangeEdition) || licensingPlugins.Contains(wizardProducts.ExchangeExtensionEdition) || licensingPlugins.Contains(wizardProducts.ArchiveWeb) || licensingPlugins.Contains(wizardProducts.Users))
-                    controlsInPrerequesties.Add(typeof(IISChecker));
+                    prerequisiteTypes.Add(typeof(IISChecker));
                 else
                     Trace.WriteLine(string.Format("Prerequisites >> LoadPlugins >> IIS is not required for selected plugins"));
 
-                controlsInPrerequesties.Add(typeof(MDACChecker));
+                prerequisiteTypes.Add(typeof(MDACChecker));
 
                 // Any value other than "MSSQL", including null, adds the Oracle client check.
                 if(databaseType != "MSSQL")
-                    controlsInPrerequesties.Add(typeof(OracleClientChecker));  
+                    prerequisiteTypes.Add(typeof(OracleClientChecker));  
 
                 if (products.Contains(wizardProducts.ExchangeEdition))
                 {
-                    controlsInPrerequesties.Add(typeof(MAPIChecker));
-                    controlsInPrerequesties.Add(typeof(CDOEXMChecker));
+                    prerequisiteTypes.Add(typeof(MAPIChecker));
+                    prerequisiteTypes.Add(typeof(CDOEXMChecker));
                 }
 
                 if (licensingPlugins.Contains(wizardProducts.FilesEdition) || licensingPlugins.Contains(wizardProducts.ExchangeEdition) || licensingPlugins.Contains(wizardProducts.Search) || licensingPlugins.Contains(wizardProducts.IMAP) || licensingPlugins.Contains(wizardProducts.HSM) || licensingPlugins.Contains(wizardProducts.SMTP))
                 {
-                    controlsInPrerequesties.Add(typeof(RedistributableChecker));
+                    prerequisiteTypes.Add(typeof(RedistributableChecker));
                     criticalItems.Add(typeof(RedistributableChecker), true);
                 }
                 else
@@ -189,7 +189,7 @@ namespace SetupPrerequisites
 
                 try
                 {
-                    foreach (Type currentType in controlsInPrerequesties)
+                    foreach (Type currentType in prerequisiteTypes)
                     {
 
 
@@ -314,17 +314,17 @@ namespace SetupPrerequisites
             // result only if every critical entry now passes, and then validation fires again.
             if (itemsCount < 0)
             {
-                bool okItems = false;
+                bool anyCriticalFailed = false;
                 foreach (bool criticalRequisite in criticalItems.Values)
                 {
                     if (!criticalRequisite)
                     {
-                        okItems = true;
+                        anyCriticalFailed = true;
                         break;
                     }
                 }
 
-                if (!okItems)
+                if (!anyCriticalFailed)
                 {
                     itemsCount = 0;
                 }
