@@ -35,8 +35,8 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
 
                 if (proc.HasExited)
                 {
-                    var lines = stream.ReadToEnd();
-                    TNSPingResult = lines.Replace("TNS Ping Utility", "");
+                    var output = stream.ReadToEnd();
+                    TNSPingResult = output.Replace("TNS Ping Utility", "");
                     return true;
                 }
                 // Still running after the wait: it is stopped, not left behind.

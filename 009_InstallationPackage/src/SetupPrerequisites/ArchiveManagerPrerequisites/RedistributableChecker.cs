@@ -238,11 +238,11 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                 {
                     // A value that System.Version cannot parse throws here. The exception reaches
                     // the catch in ValidateRedistributablePackages and stops the remaining checks.
-                    System.Version _dotNetVersion = new System.Version(packageKey.GetValue("Version").ToString().TrimStart('v'));
+                    System.Version installedVersion = new System.Version(packageKey.GetValue("Version").ToString().TrimStart('v'));
 
                     // The comparison is numeric per component, so "10.0.30319.01" equals
                     // 10.0.30319.1, and 10.0.40219.1 counts as newer.
-                    if (_dotNetVersion.CompareTo(new System.Version(packageVersion)) < 0)
+                    if (installedVersion.CompareTo(new System.Version(packageVersion)) < 0)
                     {
                         if (!this._missingCppPackageList.Contains(packageName))
                         {
