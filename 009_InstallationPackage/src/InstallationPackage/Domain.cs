@@ -124,7 +124,7 @@ namespace InstallationPackage
                     {   
                         Byte[] bytes = (Byte[])objSid;
                         Logger.WriteLine(string.Format("GetUserSid >> SID byte array length: {0}", bytes.Length));
-                        sSid = d.ConvertByteToStringSid((Byte[])objSid);
+                        sSid = d.ConvertByteToStringSid(bytes);
                         Logger.WriteLine("GetUserSid >> SID = " + sSid);
                     }
                     else
@@ -329,11 +329,9 @@ namespace InstallationPackage
 				passwordToUse.AppendChar(passwordChars[i]);
 			}
 
-			string args;
 			// The command is "/C" with nothing after it, so cmd exits at once. The visible effect
 			// is the logon itself and the loading of the user's profile.
-			args = "/C";
-			System.Diagnostics.ProcessStartInfo si = new System.Diagnostics.ProcessStartInfo("cmd.exe",args);
+			System.Diagnostics.ProcessStartInfo si = new System.Diagnostics.ProcessStartInfo("cmd.exe", "/C");
 			si.CreateNoWindow = true;
 			si.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 			si.ErrorDialog = false;
