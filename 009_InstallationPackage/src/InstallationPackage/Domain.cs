@@ -725,16 +725,16 @@ namespace InstallationPackage
                 // target accounts are added.
                 if (bytes == null)
                 {
-                    Microsoft.Win32.Security.Sid si1 = Microsoft.Win32.Security.Sids.Self;
-                    Microsoft.Win32.Security.Sid si2 = Microsoft.Win32.Security.Sids.System;
+                    Microsoft.Win32.Security.Sid selfSid = Microsoft.Win32.Security.Sids.Self;
+                    Microsoft.Win32.Security.Sid systemSid = Microsoft.Win32.Security.Sids.System;
 
                     securityDescriptor = new Microsoft.Win32.Security.SecurityDescriptor();
                     securityDescriptor.Owner = Microsoft.Win32.Security.Sids.Admins;
                     securityDescriptor.Group = Microsoft.Win32.Security.Sids.Admins;
                     dacl = new Microsoft.Win32.Security.Dacl();
 
-                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(si1, accessType, 0));
-                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(si2, accessType, 0));                                                
+                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(selfSid, accessType, 0));
+                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(systemSid, accessType, 0));                                                
                     Logger.WriteLine("SetDCOMLaunch >> SELF and SYSTEM added to DACL");                                        
                 }
                 else
@@ -825,18 +825,18 @@ namespace InstallationPackage
 
                 if (bytes == null)
                 {
-                    Microsoft.Win32.Security.Sid si1 = Microsoft.Win32.Security.Sids.Self;
-                    Microsoft.Win32.Security.Sid si2 = Microsoft.Win32.Security.Sids.System;
+                    Microsoft.Win32.Security.Sid selfSid = Microsoft.Win32.Security.Sids.Self;
+                    Microsoft.Win32.Security.Sid systemSid = Microsoft.Win32.Security.Sids.System;
 
                     securityDescriptor = new Microsoft.Win32.Security.SecurityDescriptor();
                     securityDescriptor.Owner = Microsoft.Win32.Security.Sids.Admins;
                     securityDescriptor.Group = Microsoft.Win32.Security.Sids.Admins;
                     dacl = new Microsoft.Win32.Security.Dacl();
 
-                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(si1, accessType, 0));
+                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(selfSid, accessType, 0));
                     // In this access descriptor, SYSTEM gets only local and remote access, while
                     // SELF gets the same rights as the target accounts.
-                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(si2, Microsoft.Win32.Security.AccessType.GrantLocalAccess | Microsoft.Win32.Security.AccessType.GrantRemoteAccess, 0));                    
+                    dacl.AddAce(new Microsoft.Win32.Security.AceAccessAllowed(systemSid, Microsoft.Win32.Security.AccessType.GrantLocalAccess | Microsoft.Win32.Security.AccessType.GrantRemoteAccess, 0));                    
                     Logger.WriteLine("SetDCOMAccess >> SELF and SYSTEM added to DACL");
                 }
                 else
