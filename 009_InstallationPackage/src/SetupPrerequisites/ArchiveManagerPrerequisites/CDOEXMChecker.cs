@@ -25,12 +25,12 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
         {
             try
             {
-                using var x = new System.DirectoryServices.DirectorySearcher();
-                x.Filter = ("(objectClass=user)");
-                var y = x.FindOne();
+                using var searcher = new System.DirectoryServices.DirectorySearcher();
+                searcher.Filter = ("(objectClass=user)");
+                var user = searcher.FindOne();
                 // Treats any user found in the directory whose native object casts to CDOEXM
                 // IMailboxStore as proof that Exchange System Manager is present.
-                using var entry = y.GetDirectoryEntry();
+                using var entry = user.GetDirectoryEntry();
                 CDOEXM.IMailboxStore mbMailboxStore = (CDOEXM.IMailboxStore)(entry.NativeObject); 
                 var s = mbMailboxStore.HomeMDB;
                 return true;
