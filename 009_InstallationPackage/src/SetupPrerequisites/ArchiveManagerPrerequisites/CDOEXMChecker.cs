@@ -58,11 +58,9 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
                     return false;
                 }
                 results = exchangePAMInstall2k7.ShellSerializer.ReadResults();
-                object o = results.Command.Result;
-
                 // The cast throws unless the result is a boxed bool; the catch then reports the
                 // shell as missing.
-                return (bool)o;
+                return (bool)results.Command.Result;
 
             }
             catch (Exception ex)

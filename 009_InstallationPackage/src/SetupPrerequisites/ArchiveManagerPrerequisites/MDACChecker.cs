@@ -24,8 +24,7 @@ namespace SetupPrerequisites.ArchiveManagerPrerequisites
             try
             {
                 ADODB.Connection connection = new ADODB.Connection();
-                string version = connection.Version;
-                return version;
+                return connection.Version;
             }
             catch (Exception ex)
             {
