@@ -520,16 +520,16 @@ namespace InstallationPackage
         /// <returns></returns>
         public bool IsDatabaseConnectionCheckRequired()
         {
-            var Databases = 0;
-            Databases += RequiredComponents.ContainsKey(wizardProducts.Search) ? 1 : 0;
-            Databases += RequiredComponents.ContainsKey(wizardProducts.ArchiveWeb) ? 1 : 0;
-            Databases += RequiredComponents.ContainsKey(wizardProducts.SMTP) ? 1 : 0;
-            Databases += RequiredComponents.ContainsKey(wizardProducts.ExchangeExtensionEdition) ? 1 : 0;
+            var componentsWithoutDatabase = 0;
+            componentsWithoutDatabase += RequiredComponents.ContainsKey(wizardProducts.Search) ? 1 : 0;
+            componentsWithoutDatabase += RequiredComponents.ContainsKey(wizardProducts.ArchiveWeb) ? 1 : 0;
+            componentsWithoutDatabase += RequiredComponents.ContainsKey(wizardProducts.SMTP) ? 1 : 0;
+            componentsWithoutDatabase += RequiredComponents.ContainsKey(wizardProducts.ExchangeExtensionEdition) ? 1 : 0;
             
-            Tools.TraceOutput("IsDatabaseConnectionCheckRequired", "Check if DB is needed. Databases:",Databases.ToString());
+            Tools.TraceOutput("IsDatabaseConnectionCheckRequired", "Check if DB is needed. Databases:",componentsWithoutDatabase.ToString());
             Tools.TraceOutput("IsDatabaseConnectionCheckRequired", "Check if DB is needed. Component:", RequiredComponents.Count.ToString());
 
-            if (RequiredComponents.Count == Databases)
+            if (RequiredComponents.Count == componentsWithoutDatabase)
                 return false;
                
             return true;
