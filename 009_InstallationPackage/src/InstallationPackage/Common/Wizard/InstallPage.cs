@@ -516,14 +516,14 @@ namespace InstallationPackage.Common.Wizard
 
             ParentControl.Invoke(new MethodInvoker(() =>
              {
-                 if (exchange.CurrentServer.Version < 3)
+                 if (exchange.CurrentServer.Version < (int)eExchServerVersion.exch2007)
                  {
                      if (!exchange.CreateMailbox(path, store))
                      {
                          result = false;
                      }
                  }
-                 else if (exchange.CurrentServer.Version >= 3)
+                 else if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2007)
                  {
                      if (!exchange.CreateMailbox2007(user.Guid, store.DN, exchange.HostName))
                      {
@@ -546,22 +546,22 @@ namespace InstallationPackage.Common.Wizard
 
             ParentControl.Invoke(new MethodInvoker(() =>
                 {
-                    if (exchange.CurrentServer.Version == 3)
+                    if (exchange.CurrentServer.Version == (int)eExchServerVersion.exch2007)
                     {
                         CreatePS2007();
                     }
 
-                    if (exchange.CurrentServer.Version == 4)
+                    if (exchange.CurrentServer.Version == (int)eExchServerVersion.exch2010)
                     {
                         CreatePS2010();
                     }
 
-                    if (exchange.CurrentServer.Version == 5)
+                    if (exchange.CurrentServer.Version == (int)eExchServerVersion.exch2013)
                     {
                         CreatePS2013();
                     }                   
 
-                    if (exchange.CurrentServer.Version >= 3)
+                    if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2007)
                     {
                         if (!exchange.SetSuperUserRights(user, exchange.HostName))
                         {
@@ -976,7 +976,7 @@ namespace InstallationPackage.Common.Wizard
                 ArrayList libs = new ArrayList();
 
                 // 2003
-                if (exchange.CurrentServer.Version < 3)
+                if (exchange.CurrentServer.Version < (int)eExchServerVersion.exch2007)
                 {
                     libs = null;
                 }
@@ -1006,7 +1006,7 @@ namespace InstallationPackage.Common.Wizard
                     // status is left at Warning and the text built so far is reported.
                     ExecuteWithTimeLimit(TimeSpan.FromMilliseconds(60000), () =>
                     {
-                        if (exchange.CurrentServer.Version < 3)
+                        if (exchange.CurrentServer.Version < (int)eExchServerVersion.exch2007)
                         {
                             if (!exchange.CreateFormsLib(selectedOFL, DomainCurrentUser, exchange.HostName, LanguageCode.EN_US, System.IO.Path.Combine(Application.StartupPath, @"Components"), out errorText, out existingLibrary))
                             {
@@ -1015,7 +1015,7 @@ namespace InstallationPackage.Common.Wizard
                                 return;
                             }
                         }
-                        else if (exchange.CurrentServer.Version >= 3 && exchange.CurrentServer.Version < 5)
+                        else if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2007 && exchange.CurrentServer.Version < (int)eExchServerVersion.exch2013)
                         {
                             // For versions 3 and 4, the classic creation is tried first and the
                             // 2007 call is the fallback. Version 5 and above use only the 2007
@@ -1030,7 +1030,7 @@ namespace InstallationPackage.Common.Wizard
                                 }
                             }
                         }
-                        else if (exchange.CurrentServer.Version >= 5)
+                        else if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2013)
                         {
                             if (!exchange.CreateFormsLib2007(selectedOFL, exchange.HostName))
                             {
@@ -1041,7 +1041,7 @@ namespace InstallationPackage.Common.Wizard
 
                         // For version 3 and above this runs again so that existingLibrary is
                         // filled in. Its result is ignored.
-                        if (exchange.CurrentServer.Version >= 3)
+                        if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2007)
                         {
                             exchange.CreateFormsLib(selectedOFL, DomainCurrentUser, exchange.HostName, LanguageCode.EN_US, System.IO.Path.Combine(Application.StartupPath, @"Components"), out errorText, out existingLibrary);
                         }
@@ -1101,7 +1101,7 @@ namespace InstallationPackage.Common.Wizard
                 {
                     Boolean success = false;
 
-                    if (exchange.CurrentServer.Version < 3)
+                    if (exchange.CurrentServer.Version < (int)eExchServerVersion.exch2007)
                     {
                         success = exchange.GrantFormsLib(selectedOFL, ParentControl.InstallationInfo.UserNameWithoutDomain, exchange.DomainName);
                     }
@@ -1148,7 +1148,7 @@ namespace InstallationPackage.Common.Wizard
                     statusText.Append("Probably you don't have necessary permisions to perform this task.");
                     report.UpdateReport(StatusReportItem.ResultStatus.Warning, "Public Folders schema folder permissions", statusText.ToString());
                 }
-                else if (exchange.CurrentServer.Version < 3)
+                else if (exchange.CurrentServer.Version < (int)eExchServerVersion.exch2007)
                 {
                     report.UpdateReport(StatusReportItem.ResultStatus.Running, "Public Folders schema folder permissions", "");
                     executed = exchange.GrantOWA(ParentControl.InstallationInfo.UserNameWithoutDomain, exchange.DomainName, exchange.HostName);
@@ -1188,7 +1188,7 @@ namespace InstallationPackage.Common.Wizard
 
                     report.UpdateReport(status, "Public Folders schema folder permissions", statusText.ToString());
                 }
-                else if (exchange.CurrentServer.Version >= 3)
+                else if (exchange.CurrentServer.Version >= (int)eExchServerVersion.exch2007)
                 {
                     /*
                      * Warning: Outlook Web Access
