@@ -29,7 +29,7 @@ namespace PermissionsUpdate
 
 		private HashSet<NodeTag> _foldersToProcess;
 
-		private NoteTagComparer _noteTagComparer;
+		private NodeTagComparer _nodeTagComparer;
 
 		readonly Font _fontNormal;
 		readonly Font _fontBold;
@@ -98,7 +98,7 @@ namespace PermissionsUpdate
 		/// Two tags are equal when their FolderId matches. Path plays no part, so tags built from
 		/// saved settings, which have no path, still compare with tree tags.
 		/// </summary>
-		private class NoteTagComparer : EqualityComparer<NodeTag>
+		private class NodeTagComparer : EqualityComparer<NodeTag>
 		{
 			public override bool Equals(NodeTag o1, NodeTag o2)
 			{
@@ -110,7 +110,7 @@ namespace PermissionsUpdate
                 return base.GetHashCode();
             }
 
-            public NoteTagComparer()
+            public NodeTagComparer()
 			{
 			}
 		}
@@ -138,8 +138,8 @@ namespace PermissionsUpdate
 				Environment.Exit(0);
 			}
 
-			_noteTagComparer = new NoteTagComparer();
-			_foldersToProcess = new HashSet<NodeTag>(_noteTagComparer);
+			_nodeTagComparer = new NodeTagComparer();
+			_foldersToProcess = new HashSet<NodeTag>(_nodeTagComparer);
 
 			if (!silent)
 			{
