@@ -333,16 +333,16 @@ namespace PermissionsUpdate
 			{
 				foreach (NodeTag tag in _foldersToProcess)
 				{
-					var ttt = _puDataAccess.GetArchivedFolders(tag.FolderId, cFilter, cDate);
+					var folders = _puDataAccess.GetArchivedFolders(tag.FolderId, cFilter, cDate);
 					// A tag with the unchecked state matches neither branch and is skipped.
 					if (tag.CheckedNum == (int)SelectionState.CHECKED_NOT_RECURSIVE)
 					{
-						UpdatePermissions(ttt, updateDocs, e);
+						UpdatePermissions(folders, updateDocs, e);
 					}
 					else if (tag.CheckedNum == (int)SelectionState.CHECKED_RECURSIVE)
 					{
-						UpdatePermissions(ttt, updateDocs, e);
-						UpdateFoldersPermissionsRecursive(ttt, e);
+						UpdatePermissions(folders, updateDocs, e);
+						UpdateFoldersPermissionsRecursive(folders, e);
 					}
 				}
 
