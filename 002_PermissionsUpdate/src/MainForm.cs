@@ -760,19 +760,19 @@ namespace PermissionsUpdate
 		/// </summary>
 		private void CheckParentNode(TreeNode treeNode)
 		{
-			TreeNode parenNode = treeNode.Parent;
-			if (parenNode == null)
+			TreeNode parentNode = treeNode.Parent;
+			if (parentNode == null)
 			{
 				return;
 			}
 
-			NodeTag tag = (NodeTag)parenNode.Tag;
+			NodeTag tag = (NodeTag)parentNode.Tag;
 			tag.CheckedNum = (int)SelectionState.CHECKED_NOT_RECURSIVE;
-			parenNode.Tag = tag;
+			parentNode.Tag = tag;
 
-			parenNode.NodeFont = _fontNormal;
+			parentNode.NodeFont = _fontNormal;
 
-			CheckParentNode(parenNode);
+			CheckParentNode(parentNode);
 		}
 
 		private void CheckSubNodes(TreeNode treeNode, bool recursiveCheck)
