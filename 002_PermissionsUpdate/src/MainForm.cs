@@ -172,9 +172,7 @@ namespace PermissionsUpdate
 
 		private DataTable CreateResultsTable(string tablename)
 		{
-			DataTable tab = new DataTable();
-
-			tab = new DataTable(tablename);
+			DataTable tab = new DataTable(tablename);
 			tab.Columns.Add("Path");
 			tab.Columns.Add("Result");
 
@@ -280,8 +278,7 @@ namespace PermissionsUpdate
 		/// </summary>
 		private DateTime GetTimeFilter()
 		{
-			DateTime cDate = monthCalendar1.SelectionStart;
-			return new DateTime(cDate.Year, monthCalendar1.SelectionStart.Month, monthCalendar1.SelectionStart.Day, dateTimePicker1.Value.Hour, dateTimePicker1.Value.Minute, dateTimePicker1.Value.Second);
+			return new DateTime(monthCalendar1.SelectionStart.Year, monthCalendar1.SelectionStart.Month, monthCalendar1.SelectionStart.Day, dateTimePicker1.Value.Hour, dateTimePicker1.Value.Minute, dateTimePicker1.Value.Second);
 		}
 
 		#region Worker
@@ -303,7 +300,6 @@ namespace PermissionsUpdate
 
 			foreach (DataRow dr in folders.Rows)
 			{
-				string folderName = dr["FOLDER"].ToString();
 				long folderId = Convert.ToInt64(dr["FOLDER_ID"]);
 
 				DataTable subFolders = _puDataAccess.GetArchivedSubFolders((int)folderId, cFilter, cDate);
