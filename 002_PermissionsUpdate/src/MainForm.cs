@@ -474,7 +474,7 @@ namespace PermissionsUpdate
 			}
 			else
 			{
-				rd.succeedded = _filesSuccess + _foldersSuccess;
+				rd.succeeded = _filesSuccess + _foldersSuccess;
 				rd.skipped = _filesSkipped + _foldersSkipped;
 				rd.failed = _filesFailed + _foldersFailed;
 				rd.ShowDialog();

@@ -12,7 +12,7 @@ namespace PermissionsUpdate
 	public class ResultDial : Form
 	{
 		public DataSet DSResults;
-		public int succeedded;
+		public int succeeded;
 		public int skipped;
 		public int failed;
 
@@ -47,7 +47,7 @@ namespace PermissionsUpdate
 
 		private void ResultDial_Load(object sender, EventArgs e)
 		{
-			labelCounts.Text = string.Format("Succeeded: {0}   Skipped: {1}   Failed: {2}", succeedded, skipped, failed);
+			labelCounts.Text = string.Format("Succeeded: {0}   Skipped: {1}   Failed: {2}", succeeded, skipped, failed);
 
 			AddTab("Succeeded", "succeedtab");
 			AddTab("Skipped", "skippedtab");

@@ -395,7 +395,7 @@ namespace Program.Tests.Part002
 					var rd = dialog as ResultDial;
 					if (rd == null) return;
 					results = rd.DSResults;
-					counts = new[] { rd.succeedded, rd.skipped, rd.failed };
+					counts = new[] { rd.succeeded, rd.skipped, rd.failed };
 				}));
 			}
 
