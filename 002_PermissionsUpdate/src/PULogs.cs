@@ -89,16 +89,16 @@ namespace PermissionsUpdate
             Directory.CreateDirectory(CurrentDirectory);
         }
 
-        public void AddRecordToLog(string path, PermissionsUpdateClass.ResultUpdatePermissions resul, string failureReason)
+        public void AddRecordToLog(string path, PermissionsUpdateClass.ResultUpdatePermissions result, string failureReason)
         {
 
-            if (resul == PermissionsUpdateClass.ResultUpdatePermissions.UP_OK)
+            if (result == PermissionsUpdateClass.ResultUpdatePermissions.UP_OK)
             {
                 okLogFile.WriteLine(System.DateTime.Now.ToString("s") + "|" + path);
                 okcount++;
                 okcountPart++;
             }
-            else if (resul == PermissionsUpdateClass.ResultUpdatePermissions.UP_SKIPPED)
+            else if (result == PermissionsUpdateClass.ResultUpdatePermissions.UP_SKIPPED)
             {
                 skippedLogFile.WriteLine(System.DateTime.Now.ToString("s") + "|" + path);
                 skipcount++;
