@@ -13,7 +13,7 @@ namespace PermissionsUpdate
         /// <summary>
         /// Lines per log file before it rolls over, e.g. the 10001st OK line goes to UP_OK001.log.
         /// </summary>
-        const int part = 10000;
+        const int linesPerFile = 10000;
         XmlDocument summary;
         XmlNode sumNode;
         
@@ -50,7 +50,7 @@ namespace PermissionsUpdate
 
         private void TestAndCreateNewFiles()
         {
-            if (okcountPart >= part)
+            if (okcountPart >= linesPerFile)
             {
                 okcountPart = 0;
                 okLogFile.Close();
@@ -58,13 +58,13 @@ namespace PermissionsUpdate
                 okLogFile = new StreamWriter(CurrentDirectory + "\\UP_OK" + (++okFileNumb).ToString("000") + ".log");
 
             }
-            if (skipcountPart >= part)
+            if (skipcountPart >= linesPerFile)
             {
                 skipcountPart = 0;
                 skippedLogFile.Close();
                 skippedLogFile = new StreamWriter(CurrentDirectory + "\\UP_SKIPPED" + (++skipFileNumb).ToString("000") + ".log");
             }
-            if (failedcountPart >= part)
+            if (failedcountPart >= linesPerFile)
             {
                 failedcountPart = 0;
                 failedLogFile.Close();
