@@ -25,7 +25,7 @@ namespace PermissionsUpdate
         int okcountPart, skipcountPart, failedcountPart;
         int okFileNumb, skipFileNumb, failedFileNumb;
 
-        string CurrentDirectory = "";
+        string logDirectory = "";
 
         public PULogs()
         {
@@ -36,9 +36,9 @@ namespace PermissionsUpdate
 
             // File numbers are padded to three digits, so names stay sorted up to 999; past that
             // they gain a digit.
-            okLogFile = new StreamWriter(CurrentDirectory + "\\UP_OK" + okFileNumb.ToString ("000") + ".log");
-            skippedLogFile = new StreamWriter(CurrentDirectory + "\\UP_SKIPPED" + skipFileNumb.ToString("000") + ".log");
-            failedLogFile = new StreamWriter(CurrentDirectory + "\\UP_FAILED" + failedFileNumb.ToString("000") + ".log");
+            okLogFile = new StreamWriter(logDirectory + "\\UP_OK" + okFileNumb.ToString ("000") + ".log");
+            skippedLogFile = new StreamWriter(logDirectory + "\\UP_SKIPPED" + skipFileNumb.ToString("000") + ".log");
+            failedLogFile = new StreamWriter(logDirectory + "\\UP_FAILED" + failedFileNumb.ToString("000") + ".log");
 
             summary = new XmlDocument();
             sumNode = summary.CreateElement("summary");
@@ -55,20 +55,20 @@ namespace PermissionsUpdate
                 okcountPart = 0;
                 okLogFile.Close();
                 // The pre-increment moves from UP_OKnnn to the next number before opening it.
-                okLogFile = new StreamWriter(CurrentDirectory + "\\UP_OK" + (++okFileNumb).ToString("000") + ".log");
+                okLogFile = new StreamWriter(logDirectory + "\\UP_OK" + (++okFileNumb).ToString("000") + ".log");
 
             }
             if (skipcountPart >= linesPerFile)
             {
                 skipcountPart = 0;
                 skippedLogFile.Close();
-                skippedLogFile = new StreamWriter(CurrentDirectory + "\\UP_SKIPPED" + (++skipFileNumb).ToString("000") + ".log");
+                skippedLogFile = new StreamWriter(logDirectory + "\\UP_SKIPPED" + (++skipFileNumb).ToString("000") + ".log");
             }
             if (failedcountPart >= linesPerFile)
             {
                 failedcountPart = 0;
                 failedLogFile.Close();
-                failedLogFile = new StreamWriter(CurrentDirectory + "\\UP_FAILED" + (++failedFileNumb).ToString("000") + ".log");
+                failedLogFile = new StreamWriter(logDirectory + "\\UP_FAILED" + (++failedFileNumb).ToString("000") + ".log");
             }
         }
 
@@ -84,9 +84,9 @@ namespace PermissionsUpdate
             // ISO sortable time with 'T' and ':' replaced, e.g. 2020-01-02T03:04:05 becomes
             // 2020-01-02-03-04-05, since ':' is not allowed in Windows folder names. Two runs in
             // the same second share one folder.
-            CurrentDirectory = Path.Combine("PermissionsUpdateLogs", DateTime.Now.ToString("s").Replace("T", "-").Replace(":", "-"));
+            logDirectory = Path.Combine("PermissionsUpdateLogs", DateTime.Now.ToString("s").Replace("T", "-").Replace(":", "-"));
 
-            Directory.CreateDirectory(CurrentDirectory);
+            Directory.CreateDirectory(logDirectory);
         }
 
         public void AddRecordToLog(string path, PermissionsUpdateClass.ResultUpdatePermissions result, string failureReason)
@@ -138,7 +138,7 @@ namespace PermissionsUpdate
             okLogFile.Close();
             skippedLogFile.Close();
             failedLogFile.Close();
-            summary.Save(CurrentDirectory + "\\summary.xml");
+            summary.Save(logDirectory + "\\summary.xml");
         }
     }
 }
