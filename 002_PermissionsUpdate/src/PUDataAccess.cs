@@ -126,7 +126,7 @@ namespace PermissionsUpdate
                 // PAM_FS_MACHINES.NAME exactly.
                 if (String.IsNullOrEmpty(machineName))
                 {
-                    machineName = Environment.MachineName.ToString();
+                    machineName = Environment.MachineName;
                 }
 
                 // This must run after the connection string and _dbtype are set, because
@@ -219,9 +219,6 @@ namespace PermissionsUpdate
         /// </summary>
         public DataTable GetArchivedSubFolders(int folderId, TimeFilterType timeFilterType, DateTime dateTimeFilter)
         {
-            DataSet ds = new DataSet();
-            ds.Tables.Add("PAM_FS_FOLDERS");
-
             // prepare the dynamical where condition part 
             int filterType = 0;
             string dateFilter = "";
@@ -270,9 +267,6 @@ namespace PermissionsUpdate
         /// </summary>
         public DataTable GetArchivedFolders(int folderId, TimeFilterType timeFilterType, DateTime dateTimeFilter)
         {
-            DataSet ds = new DataSet();
-            ds.Tables.Add("PAM_FS_FOLDERS");
-
             // prepare the dynamical where condition part 
             int filterType = 0;
             string dateFilter = "";
