@@ -423,18 +423,18 @@ filter);
         /// <summary>
         /// With -1 the filter is FOLDER_ID IS NULL.
         /// </summary>
-        public DataTable GetArchivedFolders(int parentFolderId)
+        public DataTable GetArchivedFolders(int folderId)
         {
             string filter = " MACHINE_ID = " + _machineID + " AND ";
             string folderFilter = "";
 
-            if (parentFolderId == -1)
+            if (folderId == -1)
             {
                 folderFilter = filter + " FOLDER_ID IS NULL";
             }
             else
             {
-                folderFilter = filter + " FOLDER_ID = " + parentFolderId.ToString();
+                folderFilter = filter + " FOLDER_ID = " + folderId.ToString();
             }
 
             if (_dbtype == 0)
