@@ -53,11 +53,11 @@ namespace PermissionsUpdate
             {
                 // An empty setting skips the grid binding, so the grid stays without columns.
                 string folderSettings = Settings.Default.FolderSettings;
-                string[] splitedFolders;
-                splitedFolders = folderSettings.Split(',');
+                string[] splitFolders;
+                splitFolders = folderSettings.Split(',');
 
                     //Process every saved folder.
-                    foreach (string folder in splitedFolders)
+                    foreach (string folder in splitFolders)
                     {
                         string[] filterInformation;
                         filterInformation = folder.Split('-');
