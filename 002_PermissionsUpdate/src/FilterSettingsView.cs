@@ -31,15 +31,15 @@ namespace PermissionsUpdate
             {
                 // Any TimeStampType other than 0, 1 or 2 leaves the label showing its designer
                 // text.
-                case 0: //No time filter
+                case (int)PUDataAccess.TimeFilterType.NoFilter:
                     labelTimeFilter.Text = "Time filter: No time filter will be used.";
                 break;
 
-                case 2: // Time >
+                case (int)PUDataAccess.TimeFilterType.After:
                     labelTimeFilter.Text = string.Format("Time filter: Folders or files last time updated after {0} will be processed.", Settings.Default.TimeStamp);
                 break;
 
-                case 1: // Time <
+                case (int)PUDataAccess.TimeFilterType.Before:
                     labelTimeFilter.Text = string.Format("Time filter: Folders or files last time updated before {0} will be processed.", Settings.Default.TimeStamp);
                 break;
             }
